@@ -1,0 +1,9 @@
+namespace LanteLor.Apps
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class Client
+	{
+	}
+}

@@ -1,0 +1,143 @@
+namespace LanteLor
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading.Tasks;
+    using Common.Logging;
+    using LanteLor.State;
+    using LanteLor.State.Actions;
+    using ObmeLia.Command;
+    using ObmeLia.Remediation.RemediationEntities;
+    using ObmeLia.Utilities.Services;
+    using ObmeLia.Web;
+    using Redux;
+
+    /// <summary>
+    /// Turns server commands into async store actions. Returns null when a command type is not
+    /// handled or no status response was obtained.
+    /// </summary>
+    public class CommandProcessor
+    {
+        private static ILog logger = LogManager.GetLogger<App>();
+
+        private readonly IEncryptionStateService encryptionStateService;
+
+        public IBaseHTTPClient ValnovanHTTPClient { get; private set; } = null;
+
+        public IActionCreator ActionCreator { get; private set; } = null;
+
+        public IStore<AppState> Store { get; private set; } = null;
+
+        public CommandProcessor(IBaseHTTPClient client, IActionCreator actionCreator, IStore<AppState> store, IEncryptionStateService encryptionStateService)
+        {
+            this.ValnovanHTTPClient = client;
+            this.ActionCreator = actionCreator;
+            this.Store = store;
+            this.encryptionStateService = encryptionStateService;
+        }
+
+        /// <summary>
+        /// Decodes the command and handles it.
+        /// </summary>
+        public async Task<AsyncActionCreator<AppState>> ProcessCommand(ICommand command)
+        {
+            switch (command.Type)
+            {
+                case CommandType.HealthCheck:
+                    {
+                        logger.Debug("Executing health check report command");
+
+                        // The cast relies on Type matching the concrete class. A mismatch throws
+                        // InvalidCastException, which is not caught here.
+                        var healthReportCommand = (HealthReportCommand)command;
+                        return this.ActionCreator.ReportHealthData(
+                            healthReportCommand.ServiceUri,
+                            healthReportCommand.TransactionID.ToString(),
+                            healthReportCommand.CommunicationScheme,
+                            healthReportCommand.BrowserLabel,
+                            healthReportCommand.BrowserVersion,
+                            healthReportCommand.BrowserProcessName);
+
+                    }
+                case CommandType.Status:
+                    {
+                        logger.Debug("Executing status command");
+                        IList<RemediationEntity> failures = null;
+                        string helpDeskText = null;
+                        string requiredVersion = null;
+                        Dictionary<RemediationEntity, string> remediationMessages = null;
+
+                        var statusCommand = (StatusCommand)command;
+
+                        try
+                        {
+                            // Any exception from the request, parsing or the mapping below is
+                            // caught further down. That leaves failures null, so no action is
+                            // returned.
+                            var status = await ValnovanHTTPClient.GetJson<EndpointHealthStatusResponse>(statusCommand.StatusUri);
+                            if (status != null)
+                            {
+                                // Becomes non-null only after a response arrives. An empty list
+                                // still produces an ActionRequiredAction, because the later check
+                                // tests for null, not emptiness.
+                                failures = new List<RemediationEntity>();
+                                foreach (string entityString in status.Status.Failures)
+                                {
+                                    RemediationEntity entity = RemediationEntities.EntityFromString(entityString);
+                                    // When the device cannot encrypt, the entry becomes
+                                    // ENCRYPTION_UNSUPPORTED, so the report marks encryption
+                                    // unsupported instead of listing it as a fix. BROWSER entries
+                                    // are dropped from both failures and messages.
+                                    if (entity == RemediationEntity.ENCRYPTION)
+                                    {
+                                        if (!this.encryptionStateService.IsEncryptionSupported())
+                                        {
+                                            logger.Debug("Bitlocker is not supported by this device");
+                                            failures.Add(RemediationEntity.ENCRYPTION_UNSUPPORTED);
+                                            continue;
+                                        }
+                                        failures.Add(RemediationEntity.ENCRYPTION);
+                                    }
+                                    else if (entity != RemediationEntity.BROWSER)
+                                    {
+                                        failures.Add(entity);
+                                    }
+                                }
+
+                                helpDeskText = status.Status.HelpdeskMessage;
+                                requiredVersion = status.Status.RequiredVersion;
+                                // The cast requires the payload to be a Dictionary<string,
+                                // object>. If two keys map to the same entity, ToDictionary throws
+                                // ArgumentException. The catch then discards the whole status,
+                                // because failures was already set but the return below still sees
+                                // it.
+                                remediationMessages = ((Dictionary<string, object>)status.Status.RemediationMessages)
+                                    .Select(pair => new KeyValuePair<RemediationEntity, string>(RemediationEntities.EntityFromString(pair.Key), pair.Value.ToString()))
+                                    .Where(pair => pair.Key != RemediationEntity.BROWSER)
+                                    .ToDictionary(pair => pair.Key, pair => pair.Value);
+
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            logger.Error("Could not retrieve Action Required response from server", e);
+                        }
+
+                        // We resume a failure here if there are failures present
+                        // Otherwise we just complete this command successfully
+                        if (failures != null)
+                        {
+                            // This also runs when failures is empty. Help-desk text, version and
+                            // messages may be null if the response lacked them.
+                            return this.ActionCreator.AsyncAction(new ActionRequiredAction(failures, helpDeskText, requiredVersion, remediationMessages));
+                        }
+                    }
+
+                    break;
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.Threading.Tasks;
+using ObmeLia.Communication.Rpc.Handlers;
+using ObmeLia.Communication.Rpc.Messages;
+using ObmeLia.Utilities.Services;
+
+namespace ObmeLia.Communication.Rpc
+{
+    public class ShimmedRpcConnectionFactory : IRpcConnectionFactory
+    {
+        private readonly IRegistrationService _registrationService;
+
+        public ShimmedRpcConnectionFactory(IRegistrationService registrationService)
+        {
+            _registrationService = registrationService;
+        }
+
+        /// <summary>
+        /// Maps a pipe name to an in-process handler instead of opening a pipe. Every call returns
+        /// a new connection and a new handler over the shared registration service.
+        /// </summary>
+        public Task<IRpcConnection> SecureConnectAsync(string pipeName)
+        {
+            IRpcConnection connection = null;
+            switch (pipeName)
+            {
+                case "com.duosecurity.dha.register":
+                    connection = new ShimmedRpcClientConnection<RegisterRequest, RegisterResponse>(new RegisterHandler(_registrationService));
+                    break;
+                case "com.duosecurity.dha.sign_payload":
+                    connection = new ShimmedRpcClientConnection<SignPayloadRequest, SignPayloadResponse>(new SignPayloadHandler(_registrationService));
+                    break;
+                case "com.duosecurity.dha.get_compkey":
+                    connection = new ShimmedRpcClientConnection<GetComputerKeyRequest, GetComputerKeyResponse>(new GetComputerKeyHandler(_registrationService));
+                    break;
+                case "com.duosecurity.dha.cleanup_registration_data":
+                    connection = new ShimmedRpcClientConnection<CleanupRegistrationDataRequest, CleanupRegistrationDataResponse>(new CleanupRegistrationDataHandler(_registrationService));
+                    break;
+                // An unknown name throws synchronously, before any task is returned.
+                default:
+                    throw new InvalidOperationException("Unsupported pipe type " + pipeName);
+            }
+            return Task.FromResult(connection);
+        }
+    }
+}

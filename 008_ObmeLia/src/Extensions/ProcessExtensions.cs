@@ -1,0 +1,56 @@
+using System.Diagnostics;
+using System.Text;
+using Microsoft.Win32.SafeHandles;
+using ObmeLia.Enums;
+using System.Runtime.InteropServices;
+
+namespace ObmeLia.Extensions
+{
+    internal static class ProcessExtensions
+    {
+        [DllImport("kernel32")]
+        public static extern SafeProcessHandle OpenProcess(ProcessAccessFlags accessFlags, bool inheritHandle,
+            int pid);
+
+        [DllImportAttribute("kernel32", SetLastError = true, CharSet = CharSet.Unicode)]
+        public static extern bool QueryFullProcessImageName(SafeProcessHandle handle,
+            int dwFlags, StringBuilder imagePath, ref int size);
+
+        public static string? GetMainModuleFileName(this Process process)
+        {
+            // 260 characters is the classic Windows maximum path length.
+            int capacity = 260;
+            var builder = new StringBuilder(capacity);
+            // Limited query rights are enough for the image name and are granted on more processes
+            // than full query rights.
+            SafeProcessHandle? processHandle = OpenProcess(ProcessAccessFlags.QueryLimitedInformation, false,
+                process.Id);
+
+            try
+            {
+                if (processHandle.IsInvalid)
+                {
+                    return null;
+                }
+
+                // Passes the buffer size in characters; on success the call rewrites it with the
+                // path's length.
+                capacity = builder.Capacity;
+
+                // Flag 0 asks for a Win32 path rather than a native device path.
+                if (QueryFullProcessImageName(processHandle, 0, builder, ref capacity))
+                {
+                    string text = builder.ToString();
+                    return text;
+                }
+
+                return null;
+            }
+            finally
+            {
+                // The handle is always released, including on the early null returns.
+                processHandle?.Dispose();
+            }
+        }
+    }
+}

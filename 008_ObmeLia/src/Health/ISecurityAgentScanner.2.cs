@@ -1,0 +1,15 @@
+using ObmeLia.Extensions;
+using System.Collections.Generic;
+
+namespace ObmeLia.Health {
+	/// <summary>
+	/// A security agent scanner
+	/// </summary>
+	public interface ISecurityAgentScanner {
+		/// <summary>
+		/// Get a list of active security agents
+		/// </summary>
+		/// <returns><seealso cref="IEnumerable{SecurityAgent}"/>The security agents</returns>
+		IEnumerable<SecurityAgent> GetActiveSecurityAgents();
+	}
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace ObmeLia.Health
+{
+    /// <summary>
+    /// An antivirus software collector has the responsibility of analyzing the OS installed
+    /// processes and services.
+    /// </summary>
+    /// <typeparam name="TSecurityAgentDefinition"></typeparam>
+    public interface ISecurityAgentScanner<TSecurityAgentDefinition>
+    {
+        /// <summary>
+        /// Collects a list of <see cref="SecurityAgent"/> asynchronously based on the list of given <see cref="TSecurityAgentDefinition"/>.
+        /// </summary>
+        /// <param name="definitions"></param>
+        /// <returns>The list of <see cref="SecurityAgent"/>.</returns>
+        Task<IEnumerable<SecurityAgent>> GetActiveSecurityAgents(IEnumerable<TSecurityAgentDefinition> definitions);
+    }
+}

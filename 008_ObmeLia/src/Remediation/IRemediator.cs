@@ -1,0 +1,12 @@
+using ObmeLia.Remediation.RemediationEntities;
+
+namespace ObmeLia.Remediation
+{
+    public interface IRemediator
+    {
+        /// <summary>
+        /// Works on one entity per call.
+        /// </summary>
+        void RemediateEntity(RemediationEntity entity);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObmeLia.Utilities
+{
+    public interface INetworkAvailabilityInterface
+    {
+        bool GetIsNetworkAvailable();
+    }
+}

@@ -1,0 +1,9 @@
+using ObmeLia.Enums;
+
+namespace ObmeLia.Utilities.Services
+{
+    public interface IAutoUpdaterStateService
+    {
+        AutoUpdaterState GetAutoUpdaterState();
+    }
+}

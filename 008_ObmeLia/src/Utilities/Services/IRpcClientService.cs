@@ -1,0 +1,18 @@
+using ObmeLia.Communication.Rpc.Messages;
+using ObmeLia.DesktopSessions;
+
+namespace ObmeLia.Utilities.Services
+{
+    /// <summary>
+    /// Calls to the signing service. Nullable results mean a register or computer key lookup can
+    /// yield no response.
+    /// </summary>
+    public interface IRpcClientService
+    {
+        Task<RegisterResponse?> Register(string akey, string ukey, string compkey, bool isComputerPublicKeyMissing);
+        Task<SignPayloadResponse> SignPayload(string akey, string ukey, byte[] unsignedPayload);
+        Task<bool> CleanupRegistrationData(string akey, string ukey);
+        Task<GetComputerKeyResponse?> GetComputerKey(string akey);
+        Task<bool> StoreLogoutParameters(string akey, string ukey, Uri serviceUri);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ObmeLia.Utilities.Services
+{
+    public interface ISecurityCenterService
+    {
+        IEnumerable<string> GetSecurityCenterLabels();
+    }
+}

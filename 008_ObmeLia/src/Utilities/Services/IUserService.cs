@@ -1,0 +1,12 @@
+using System.Security;
+
+namespace ObmeLia.Utilities.Services
+{
+    /// <summary>
+    /// Returns a salt for the user name and stores it, so later calls can reuse it.
+    /// </summary>
+    public interface IUserService
+    {
+        string GetAndStoreSalt(string userName);
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.Threading.Tasks;
+using DesktopCustomerProtocol;
+using ObmeLia.Communication.Rpc;
+using ObmeLia.Communication.Rpc.Messages;
+using ObmeLia.DesktopSessions;
+using ObmeLia.Logging;
+
+namespace ObmeLia.Utilities.Services
+{
+    public class RpcClientService : IRpcClientService
+    {
+        private static readonly ILog logger = LogManager.GetLogger<RpcClientService>();
+
+        private readonly IRpcConnectionFactory RpcConnectionFactory;
+
+        public RpcClientService(IRpcConnectionFactory rpcConnectionFactory)
+        {
+            RpcConnectionFactory = rpcConnectionFactory;
+        }
+
+        /// <inheritdoc/>
+        public async Task<RegisterResponse> Register(string akey, string ukey, string compkey, bool isComputerPublicKeyMissing)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.register");
+            var registerRequest = new RegisterRequest
+            {
+                ApplicationKey = akey,
+                UserKey = ukey,
+                ComputerKey = compkey,
+                IsComputerPublicKeyMissing = isComputerPublicKeyMissing
+            };
+
+            await connection.Send(registerRequest);
+
+            var response = await connection.Receive<RegisterResponse>();
+            if (String.IsNullOrEmpty(response.UserPublicKey) || String.IsNullOrEmpty(response.ComputerPublicKey))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+
+            return response;
+        }
+
+        /// <inheritdoc/>
+        public async Task<bool> StoreLogoutParameters(string akey, string ukey, Uri serviceUri)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.store_session_logout_data");
+            var data = new SessionLogoutData(akey, ukey, serviceUri);
+            await connection.Send(data);
+            var response = await connection.Receive<StoreSessionLogoutResponse>();
+
+            if (!response.DidSucceed)
+            {
+                logger.Error($"Failure storing logout parameters for {LoggingUtilities.Redact(akey)}/{LoggingUtilities.Redact(ukey)}. Error: {response.ErrorMessage}");
+            }
+
+            return response.DidSucceed;
+        }
+
+        /// <inheritdoc/>
+        public async Task<SignPayloadResponse> SignPayload(string akey, string ukey, byte[] unsignedPayload)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.sign_payload");
+            var unsignedPayloadBase64 = Convert.ToBase64String(unsignedPayload);
+            var request = new SignPayloadRequest
+            {
+                ApplicationKey = akey,
+                UserKey = ukey,
+                UnsignedPayloadBase64 = unsignedPayloadBase64
+            };
+
+            await connection.Send(request);
+
+            var response = await connection.Receive<SignPayloadResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage) || string.IsNullOrEmpty(response.ComputerSignatureBase64))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return response;
+        }
+
+        /// <inheritdoc/>
+        public async Task<bool> CleanupRegistrationData(string akey, string ukey)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.cleanup_registration_data");
+            var request = new CleanupRegistrationDataRequest
+            {
+                ApplicationKey = akey,
+                UserKey = ukey
+            };
+
+            await connection.Send(request);
+
+            var response = await connection.Receive<CleanupRegistrationDataResponse>();
+
+            if (!response.DidSucceed)
+            {
+                logger.Error($"Failure removing keys for key pair {LoggingUtilities.Redact(akey)}/{LoggingUtilities.Redact(ukey)}. Error: {response.ErrorMessage}");
+            }
+
+            return response.DidSucceed;
+        }
+
+        /// <summary>
+        /// Throws when the helper reports an error or returns no computer key. Callers never
+        /// receive an empty key.
+        /// </summary>
+        public async Task<GetComputerKeyResponse> GetComputerKey(string akey)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.get_compkey");
+            var request = new GetComputerKeyRequest
+            {
+                ApplicationKey = akey
+            };
+
+            await connection.Send(request);
+
+            var response = await connection.Receive<GetComputerKeyResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage) || string.IsNullOrEmpty(response.ComputerKey))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return response;
+        }
+    }
+}

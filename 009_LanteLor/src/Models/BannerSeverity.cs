@@ -1,0 +1,11 @@
+namespace LanteLor.Models
+{
+    /// <summary>
+    /// Only two banner levels exist; there is no informational severity.
+    /// </summary>
+    public enum BannerSeverity
+    {
+        Warn,
+        Error
+    }
+}

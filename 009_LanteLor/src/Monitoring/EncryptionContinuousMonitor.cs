@@ -1,0 +1,55 @@
+using System;
+using System.Threading.Tasks;
+
+using LanteLor.Apps;
+using LanteLor.Delegates;
+using LanteLor.State;
+using LanteLor.State.Actions;
+
+using ObmeLia.Health;
+using ObmeLia.Logging;
+using ObmeLia.Utilities;
+using ObmeLia.Utilities.Services;
+
+using Redux;
+
+namespace LanteLor.Monitoring
+{
+  public class EncryptionContinuousMonitor : ContinuousMonitorPoller
+  {
+    private static readonly ILog log = LogManager.GetLogger<EncryptionContinuousMonitor>();
+    private readonly IEncryptionStateService encryptionStateService;
+    private readonly LanteLor.Delegates.DispatcherInvoke<IAction> dispatcherInvoke;
+    private readonly IStore<LanteLor.State.AppState> store;
+
+    protected override string MonitorName => "EncryptionContinuousMonitor";
+
+    public EncryptionContinuousMonitor(IEncryptionStateService encryptionStateService, IStore<LanteLor.State.AppState> store, LanteLor.Delegates.DispatcherInvoke<IAction> dispatcherInvoke, ITimer timer = null)
+      : base(EncryptionContinuousMonitor.log, 30000, timer)
+    {
+      this.encryptionStateService = encryptionStateService;
+      this.store = store;
+      this.dispatcherInvoke = dispatcherInvoke;
+    }
+
+    protected override void ClearState()
+    {
+      EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction((EncryptionStatus) null);
+      this.store.Dispatch((IAction) action);
+    }
+
+    protected override Task OnPoll()
+    {
+      ContinuousHealthState continuousHealthState = this.store.GetState().ContinuousHealthState;
+      EncryptionStatus encryptionStatus = continuousHealthState != null ? continuousHealthState.EncryptionStatus : (EncryptionStatus) null;
+      WindowsEncryptionStatus encryptionStatus1 = this.encryptionStateService.GetEncryptionStatus();
+      if (!((EncryptionStatus) encryptionStatus1).Equals(encryptionStatus))
+      {
+        EncryptionContinuousMonitor.log.Info(string.Format(Client.b("0yayLnoH8ehHTI9Gu9OXpfR8Y7KejD6d", 17), (object) encryptionStatus1.EncryptionState));
+        EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction(encryptionStatus1);
+        this.dispatcherInvoke.Invoke((Func<IAction>) (() => this.store.Dispatch((IAction) action)));
+      }
+      return Task.CompletedTask;
+    }
+  }
+}

@@ -1,0 +1,62 @@
+using LanteLor.Attributes;
+using LanteLor.Resources;
+using LanteLor.State;
+using ObmeLia.DesktopAuthenticator.Models;
+using ObmeLia.Logging;
+using Redux;
+using System.Windows.Controls;
+
+namespace LanteLor.Pages.DesktopAuthenticator
+{
+    [ExcludeFromPageNavHistory]
+    public partial class MfaConfirmation : AuthenticatorPage
+    {
+        private static readonly ILog _logger = LogManager.GetLogger<MfaConfirmation>();
+
+        public new string ImageKey { get; private set; }
+
+        public MfaConfirmation(
+            IStore<AppState> appStateStore,
+            IActionCreator actionCreator,
+            INavigationService navigationService,
+            MfaResponse mfaResponse
+        ) : base(
+            _logger,
+            appStateStore,
+            navigationService,
+            actionCreator
+        )
+        {
+            ImageKey = GetConfirmationImageKey(mfaResponse);
+
+            InitializeComponent();
+
+            if (mfaResponse == MfaResponse.Approved)
+            {
+                ConfirmationMessage.Text = LocalizationResources.DesktopAuthenticator_MfaRequest_Confirmation_Approved;
+            }
+            else
+            {
+                ConfirmationMessage.Text = LocalizationResources.DesktopAuthenticator_MfaRequest_Confirmation_Denied;
+            }
+        }
+
+        private string GetConfirmationImageKey(MfaResponse mfaResponse)
+        {
+            string imageSource;
+            switch (mfaResponse)
+            {
+                case MfaResponse.Approved:
+                    imageSource = LayoutResourceKeys.MfaRequestWelcome_Approved;
+                    break;
+                case MfaResponse.Denied:
+                case MfaResponse.Timeout:
+                default:
+                    imageSource = LayoutResourceKeys.MfaRequestWelcome_Denied;
+                    break;
+            }
+
+            return LayoutResourceKeys.RootFolderPath + imageSource + LayoutResourceKeys.PngExtension;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace LanteLor.Themes
+{
+    /// <summary>
+    /// Only light and dark themes are defined.
+    /// </summary>
+    public enum ThemeType
+    {
+        Light,
+        Dark
+    }
+}
