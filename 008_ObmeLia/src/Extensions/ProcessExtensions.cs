@@ -52,5 +52,42 @@ namespace ObmeLia.Extensions
                 processHandle?.Dispose();
             }
         }
+
+        /// <summary>
+        /// The name of the user that runs the process (DOMAIN\user on Windows), or null when it
+        /// can't be read.
+        /// </summary>
+        public static string? GetOwner(this Process process)
+        {
+            try
+            {
+                if (OperatingSystem.IsWindows())
+                {
+                    using var searcher = new System.Management.ManagementObjectSearcher(
+                        "SELECT * FROM Win32_Process WHERE ProcessId = " + process.Id);
+                    foreach (System.Management.ManagementObject item in searcher.Get())
+                    {
+                        var owner = new object[2];
+                        if (Convert.ToInt32(item.InvokeMethod("GetOwner", owner)) == 0)
+                        {
+                            return owner[1] + "\\" + owner[0];
+                        }
+                    }
+                    return null;
+                }
+
+                // The real uid is the first number on the Uid line of /proc/<pid>/status.
+                var uid = File.ReadLines($"/proc/{process.Id}/status")
+                    .First(line => line.StartsWith("Uid:"))
+                    .Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries)[1];
+                return File.ReadLines("/etc/passwd")
+                    .Select(line => line.Split(':'))
+                    .FirstOrDefault(fields => fields.Length > 2 && fields[2] == uid)?[0];
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
     }
 }

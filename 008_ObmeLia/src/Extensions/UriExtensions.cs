@@ -34,5 +34,14 @@ namespace ObmeLia.Extensions
 
             return uriBuilder.Uri;
         }
+
+        /// <summary>
+        /// The route of a request: the first segment of the path, or null when the path is empty.
+        /// </summary>
+        public static string GetRoute(this Uri uri)
+        {
+            var route = uri.Segments.Length > 1 ? uri.Segments[1].Trim('/') : string.Empty;
+            return route.Length > 0 ? route : null;
+        }
     }
 }

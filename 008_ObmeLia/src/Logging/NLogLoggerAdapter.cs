@@ -119,6 +119,13 @@ namespace ObmeLia.Logging
         }
 
 
+        public void WarnAndReport(string message)
+        {
+            // We don't log and report on agent
+            Warn(message);
+        }
+
+
         public void Error(string message)
         {
             Log(LogLevel.Error, message);
@@ -175,7 +182,7 @@ namespace ObmeLia.Logging
 
         private void Log(LogLevel logLevel, string message)
         {
-            Log(logLevel, message, null);
+            Log(logLevel, message, (Exception)null);
         }
 
         /// <summary>
@@ -185,7 +192,7 @@ namespace ObmeLia.Logging
         /// </summary>
         private void Log(LogLevel logLevel, string format, params object[] args)
         {
-            Log(logLevel, string.Format(format, args), null);
+            Log(logLevel, string.Format(format, args), (Exception)null);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using ObmeLia.Communication.Rpc;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
+using ITimer = ObmeLia.Utilities.ITimer;
 
 public class PipeHealthWatchdogMonitor : IContinuousMonitor, IDisposable
 {

@@ -16,7 +16,7 @@ namespace ObmeLia.Utilities
     /// <summary>
     /// Security Utilities used by device health and services.
     /// </summary>
-    internal static class SecurityUtilities
+    public static class SecurityUtilities
     {
         /// <summary>
         /// Logger name is the class name, so entries from these checks group under

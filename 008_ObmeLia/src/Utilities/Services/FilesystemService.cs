@@ -176,4 +176,9 @@ public class FilesystemService : IFilesystemService
     {
         File.Delete(path);
     }
+
+    public string GetFinalPath(string path)
+    {
+        return NativePathResolver.Resolve(path);
+    }
 }

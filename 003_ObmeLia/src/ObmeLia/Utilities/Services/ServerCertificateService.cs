@@ -11,7 +11,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace ObmeLia.Utilities.Services
 {
-    internal class ServerCertificateService: IServerCertificateService
+    public class ServerCertificateService: IServerCertificateService
     {
         private readonly HashSet<string> CertificateShas;
         private static readonly ILog logger = LogManager.GetLogger<ServerCertificateService>();
