@@ -18,6 +18,12 @@ namespace ObmeLia.Extensions
 
         public static string? GetMainModuleFileName(this Process process)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                // The kernel links /proc/<pid>/exe to the file the process runs.
+                return new FileInfo($"/proc/{process.Id}/exe").LinkTarget;
+            }
+
             // 260 characters is the classic Windows maximum path length.
             int capacity = 260;
             var builder = new StringBuilder(capacity);

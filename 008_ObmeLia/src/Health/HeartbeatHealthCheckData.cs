@@ -1,4 +1,5 @@
 using System;
+using ObmeLia.Health.Identifiers;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -67,7 +68,7 @@ namespace ObmeLia.Health
         public bool IsFirewallEnabled { get; internal set; }
 
         [DataMember(Name = "security_agents")]
-        public IEnumerable<SecurityAgent> SecurityAgents { get; internal set; }
+        public IEnumerable<Agent> SecurityAgents { get; internal set; }
 
         [DataMember(Name = "is_screen_lock_enabled")]
         public bool IsScreenLockEnabled { get; internal set; }

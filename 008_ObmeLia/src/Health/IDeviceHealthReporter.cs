@@ -31,7 +31,13 @@ namespace ObmeLia.Health
         /// <param name="requestUri"></param>
         /// <param name="payload"></param>
         /// <exception cref="HttpRequestException">HttpClient throws <code>HttpRequestException</code> non-successful status code (4xx, 5xx) for .EnsureSuccessStatusCode()</exception>
-        Task<DeviceHealthReportResult> ReportSecureHealthPayload(Uri requestUri, SecureHealthPayload payload);
+        Task<DeviceHealthReportResult> ReportSecureHealthPayload(Uri requestUri, FenroTor payload);
+
+        /// <summary>
+        /// Makes a POST request to the health endpoint with a health report signed with the SSE keys.
+        /// </summary>
+        /// <exception cref="HttpRequestException">HttpClient throws <code>HttpRequestException</code> non-successful status code (4xx, 5xx) for .EnsureSuccessStatusCode()</exception>
+        Task<DeviceHealthReportResult> ReportSseSecurePayload(Uri requestUri, SseSecurePayload payload);
 
         /// <summary>
         /// Generates the final payload, which includes the signatures, and posts it to the service.

@@ -1,4 +1,5 @@
 using ObmeLia.Communication;
+using ObmeLia.Health.Identifiers;
 using System;
 using System.Collections.Generic;
 
@@ -35,7 +36,7 @@ namespace ObmeLia.Health
         bool IsEncryptionEnabled { get; }
         bool IsEncryptionSupported { get; }
         bool IsFirewallEnabled { get; }
-        IEnumerable<SecurityAgent> SecurityAgents { get; }
+        IEnumerable<Agent> SecurityAgents { get; }
         bool IsScreenLockEnabled { get; }
         int SecondsBeforeScreenLock { get; }
         CommunicationScheme CommunicationScheme { get; }

@@ -1,4 +1,5 @@
 using System;
+using ObmeLia.Health.Identifiers;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -120,7 +121,7 @@ namespace ObmeLia.Health
         /// Get a list of built-in security products found on the OS.
         /// </summary>
         /// <returns></returns>
-        Task<IEnumerable<SecurityAgent>> GetSecurityAgents(Uri customAgentsUrl, string customAgentsSha256);
+        Task<IEnumerable<Agent>> GetSecurityAgents(Uri customAgentsUrl, string customAgentsSha256);
 
         /// <summary>
         /// Check if screen lock is enabled.

@@ -9,7 +9,7 @@ namespace ObmeLia.Health {
 		/// <summary>
 		/// Get a list of active security agents
 		/// </summary>
-		/// <returns><seealso cref="IEnumerable{SecurityAgent}"/>The security agents</returns>
-		IEnumerable<SecurityAgent> GetActiveSecurityAgents();
+		/// <returns><seealso cref="IEnumerable{Agent}"/>The security agents</returns>
+		IEnumerable<Agent> GetActiveSecurityAgents();
 	}
 }

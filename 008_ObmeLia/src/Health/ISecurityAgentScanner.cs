@@ -11,10 +11,10 @@ namespace ObmeLia.Health
     public interface ISecurityAgentScanner<TSecurityAgentDefinition>
     {
         /// <summary>
-        /// Collects a list of <see cref="SecurityAgent"/> asynchronously based on the list of given <see cref="TSecurityAgentDefinition"/>.
+        /// Collects a list of <see cref="Agent"/> asynchronously based on the list of given <see cref="TSecurityAgentDefinition"/>.
         /// </summary>
         /// <param name="definitions"></param>
-        /// <returns>The list of <see cref="SecurityAgent"/>.</returns>
-        Task<IEnumerable<SecurityAgent>> GetActiveSecurityAgents(IEnumerable<TSecurityAgentDefinition> definitions);
+        /// <returns>The list of <see cref="Agent"/>.</returns>
+        Task<IEnumerable<Agent>> GetActiveSecurityAgents(IEnumerable<TSecurityAgentDefinition> definitions);
     }
 }

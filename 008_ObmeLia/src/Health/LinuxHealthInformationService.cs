@@ -1,9 +1,7 @@
 using ObmeLia.Configuration;
 using ObmeLia.Enums;
+using ObmeLia.Health.Identifiers;
 using ObmeLia.Logging;
-using ObmeLia.Network;
-using ObmeLia.Signing;
-using ObmeLia.Signing.Providers;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using ObmeLia.WiFi;
@@ -159,12 +157,12 @@ public class LinuxHealthInformationService : IHealthInformationService
 
     public EncryptionStatus GetEncryptionStatus()
         => new EncryptionStatus(
-            encrypted: _luksEncryptionService.IsEnabled(),
-            wholeDiskEncryption: true);
+            isEnabled: _luksEncryptionService.IsEnabled(),
+            isSupported: true);
 
     public bool IsFirewallEnabled() => _firewallService.IsFirewallEnabled();
 
-    public async Task<IEnumerable<SecurityAgent>?> GetSecurityAgents(Uri? customAgentsUrl, string? customAgentsSha256)
+    public async Task<IEnumerable<Agent>?> GetSecurityAgents(Uri? customAgentsUrl, string? customAgentsSha256)
     {
         var definitions =
             await _securityAgentDefinitionManager.DownloadDefinitions(customAgentsUrl, customAgentsSha256);

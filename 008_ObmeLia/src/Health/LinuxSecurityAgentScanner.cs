@@ -2,7 +2,6 @@ using System.Text.Json;
 using ObmeLia.Configuration;
 using ObmeLia.Health.Agents;
 using ObmeLia.Logging;
-using ObmeLia.Utilities.Processes;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Package;
 using LinuxSecurityAgentServiceProcessDefinition = ObmeLia.Configuration.LinuxSecurityAgentServiceProcessDefinition;
@@ -33,7 +32,7 @@ public class LinuxSecurityAgentScanner(
     private readonly IDictionary<string, ILinuxVersionsRetriever> _versionsRetrievers = versionsRetrievers;
     private readonly List<string> _approvedPackageBasePaths = approvedPackageBasePaths;
 
-    public async Task<IEnumerable<SecurityAgent>?> GetActiveSecurityAgents(IEnumerable<LinuxSecurityAgentDefinition> definitions)
+    public async Task<IEnumerable<Agent>?> GetActiveSecurityAgents(IEnumerable<LinuxSecurityAgentDefinition> definitions)
     {
         if (!definitions.Any())
         {
@@ -41,7 +40,7 @@ public class LinuxSecurityAgentScanner(
             return [];
         }
 
-        var collectedAgents = new List<SecurityAgent>();
+        var collectedAgents = new List<Agent>();
 
         var servicePidPairs = GetActiveRootLevelServicesInApprovedPath(definitions);
         
@@ -55,7 +54,7 @@ public class LinuxSecurityAgentScanner(
                 var definitionVersions = await versionsRetriever.GetDefinitionVersions(definition.VersionsRetriever);
                 // If the product version cannot be found, the agent is still reported, with an
                 // empty version string.
-                collectedAgents.Add(new SecurityAgent(definition.ApiLabel, version ?? String.Empty, true, definitionVersions:definitionVersions));
+                collectedAgents.Add(new Agent(definition.ApiLabel, version ?? String.Empty, true, definitions:definitionVersions));
             }
         }
 

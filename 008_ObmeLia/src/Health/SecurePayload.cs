@@ -17,7 +17,7 @@ namespace ObmeLia.Health {
 	/// originated from the device. The device signature is provided by the native Valnovan client.
 	/// </summary>
 	[DataContract]
-	public class SecurePayload {
+	public class SecurePayload<TSignatures> {
 		/// <summary>
 		/// Contains a Base64-encoded string that represents the payload data. The payload data includes information
 		/// determined from <see cref="Health.HealthInformationService"/> on the device, specifically machine and
@@ -33,7 +33,7 @@ namespace ObmeLia.Health {
 		/// </summary>
 		/// <seealso cref="SecurePayloadSignatures"/>
 		[DataMember(Name = "signatures")]
-		public SecurePayloadSignatures Signatures { get; set; }
+		public TSignatures Signatures { get; set; }
 
 		/// <summary>
 		/// Creates a new secure payload object
@@ -41,7 +41,7 @@ namespace ObmeLia.Health {
 		/// <param name="payloadData">The Base64-encoded string of the payload data</param>
 		/// <param name="signatures">The Base64-encoded signatures of the payload data</param>
 		/// <exception cref="FormatException">Thrown if the payload data is not a Base64-encoded string</exception>
-		public SecurePayload(string payloadData, SecurePayloadSignatures signatures) {
+		public SecurePayload(string payloadData, TSignatures signatures) {
 			// CheckIsBase64String either returns true or throws, so a non-Base64 payload causes a
 			// FormatException and no object is created.
 			if (CheckIsBase64String(payloadData)) {
@@ -53,21 +53,6 @@ namespace ObmeLia.Health {
 		}
 
 		/// <summary>
-		/// Creates a new secure payload object
-		/// </summary>
-		/// <param name="payloadData">The Base64-encoded string of the payload data</param>
-		/// <param name="userSignature">The Base64-encoded string of the signature of the payload data made by the TPM
-		/// key belonging to the logged-in user</param>
-		/// <param name="computerSignature">The Base64-encoded string of the signature of the payload data made by the
-		/// TPM key owned by the Valnovan Client</param>
-		/// <exception cref="FormatException">Thrown if the payload data is not a Base64-encoded string</exception>
-		public SecurePayload(string payloadData, string userSignature, string computerSignature) :
-						this(payloadData, new SecurePayloadSignatures {
-							UserSignature = userSignature,
-							ComputerSignature = computerSignature
-						}) { }
-
-		/// <summary>
 		/// The decoded bytes are discarded; the call is only made to check the format. A null
 		/// payload causes Convert.FromBase64String to throw ArgumentNullException, not
 		/// FormatException.
@@ -77,5 +62,28 @@ namespace ObmeLia.Health {
 			Convert.FromBase64String(payloadData);
 			return true;
 		}
+	}
+
+	/// <summary>
+	/// A secure payload signed with the Valnovan user and computer keys.
+	/// </summary>
+	[DataContract]
+	public class SecurePayload : SecurePayload<SecurePayloadSignatures> {
+		public SecurePayload(string payloadData, SecurePayloadSignatures signatures) : base(payloadData, signatures) { }
+
+		/// <summary>
+		/// Creates a new secure payload object
+		/// </summary>
+		/// <param name="payloadData">The Base64-encoded string of the payload data</param>
+		/// <param name="userSignature">The Base64-encoded string of the signature of the payload data made by the TPM
+		/// key belonging to the logged-in user</param>
+		/// <param name="computerSignature">The Base64-encoded string of the signature of the payload data made by the
+		/// TPM key owned by the Valnovan Client</param>
+		/// <exception cref="FormatException">Thrown if the payload data is not a Base64-encoded string</exception>
+		public SecurePayload(string payloadData, string userSignature, string computerSignature) :
+						base(payloadData, new SecurePayloadSignatures {
+							UserSignature = userSignature,
+							ComputerSignature = computerSignature
+						}) { }
 	}
 }

@@ -8,10 +8,8 @@ namespace ObmeLia.Health.Agents
     /// <summary>
     /// Versions come from the manifest service, not the registry service handed to the base class.
     /// </summary>
-    public class QualysCloudAgentVersionsRetriever : VersionsRetriever
+    public partial class QualysCloudAgentVersionsRetriever : VersionsRetriever
     {
-        private readonly IQualysManifestVersionsService _qualysManifestVersionsService;
-
         public QualysCloudAgentVersionsRetriever(
             IRegistryService registryService,
             IQualysManifestVersionsService qualysManifestVersionsService)

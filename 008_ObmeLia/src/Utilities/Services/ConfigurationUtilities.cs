@@ -1,9 +1,20 @@
+using ObmeLia.Configuration;
 using ObmeLia.Logging;
 
 namespace ObmeLia.Utilities.Services;
 public class ConfigurationUtilities
 {
     private static ILog _logger = LogManager.GetLogger<ConfigurationUtilities>();
+
+    /// <summary>
+    /// The root-owned directory the Linux agent keeps its local data in (salts, TPM handles).
+    /// </summary>
+    public static string LinuxUnsandboxedDataDir => Constants.Linux.ConfigurationBasePath;
+
+    /// <summary>
+    /// The Linux client options file (e.g. max_persisted_tpm_keys).
+    /// </summary>
+    public static string LinuxConfigurationFilePath => Constants.Linux.ClientOptionsPath;
 
     /// <summary>
     /// Empty or unparsable input gives 4, negatives give 4, and values above 8 are clamped to 8.

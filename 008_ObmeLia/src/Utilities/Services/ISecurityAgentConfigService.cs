@@ -1,5 +1,3 @@
-using ObmeLia.SecurityAgent;
-
 namespace ObmeLia.Utilities.Services
 {
     /// <summary>

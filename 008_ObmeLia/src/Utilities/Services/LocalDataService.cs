@@ -16,7 +16,7 @@ namespace ObmeLia.Utilities.Services;
 public class LocalDataService : ILocalDataService
 {
     private static readonly ILog logger = ObmeLia.Logging.LogManager.GetLogger<ServerCertificateService>();
-    private static readonly string basePath = Path.Combine(ObmeLia.Configuration.ConfigurationUtilities.LinuxUnsandboxedDataDir, "localdata");
+    private static readonly string basePath = Path.Combine(ConfigurationUtilities.LinuxUnsandboxedDataDir, "localdata");
     private readonly IProcessService processService;
     private readonly IFilesystemService filesystemService;
     private readonly ISerializeService serializeService;

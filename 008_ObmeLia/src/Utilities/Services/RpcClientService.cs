@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DesktopCustomerProtocol;
 using ObmeLia.Communication.Rpc;
 using ObmeLia.Communication.Rpc.Messages;
 using ObmeLia.DesktopSessions;
