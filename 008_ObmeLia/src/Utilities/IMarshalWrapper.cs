@@ -17,5 +17,6 @@ namespace ObmeLia.Utilities
         string PtrToStringAuto(IntPtr ptr);
         void PtrToStructure(IntPtr ptr, object structure);
         int SizeOf(Type t);
+        int ReadInt32(IntPtr ptr);
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Text;
-using Tpm2Lib;
 
 namespace ObmeLia.Utilities
 {
@@ -76,6 +75,11 @@ namespace ObmeLia.Utilities
         bool GetNamedPipeServerProcessId(IntPtr Pipe, out long ServerProcessId);
 
         /// <summary>
+        /// The terminal services session the pipe server runs in; services run in session 0.
+        /// </summary>
+        bool GetNamedPipeServerSessionId(IntPtr Pipe, out uint ServerSessionId);
+
+        /// <summary>
         /// The returned token handle must be closed with CloseHandle.
         /// </summary>
         bool OpenProcessToken(
@@ -84,6 +88,22 @@ namespace ObmeLia.Utilities
             out IntPtr tokenHandle);
 
         bool CloseHandle(IntPtr hObject);
+
+        /// <summary>
+        /// Returns zero on failure. The handle must be closed with CloseHandle.
+        /// </summary>
+        IntPtr OpenProcess(uint dwDesiredAccess, bool bInheritHandle, int dwProcessId);
+
+        /// <summary>
+        /// Returns an NTSTATUS, where 0 means success.
+        /// </summary>
+        int NtQueryInformationProcess(IntPtr processHandle, int processInformationClass, ref PROCESS_BASIC_INFORMATION processInformation, int processInformationLength, out int returnLength);
+
+        /// <summary>
+        /// Returns a Win32 error code: 0 on success, APPMODEL_ERROR_NO_PACKAGE for an unpackaged
+        /// process, ERROR_INSUFFICIENT_BUFFER with packageFamilyNameLength set to the needed size.
+        /// </summary>
+        int GetPackageFamilyName(IntPtr hProcess, ref uint packageFamilyNameLength, StringBuilder packageFamilyName);
 
         /// <summary>
         /// Handles from OpenSCManagerW and OpenService close here, not with CloseHandle.
@@ -140,6 +160,29 @@ namespace ObmeLia.Utilities
         /// </summary>
         bool QueryServiceStatusEx(IntPtr hService, int infoLevel, IntPtr lpBuffer, int cbBufSize, out int pcbBytesNeeded);
         bool QueryServiceConfig(IntPtr hService, IntPtr lpServiceConfig, int cbBufSize, out int pcbBytesNeeded);
+
+        /// <summary>
+        /// The token returned in phToken must be closed with CloseHandle.
+        /// </summary>
+        bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, out IntPtr phToken);
+
+        bool CryptMsgClose(IntPtr hCryptMsg);
+
+        bool CertCloseStore(IntPtr hCertStore, uint dwFlags);
+
+        /// <summary>
+        /// Returns 0 on failure. The buffer must be released with WTSFreeMemory.
+        /// </summary>
+        int WTSQuerySessionInformation(IntPtr hServer, int sessionId, WTS_INFO_CLASS wtsInfoClass, out IntPtr ppBuffer, out uint pBytesReturned);
+
+        void WTSFreeMemory(IntPtr pMemory);
+
+        // USER32 methods
+        IntPtr GetForegroundWindow();
+        uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
+        uint GetCurrentThreadId();
+        bool AttachThreadInput(uint idAttach, uint idAttachTo, bool bAttach);
+        bool SetForegroundWindow(IntPtr hWnd);
     }
     #pragma warning disable CA1720
     /// <summary>

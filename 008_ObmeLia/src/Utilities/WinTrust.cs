@@ -1,6 +1,7 @@
 using ObmeLia.Enums;
 using System;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 namespace ObmeLia.Utilities
 {
@@ -89,5 +90,35 @@ namespace ObmeLia.Utilities
         BLOB = 0x00000003,
         SIGNER = 0x00000004,
         CERT = 0x00000005
+    }
+
+    // https://docs.microsoft.com/en-us/windows/win32/api/wintrust/ns-wintrust-wintrust_file_info
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    internal class WinTrustFileInfo
+    {
+        public uint StructSize = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo));
+        public IntPtr FilePath;
+        public IntPtr hFile = IntPtr.Zero;
+        public IntPtr pgKnownSubject = IntPtr.Zero;
+    }
+
+    // https://docs.microsoft.com/en-us/windows/win32/api/wintrust/ns-wintrust-wintrust_data
+    // A class, so that WinVerifyTrust receives a pointer to it.
+    [StructLayout(LayoutKind.Sequential)]
+    public class WinTrustData
+    {
+        internal uint StructSize = (uint)Marshal.SizeOf(typeof(WinTrustData));
+        internal IntPtr PolicyCallbackData = IntPtr.Zero;
+        internal IntPtr SIPClientData = IntPtr.Zero;
+        internal WinTrustDataUIChoice UIChoice = WinTrustDataUIChoice.NONE;
+        internal WinTrustRevocationChecks RevocationChecks = WinTrustRevocationChecks.NONE;
+        internal WinTrustUnionChoice UnionChoice = WinTrustUnionChoice.FILE;
+        internal IntPtr FileInfoPtr;
+        internal WinTrustStateAction StateAction = WinTrustStateAction.IGNORE;
+        internal IntPtr StateData = IntPtr.Zero;
+        internal IntPtr URLReference = IntPtr.Zero;
+        internal WinTrustProviderFlags ProvFlags = WinTrustProviderFlags.REVOCATION_CHECK_NONE;
+        internal WinTrustUIContext UIContext = WinTrustUIContext.EXECUTE;
+        internal IntPtr SignatureSettings = IntPtr.Zero;
     }
 }

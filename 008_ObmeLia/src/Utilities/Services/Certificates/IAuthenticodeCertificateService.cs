@@ -8,9 +8,9 @@ namespace ObmeLia.Utilities.Services.Certificates
     public interface IAuthenticodeCertificateService
     {
         /// <summary>
-        /// Chain extraction and Windows signed catalogs are both opt-in and off by default.
+        /// Revocation checks and resolving Windows' catalog signers are both opt-in and off by default.
         /// </summary>
-        AuthenticodeCertificateValidationData ExtractCertificateValidationData(string fileName, bool extractCertificateChain = false, bool useWindowsSignedCatalogs = false);
+        AuthenticodeCertificateValidationData ExtractCertificateValidationData(string fileName, bool doRevocationCheck = false, bool resolveOsSignersForNativeOsBinary = false);
         AuthenticodeCertCheckResult CheckTrustedPeerCertificateIsValid(string filePath);
         /// <summary>
         /// True when the file is signed by either of the two named publishers.
