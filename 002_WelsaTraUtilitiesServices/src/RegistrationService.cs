@@ -172,6 +172,49 @@ public class RegistrationService : IRegistrationService
         return RetrieveAndDecryptTpmKey(GetZtnaIdEncryptionPublicKeyFileName(ztnaId,orgId), GetZtnaIdEncryptionPrivateKeyFileName(ztnaId,orgId), GetValnovanDeviceIdFileName(ztnaId,orgId));
     }
 
+    public string GetOrCreateSSEComputerSigningKey(string ztnaId, int orgId)
+    {
+        return GetOrCreateComputerSigningKey(GetZtnaIdComputerSigningPublicKeyFileName(ztnaId, orgId), GetZtnaIdComputerSigningPrivateKeyFileName(ztnaId, orgId), ztnaId, false);
+    }
+
+    public byte[] SignAsSSEComputer(string ztnaId, int orgId, byte[] dataToSign)
+    {
+        var privateKeyFileName = GetZtnaIdComputerSigningPrivateKeyFileName(ztnaId, orgId);
+        var privateKeyBytes = KeyStorageService.RetrieveKey(privateKeyFileName);
+        var publicKeyBytes = KeyStorageService.RetrieveKey(GetZtnaIdComputerSigningPublicKeyFileName(ztnaId, orgId));
+        using(var tpm = TpmConnector.Connect())
+        {
+            var keyHandle = TpmService.LoadPersistentKey(tpm, publicKeyBytes, privateKeyBytes, privateKeyFileName);
+            var signatureResult = TpmService.SignData(tpm, keyHandle, dataToSign);
+            TpmService.CleanupHandle(tpm, keyHandle);
+            return signatureResult;
+        }
+    }
+
+    public byte[] SignWithKspKeypair(string keypairName, byte[] dataToSign)
+    {
+        using(var keypair = ECDsaConnector.Connect(keypairName))
+        {
+            return keypair.SignDataAsAsn1Der(dataToSign);
+        }
+    }
+
+    public void RemoveSSEComputerKeys(string ztnaId, int orgId)
+    {
+        var privateKeyFileName = GetZtnaIdComputerSigningPrivateKeyFileName(ztnaId, orgId);
+        using(var tpm = TpmConnector.Connect())
+        {
+            TpmService.RemovePersistedKeyIfPresent(tpm, privateKeyFileName);
+        }
+
+        KeyStorageService.DeleteKeys([privateKeyFileName, GetZtnaIdComputerSigningPublicKeyFileName(ztnaId, orgId)]);
+    }
+
+    public void RemoveSSEValnovanDeviceId(string ztnaId, int orgId)
+    {
+        KeyStorageService.DeleteKeys([GetZtnaIdEncryptionPrivateKeyFileName(ztnaId, orgId), GetZtnaIdEncryptionPublicKeyFileName(ztnaId, orgId), GetValnovanDeviceIdFileName(ztnaId, orgId)]);
+    }
+
     public void RemoveKeys(string akey, string ukey)
     {
         var privateKeyFileName = GetUserSigningPrivateKeyFileName(akey, ukey);

@@ -582,7 +582,7 @@ namespace ObmeLia.Configuration
             /// <summary>
             /// Prefix shared by the names of the Named Pipe Servers.
             /// </summary>
-            public const string PipeNamePrefix = "com.duosecurity.dha";
+            public const string PipeNamePrefix = "com.melmerex.dha";
 
             /// <summary>
             /// The name of the Named Pipe Server to accept registration request from ValnovanCredentialProvider.

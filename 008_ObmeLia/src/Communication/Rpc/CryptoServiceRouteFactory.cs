@@ -42,7 +42,7 @@ namespace ObmeLia.Communication.Rpc
                 ["com.melmerex.dha.get_compkey"] = new GetComputerKeyHandler(registrationService),
                 ["com.melmerex.dha.get_reporting_identifiers"] =
                     new GetReportingIdentifiersHandler(registrationService, desktopAuthenticatorEncryptionService),
-                ["com.melmerex.dha.sign_payload"] = new SignPayloadHandler(registrationService, configurationService),
+                ["com.melmerex.dha.sign_payload"] = new SignPayloadHandler(registrationService),
                 ["com.melmerex.dha.validate_signature"] = new ValidateSignatureHandler(registrationService),
 
                 // Registration data lifecycle

@@ -19,5 +19,10 @@ namespace ObmeLia.Communication.Rpc
         /// <typeparam name="T">The type of model to receive</typeparam>
         /// <returns>A task that completes when message is received</returns>
         Task<T> Receive<T>() where T : class;
+
+        /// <summary>
+        /// SID of the user whose process connected; empty when unknown.
+        /// </summary>
+        string ConnectingUserSid { get; }
     }
 }

@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace ObmeLia.Communication.Rpc
@@ -8,5 +9,10 @@ namespace ObmeLia.Communication.Rpc
         /// The factory decides how the pipe name maps to a connection.
         /// </summary>
         Task<IRpcConnection> SecureConnectAsync(string pipeName);
+
+        /// <summary>
+        /// Waits for a client to connect on the pipe and checks it, for the server side.
+        /// </summary>
+        Task<IRpcConnection> WaitForSecureConnectionAsync(string pipeName, CancellationToken cancellationToken);
     }
 }

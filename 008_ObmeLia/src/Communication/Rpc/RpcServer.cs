@@ -142,9 +142,8 @@ namespace ObmeLia.Communication.Rpc
             // this endpoint for good.
             try
             {
-                // Only this one endpoint is treated as single-use; every other route keeps
-                // accepting connections until the token is cancelled.
-                bool isFirstRequestFromDefaultAgent = pipeName == "com.duosecurity.dha.pipe_health";
+                // Every route, pipe_health included, keeps accepting connections until the token
+                // is cancelled: the pipe-health watchdog probes the same pipe again and again.
                 var token = _cancelTokenSource.Token;
                 while (!token.IsCancellationRequested)
                 {
@@ -155,15 +154,6 @@ namespace ObmeLia.Communication.Rpc
                         _logger.Debug($"Received incoming connection on {pipeName}");
                         // On Windows this will also prompt for biometrics if the call is conditional access enabled and the user does not already have an active biometric session
                         await HandleWithTimeout(handler, connection, pipeName);
-                    }
-                    // Once the first request is handled on the default Agent pipe, close all connections to force the Core Agent to rotate the keys
-                    if (isFirstRequestFromDefaultAgent)
-                    {
-                        // After the first connection on this name is handled the loop exits, so
-                        // this endpoint stops accepting connections until the server is started
-                        // again.
-                        _logger.Debug($"Closing connection to {pipeName}");
-                        break;
                     }
                 }
             }

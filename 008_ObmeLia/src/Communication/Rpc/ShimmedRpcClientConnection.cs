@@ -24,6 +24,11 @@ namespace ObmeLia.Communication.Rpc
             _handler = handler;
         }
 
+        /// <summary>
+        /// In-process calls carry no pipe client, so no connecting user is known.
+        /// </summary>
+        public string ConnectingUserSid => "";
+
         public void Dispose()
         {
             // nop

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using ObmeLia.Communication.Rpc.Handlers;
 using ObmeLia.Communication.Rpc.Messages;
@@ -42,5 +43,11 @@ namespace ObmeLia.Communication.Rpc
             }
             return Task.FromResult(connection);
         }
+
+        /// <summary>
+        /// The shim hands each client its handler directly, so it has no server side to wait on.
+        /// </summary>
+        public Task<IRpcConnection> WaitForSecureConnectionAsync(string pipeName, CancellationToken cancellationToken)
+            => throw new NotSupportedException("In-process connections have no server side: " + pipeName);
     }
 }

@@ -25,6 +25,11 @@ namespace ObmeLia.Communication.Rpc
             _request = request;
         }
 
+        /// <summary>
+        /// In-process calls carry no pipe client, so no connecting user is known.
+        /// </summary>
+        public string ConnectingUserSid => "";
+
         public void Dispose()
         {
             // nop

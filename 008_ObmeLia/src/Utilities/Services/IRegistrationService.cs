@@ -94,6 +94,32 @@ namespace ObmeLia.Utilities.Services
         string RetrieveAndDecryptValnovanDeviceId(string ztnaId, int orgId);
 
         /// <summary>
+        /// Gets the SSE device signing key of the ztnaId and orgId pair, creating it if absent.
+        /// </summary>
+        /// <returns>The PEM of the public key.</returns>
+        string GetOrCreateSSEComputerSigningKey(string ztnaId, int orgId);
+
+        /// <summary>
+        /// Signs with the SSE device key of the ztnaId and orgId pair.
+        /// </summary>
+        byte[] SignAsSSEComputer(string ztnaId, int orgId, byte[] dataToSign);
+
+        /// <summary>
+        /// Signs with the named key pair of the key storage provider (DER-encoded ASN.1 signature).
+        /// </summary>
+        byte[] SignWithKspKeypair(string keypairName, byte[] dataToSign);
+
+        /// <summary>
+        /// Removes the SSE device keys of the ztnaId and orgId pair.
+        /// </summary>
+        void RemoveSSEComputerKeys(string ztnaId, int orgId);
+
+        /// <summary>
+        /// Removes the encrypted device id stored for the ztnaId and orgId pair, with its key.
+        /// </summary>
+        void RemoveSSEValnovanDeviceId(string ztnaId, int orgId);
+
+        /// <summary>
         /// Removes the keys held for this akey and ukey pair.
         /// </summary>
         void RemoveKeys(string akey, string ukey);

@@ -1,5 +1,6 @@
 using ObmeLia.Communication.Rpc.Messages;
 using ObmeLia.DesktopSessions;
+using ObmeLia.Health;
 
 namespace ObmeLia.Utilities.Services
 {
@@ -14,5 +15,7 @@ namespace ObmeLia.Utilities.Services
         Task<bool> CleanupRegistrationData(string akey, string ukey);
         Task<GetComputerKeyResponse?> GetComputerKey(string akey);
         Task<bool> StoreLogoutParameters(string akey, string ukey, Uri serviceUri);
+        Task<string> SseRegister(int orgId, string ztnaId, string valnovanDeviceId);
+        Task<SseSecurePayloadSignatures> SignSsePayload(int orgId, string ztnaId, byte[] payload, string enrollKeypairName = null);
     }
 }

@@ -1,9 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using DesktopCustomerProtocol;
 using ObmeLia.Communication.Rpc;
 using ObmeLia.Communication.Rpc.Messages;
 using ObmeLia.DesktopSessions;
+using ObmeLia.Health;
 using ObmeLia.Logging;
 
 namespace ObmeLia.Utilities.Services
@@ -100,6 +100,58 @@ namespace ObmeLia.Utilities.Services
             }
 
             return response.DidSucceed;
+        }
+
+        /// <summary>
+        /// Returns the PEM public key of the SSE device key; throws when none comes back.
+        /// </summary>
+        public async Task<string> SseRegister(int orgId, string ztnaId, string valnovanDeviceId)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.sse_register");
+            var request = new SseRegisterRequest
+            {
+                OrganizationId = orgId,
+                ZeroTrustNetworkAccessDeviceId = ztnaId,
+                ValnovanDeviceId = valnovanDeviceId
+            };
+
+            await connection.Send(request);
+
+            var response = await connection.Receive<SseRegisterResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage) || string.IsNullOrEmpty(response.DevicePublicKey))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return response.DevicePublicKey;
+        }
+
+        /// <summary>
+        /// Signs with the SSE device key and, when a key pair is named, with that key pair too.
+        /// Throws when the helper reports an error or returns no device signature.
+        /// </summary>
+        public async Task<SseSecurePayloadSignatures> SignSsePayload(int orgId, string ztnaId, byte[] payload, string enrollKeypairName = null)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.sign_sse_payload");
+            var request = new SignSsePayloadRequest
+            {
+                OrganizationId = orgId,
+                ZeroTrustNetworkAccessDeviceId = ztnaId,
+                SecureClientEnrollKeypairName = enrollKeypairName,
+                UnsignedPayloadBase64 = Convert.ToBase64String(payload)
+            };
+
+            await connection.Send(request);
+
+            var response = await connection.Receive<SignSsePayloadResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage) || string.IsNullOrEmpty(response.DeviceSignatureBase64))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return new SseSecurePayloadSignatures
+            {
+                DeviceSignature = response.DeviceSignatureBase64,
+                RegistrationSignature = response.RegistrationSignatureBase64
+            };
         }
 
         /// <summary>
