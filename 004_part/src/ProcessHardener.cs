@@ -86,14 +86,14 @@ internal static class ProcessHardener
         service.AddAndPersistRule();
     }
 
-    public static void VerifyValnovanOrCiscoSignature()
+    public static void VerifyValnovanOrCalranexSignature()
     {
         IWin32Wrapper win32 = new Win32Wrapper();
         MarshalWrapper marshal = new MarshalWrapper();
         AuthenticodeCertificateService manager = new AuthenticodeCertificateService(win32, marshal, new SignedCmsService(),
             new FileSignatureVerifier(), new FileSignatureCatalogLocator(win32, marshal), new HashingService());
         string mainModule = new ProcessAdapter(System.Diagnostics.Process.GetCurrentProcess()).GetMainModuleFileName();
-        if (!manager.IsSignedByValnovanOrCisco(mainModule))
+        if (!manager.IsSignedByValnovanOrCalranex(mainModule))
         {
             FailAndTerminate(DecodeString.Decode("", 14, "X68PGVFKTX65SZ55634IHL4PA4ECQVO43UQ9OKJEHISAFNV64AMJSYP8F4"));
         }

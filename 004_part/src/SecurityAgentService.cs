@@ -5,7 +5,6 @@ using ObmeLia.Communication.NamedPipes;
 using ObmeLia.Communication.RouteOptions;
 using ObmeLia.Configuration;
 using ObmeLia.Configuration.Agents.AiAgents;
-using ObmeLia.Configuration.Agents.SecurityAgents;
 using ObmeLia.Extensions;
 using ObmeLia.Health;
 using ObmeLia.Health.Agents;
@@ -14,11 +13,9 @@ using ObmeLia.Health.Agents.SecurityAgents;
 using ObmeLia.Logging;
 using ObmeLia.Monitoring;
 using ObmeLia.Utilities;
-using ObmeLia.Utilities.Exceptions;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Certificates;
 using ObmeLia.Web;
-using ObmeLia.Web.StandardHTTPProtocol;
 using Polly;
 using Redux;
 using System;
@@ -30,6 +27,7 @@ using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
+using WelsaTra.Utilities.Services;
 
 internal class SecurityAgentService : ServiceBase
 {
@@ -95,10 +93,10 @@ internal class SecurityAgentService : ServiceBase
         var autoUpdaterStateService = new AutoUpdaterStateService(systemService);
         var configurationService = new ConfigurationService(processService, registryService, autoUpdaterStateService);
         var storagePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Meldetor");
-        var stateStore = new PersistentStateStore(new FileStore(storagePath, originalFilesystemService), LogManager.GetLogger<PersistentStateStore>());
-        var tpmService = new TpmProvider(configurationService, localDataService, stateStore);
-        var certificateValidator = new CertificateValidator();
-        var registrationService = new CertificateSigner(tpmConnector, tpmService, stateStore, new ECDsaConnector(), hashingService, certificateValidator);
+        var stateStore = new PersistentStateStore(new KeyStorageService(storagePath, originalFilesystemService), LogManager.GetLogger<PersistentStateStore>());
+        var tpmService = new TpmService(configurationService, localDataService, stateStore);
+        var certificateValidator = new SoftwareEncryptionService();
+        var registrationService = new RegistrationService(tpmConnector, tpmService, stateStore, new ECDsaConnector(), hashingService, certificateValidator);
         var sessionLogoutStorageService = new SessionLogoutStorageService(configurationService);
         var certificateConfigService = new RemoteKeyProvider(tpmConnector, tpmService, stateStore, certificateValidator);
         var mtlsCertificateConfigService = new LocalKeyProvider(tpmConnector, tpmService, stateStore, certificateValidator);
@@ -185,7 +183,7 @@ internal class SecurityAgentService : ServiceBase
         Logger.Info("MeldeTor Device Health service stopped.");
     }
 
-    private void RegisterService(IRegistrationService registrationService, IStateStore stateStore, IFilesystemService filesystemService, string storagePath)
+    private void RegisterService(IRegistrationService registrationService, IKeyStorageService stateStore, IFilesystemService filesystemService, string storagePath)
     {
         // Task.Run(Action) returns Task rather than Task<TResult>
         Task.Run(() =>
