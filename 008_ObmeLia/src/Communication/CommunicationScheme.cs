@@ -44,6 +44,7 @@ namespace ObmeLia.Communication
         /// FromString to get the same instance.
         /// </summary>
         public static readonly CommunicationScheme Uri = new CommunicationScheme("uri");
+        public static readonly CommunicationScheme Rpc = new CommunicationScheme("rpc");
 
         private CommunicationScheme(string value)
         {

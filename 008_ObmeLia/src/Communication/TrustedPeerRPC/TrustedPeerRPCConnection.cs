@@ -183,7 +183,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC
                     // OnConnectionLoss. Any other InvalidOperationException ends the loop
                     // silently. Other exception types leave the loop through SafeFireAndForget.
                     if (e.Message == "Channel underlying transport closed by peer. There may have been a network error, connection lost, protocol error, or other exception.")
-                        await OnConnectionLoss(this);
+                        await OnConnectionLoss(connection);
                     return;
                 }
             }

@@ -57,7 +57,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC.TrustedPeerMessagingNamedPipes
                 factory = new NamedPipeConnectionFactory();
                 clientConnection = await factory.ConnectToPipeAsync(this.PipeName);
                 var handle = clientConnection.GetRawHandle();
-                uint serverProcessId;
+                long serverProcessId;
                 // Without the server's process id nothing can be validated, so the connection is
                 // refused rather than trusted.
                 if (!this._win32Wrapper.GetNamedPipeServerProcessId(handle, out serverProcessId))
