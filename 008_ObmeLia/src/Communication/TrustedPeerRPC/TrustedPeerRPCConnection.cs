@@ -27,11 +27,11 @@ namespace ObmeLia.Communication.TrustedPeerRPC
         /// <summary>
         /// Message Field containing the request ID of a request.
         /// </summary>
-        private const string RequestIdFieldName = "requestId";
+        public const string RequestIdFieldName = "requestId";
         /// <summary>
         /// Message Field containing the method name existing for each request/response.
         /// </summary>
-        private const string MethodFieldName = "method";
+        public const string MethodFieldName = "method";
         /// <summary>
         /// Message field containing the request ID of the message this message is a response to.
         /// </summary>
