@@ -6,7 +6,6 @@ using ObmeLia.Communication.Rpc;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Monitoring;
-using ObmeLia.Security;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Certificates;

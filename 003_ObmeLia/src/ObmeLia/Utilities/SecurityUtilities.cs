@@ -24,6 +24,10 @@ namespace ObmeLia.Utilities
         /// </summary>
         private static readonly ILog logger = LogManager.GetLogger(nameof(SecurityUtilities));
 
+        // READ_CONTROL and WRITE_DAC, which TokenAccessLevels doesn't name.
+        private const TokenAccessLevels ReadControl = (TokenAccessLevels)0x20000;
+        private const TokenAccessLevels WriteDac = (TokenAccessLevels)0x40000;
+
         /// <summary>
         /// Ensure that we, as a service, only load system libraries from the trusted system directory.
         /// </summary>
@@ -97,7 +101,7 @@ namespace ObmeLia.Utilities
             {
                 // ReadControl and WriteDac are needed to read and rewrite the token's DACL; Query
                 // alone would not allow persisting the rule.
-                using (var identity = WindowsIdentity.GetCurrent(TokenAccessLevels.Query | TokenAccessLevels.ReadControl | TokenAccessLevels.WriteDac))
+                using (var identity = WindowsIdentity.GetCurrent(TokenAccessLevels.Query | ReadControl | WriteDac))
                 {
                     var rule = new TokenQueryAllowedAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null));
 
