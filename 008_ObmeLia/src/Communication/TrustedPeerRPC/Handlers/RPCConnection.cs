@@ -6,7 +6,6 @@ using ObmeLia.Health;
 using ObmeLia.Logging;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Web.Services;
-using ObmeLia.ServerInteractions;
 
 
 namespace ObmeLia.Communication.TrustedPeerRPC.Handlers

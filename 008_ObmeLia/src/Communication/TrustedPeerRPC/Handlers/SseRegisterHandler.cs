@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Text;
 using System.Threading.Tasks;
-using ObmeLia.Annotations;
+using JetBrains.Annotations;
 using ObmeLia.Communication.TrustedPeerRPC.Messages;
 using ObmeLia.Health;
 using ObmeLia.Logging;
