@@ -27,11 +27,11 @@ namespace ObmeLia.Communication.TrustedPeerRPC
         /// <summary>
         /// Message Field containing the request ID of a request.
         /// </summary>
-        private const string RequestIdFieldName = "requestId";
+        public const string RequestIdFieldName = "requestId";
         /// <summary>
         /// Message Field containing the method name existing for each request/response.
         /// </summary>
-        private const string MethodFieldName = "method";
+        public const string MethodFieldName = "method";
         /// <summary>
         /// Message field containing the request ID of the message this message is a response to.
         /// </summary>
@@ -183,7 +183,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC
                     // OnConnectionLoss. Any other InvalidOperationException ends the loop
                     // silently. Other exception types leave the loop through SafeFireAndForget.
                     if (e.Message == "Channel underlying transport closed by peer. There may have been a network error, connection lost, protocol error, or other exception.")
-                        await OnConnectionLoss(this);
+                        await OnConnectionLoss(connection);
                     return;
                 }
             }
