@@ -12,7 +12,7 @@ public class SoftwareEncryptionService : ISoftwareEncryptionService
 {
     private const int KeySize = 2048;
 
-    public (byte[] PublicKey, byte[] PrivateKey) CreateRsaEncryptionKey()
+    public (byte[] publicKey, byte[] privateKey) CreateRsaEncryptionKey()
     {
         using var rsa = RSA.Create(KeySize);
         var publicKeyBytes = rsa.ExportRSAPublicKey();
@@ -22,7 +22,7 @@ public class SoftwareEncryptionService : ISoftwareEncryptionService
         return (publicKeyBytes, privateKeyBytes);
     }
 
-    public (byte[] PublicKey, byte[] PrivateKey) CreateEcdsaSigningKey()
+    public (byte[] publicKey, byte[] privateKey) CreateEcdsaSigningKey()
     {
         using var ecdsa = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         var publicKeyBytes = CryptoUtilities.ExportCngPublicKeyAsAsn1Der(ecdsa);

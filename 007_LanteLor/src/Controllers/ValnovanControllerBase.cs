@@ -86,7 +86,7 @@ public abstract class ValnovanControllerBase : ControllerBase
         {
             foreach (var handlerRouteOption in HandlerRouteOptions)
             {
-                handlerRouteOption
+                await handlerRouteOption
                     .Enforcement(
                         _authenticodeCertificateService,
                         _connectionService,

@@ -1,14 +1,10 @@
 using ObmeLia.Configuration;
-using LanteLor.Http;
-using LanteLor.Logging;
 using LanteLor.Services;
 using ObmeLia.Communication;
 using ObmeLia.Communication.Handlers;
 using ObmeLia.Communication.Rpc;
 using ObmeLia.Health;
 using ObmeLia.Health.Agents;
-using ObmeLia.Health.Antivirus;
-using ObmeLia.Health.Disk;
 using ObmeLia.Health.Firewall;
 using ObmeLia.Linux.Health;
 using ObmeLia.Package;
@@ -101,7 +97,7 @@ internal static class ServiceCollectionExtensions
         .AddSingleton<IHealthInformationService>(sp =>
         {
             return new LinuxHealthInformationService(dmiDecodeService: sp.GetRequiredService<IDmiDecodeService>(),
-                encryptionService: sp.GetRequiredService<IEncryptionService>(),
+                luksEncryptionService: sp.GetRequiredService<IEncryptionService>(),
                 processService: sp.GetRequiredService<IProcessService>(),
                 platformService: sp.GetRequiredService<IPlatformService>(),
                 firewallService: sp.GetRequiredService<IFirewallService>(),
@@ -114,11 +110,12 @@ internal static class ServiceCollectionExtensions
         })
         .AddSingleton<IRpcConnectionFactory>(sp =>
         {
-            return new ShimmedRpcConnectionFactory(registrationService: sp.GetRequiredService<IRegistrationService>());
+            return new ShimmedRpcConnectionFactory(registrationService: sp.GetRequiredService<IRegistrationService>(),
+                sessionLogoutStorageService: sp.GetRequiredService<ISessionLogoutStorageService>());
         })
         .AddSingleton<IRpcClientService>(sp =>
         {
-            return new RpcClientService(connectionFactory: sp.GetRequiredService<IRpcConnectionFactory>());
+            return new RpcClientService(rpcConnectionFactory: sp.GetRequiredService<IRpcConnectionFactory>());
         })
         .AddSingleton<ISessionLogoutStorageService>(sp =>
         {
@@ -138,32 +135,32 @@ internal static class ServiceCollectionExtensions
         {
             // Every handler below receives this same singleton as its next handler, and this one
             // forwards to the health reporter.
-            return new HttpHandler(protocolHandlerHandler: sp.GetRequiredService<IDeviceHealthReporter>());
+            return new HttpHandler(deviceHealthReporter: sp.GetRequiredService<IDeviceHealthReporter>());
         })
         .AddSingleton<AliveHandler>(sp =>
         {
-            return new AliveHandler(nextHandler: sp.GetRequiredService<IUriHandler>(),
+            return new AliveHandler(handler: sp.GetRequiredService<IUriHandler>(),
                 connectionService: sp.GetRequiredService<IConnectionService>(),
                 processInfoService: sp.GetRequiredService<IProcessInfoService>(),
                 serializeService: sp.GetRequiredService<ISerializeService>());
         })
         .AddSingleton<ReportHandler>(sp =>
         {
-            return new ReportHandler(nextHandler: sp.GetRequiredService<IUriHandler>(),
+            return new ReportHandler(handler: sp.GetRequiredService<IUriHandler>(),
                 connectionService: sp.GetRequiredService<IConnectionService>(),
                 processInfoService: sp.GetRequiredService<IProcessInfoService>(),
                 processService: sp.GetRequiredService<IProcessService>());
         })
         .AddSingleton<SecureReportHandler>(sp =>
         {
-            return new SecureReportHandler(nextHandler: sp.GetRequiredService<IUriHandler>(),
+            return new SecureReportHandler(handler: sp.GetRequiredService<IUriHandler>(),
                 connectionService: sp.GetRequiredService<IConnectionService>(),
                 processInfoService: sp.GetRequiredService<IProcessInfoService>(),
                 processService: sp.GetRequiredService<IProcessService>());
         })
         .AddSingleton<RegisterHandler>(sp =>
         {
-            return new RegisterHandler(nextHandler: sp.GetRequiredService<IUriHandler>(),
+            return new RegisterHandler(handler: sp.GetRequiredService<IUriHandler>(),
                 connectionService: sp.GetRequiredService<IConnectionService>(),
                 processInfoService: sp.GetRequiredService<IProcessInfoService>(),
                 processService: sp.GetRequiredService<IProcessService>());
@@ -197,7 +194,7 @@ internal static class ServiceCollectionExtensions
                     return new LinuxSecurityAgentDefinitionManager(httpClient: sp.GetRequiredService<IBaseHTTPClient>(),
                         retryPolicy: ResilienceUtilities.GetSecurityAgentDefinitionsRetryPolicy(),
                         hashingService: sp.GetRequiredService<IHashingService>(),
-                        defaultSecurityAgentDefinitions: securityAgentDefinitions,
+                        embeddedAgentDefinitions: securityAgentDefinitions,
                         securityAgentConfigService: agentConfigReader);
                 }
             );
@@ -217,7 +214,7 @@ internal static class ServiceCollectionExtensions
             {
                 return new LinuxSecurityAgentScanner(processService: sp.GetRequiredService<IProcessService>(),
                     packageManagerService: sp.GetRequiredService<IPackageManagerService>(),
-                    approvedSecurityAgentBasePaths: Constants.Linux.SecurityAgents.ApprovedBasePaths,
+                    approvedPackageBasePaths: Constants.Linux.SecurityAgents.ApprovedBasePaths,
                     versionsRetrievers: GetVersionsRetrievers(
                         packageManagerService: sp.GetRequiredService<IPackageManagerService>(),
                         qualysManifestVersionsService: sp.GetRequiredService<IQualysManifestVersionsService>()));
@@ -234,7 +231,7 @@ internal static class ServiceCollectionExtensions
     {
         {
             "QualysVersionsRetriever",
-            new QualysVersionsRetriever(qualysManifestVersionsService: qualysManifestVersionsService,
+            new QualysCloudAgentVersionsRetriever(qualysManifestVersionsService: qualysManifestVersionsService,
                 packageManagerService: packageManagerService)
         }
 

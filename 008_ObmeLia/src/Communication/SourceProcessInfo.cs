@@ -12,7 +12,7 @@ namespace ObmeLia.Communication
     /// Resolves the local process on the other end of a loopback connection and records who owns
     /// it, what it is, and how long each lookup took.
     /// </summary>
-    public class SourceProcessInfo
+    public class SourceProcessInfo : IDisposable
     {
         public string CallingProcessName
         {
@@ -163,5 +163,10 @@ namespace ObmeLia.Communication
             }
         }
         private static ILog logger = LogManager.GetLogger<SourceProcessInfo>();
+
+        public void Dispose()
+        {
+            CallingProcess?.Dispose();
+        }
     }
 }

@@ -7,7 +7,7 @@ using ObmeLia.Logging;
 
 namespace ObmeLia.Logging
 {
-    public class  LoggingUtilities
+    public static class  LoggingUtilities
     {
         #region NLog Configuration
 
@@ -22,7 +22,7 @@ namespace ObmeLia.Logging
         /// Keeps only the last few characters of the given string. This is generally used to redact
         /// Pod Keys and other secrets from logs.
         /// </summary>
-        public static string Redact(string value)
+        public static string Redact(this string value)
         {
             int len = value.Length;
             if (len > 0)

@@ -11,7 +11,7 @@ namespace ObmeLia.Web
         /// <summary>
         /// PostJson and Get return the raw response, so callers check the status themselves.
         /// </summary>
-        Task<HttpResponseMessage> PostJson<T>(Uri requestUri, T payload);
+        Task<HttpResponseMessage> PostJson<T>(Uri requestUri, T payload, CancellationToken token = default);
         /// <summary>
         /// Returns null when no object is obtained. The cancellation token is optional here.
         /// </summary>

@@ -24,7 +24,7 @@ namespace ObmeLia.Communication.RouteOptions
             this.sid = sid;
         }
 
-        public void Enforce(IHttpListenerRequest request, IHttpListenerResponse response)
+        public Task Enforce(IHttpListenerRequest request, IHttpListenerResponse response)
         {
             logger.Debug("Starting sid mismatch check");
             int sourcePort = request.RemoteEndPoint.Port;
@@ -47,6 +47,7 @@ namespace ObmeLia.Communication.RouteOptions
                 throw new HttpListenerException(403, "Calling process is not owned by OS user that owns Valnovan Desktop process");
             }
             logger.Debug("Finish sid mismatch check");
+            return Task.CompletedTask;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace ObmeLia.Communication.RouteOptions
         /// </summary>
         public static readonly IReadOnlyCollection<Regex> AcceptedOriginPatterns;
 
-        public void Enforce(IHttpListenerRequest request, IHttpListenerResponse response)
+        public Task Enforce(IHttpListenerRequest request, IHttpListenerResponse response)
         {
             string origin = WebUtilities.GetEffectiveRequestOrigin(request, logger);
             try
@@ -68,6 +68,7 @@ namespace ObmeLia.Communication.RouteOptions
                 // as an invalid origin.
                 throw new HttpListenerException(403, "Invalid origin " + origin);
             }
+            return Task.CompletedTask;
         }
 
         public void Enforce(Uri requestUri)

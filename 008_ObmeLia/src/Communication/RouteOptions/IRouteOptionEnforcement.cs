@@ -8,7 +8,7 @@ namespace ObmeLia.Communication.RouteOptions
         /// <summary>
         /// Applies route options to an HTTP request.
         /// </summary>
-        void Enforce(IHttpListenerRequest request, IHttpListenerResponse response);
+        Task Enforce(IHttpListenerRequest request, IHttpListenerResponse response);
         void Enforce(Uri requestUri);
     }
 }

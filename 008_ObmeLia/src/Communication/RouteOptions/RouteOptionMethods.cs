@@ -16,6 +16,8 @@ namespace ObmeLia.Communication.RouteOptions
             {
                 case RouteOption.EvteDex:
                     return new EvteDexEnforcement();
+                case RouteOption.ValnovanSigned:
+                    return new ValnovanSignedEnforcement(authenticodeCertificateService, connectionService, processInfoService, processService);
                 case RouteOption.CallerUidMatch:
                     // The current process SID is read once, when the enforcement is created, and
                     // reused for every request it checks.

@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ObmeLia.Communication.Rpc.Handlers;
 using ObmeLia.Communication.Rpc.Messages;
+using ObmeLia.DesktopSessions;
 using ObmeLia.Utilities.Services;
 
 namespace ObmeLia.Communication.Rpc
@@ -10,10 +11,13 @@ namespace ObmeLia.Communication.Rpc
     public class ShimmedRpcConnectionFactory : IRpcConnectionFactory
     {
         private readonly IRegistrationService _registrationService;
+        private readonly ISessionLogoutStorageService _sessionLogoutStorageService;
 
-        public ShimmedRpcConnectionFactory(IRegistrationService registrationService)
+        public ShimmedRpcConnectionFactory(IRegistrationService registrationService,
+            ISessionLogoutStorageService sessionLogoutStorageService)
         {
             _registrationService = registrationService;
+            _sessionLogoutStorageService = sessionLogoutStorageService;
         }
 
         /// <summary>
@@ -25,17 +29,20 @@ namespace ObmeLia.Communication.Rpc
             IRpcConnection connection = null;
             switch (pipeName)
             {
-                case "com.duosecurity.dha.register":
+                case "com.melmerex.dha.register":
                     connection = new ShimmedRpcClientConnection<RegisterRequest, RegisterResponse>(new RegisterHandler(_registrationService));
                     break;
-                case "com.duosecurity.dha.sign_payload":
+                case "com.melmerex.dha.sign_payload":
                     connection = new ShimmedRpcClientConnection<SignPayloadRequest, SignPayloadResponse>(new SignPayloadHandler(_registrationService));
                     break;
-                case "com.duosecurity.dha.get_compkey":
+                case "com.melmerex.dha.get_compkey":
                     connection = new ShimmedRpcClientConnection<GetComputerKeyRequest, GetComputerKeyResponse>(new GetComputerKeyHandler(_registrationService));
                     break;
-                case "com.duosecurity.dha.cleanup_registration_data":
+                case "com.melmerex.dha.cleanup_registration_data":
                     connection = new ShimmedRpcClientConnection<CleanupRegistrationDataRequest, CleanupRegistrationDataResponse>(new CleanupRegistrationDataHandler(_registrationService));
+                    break;
+                case "com.melmerex.dha.store_session_logout_data":
+                    connection = new ShimmedRpcClientConnection<SessionLogoutData, StoreSessionLogoutResponse>(new StoreSessionLogoutHandler(_sessionLogoutStorageService));
                     break;
                 // An unknown name throws synchronously, before any task is returned.
                 default:

@@ -9,6 +9,7 @@ namespace ObmeLia.Utilities.Services
 
     public class DmiDecodeService : IDmiDecodeService
     {
+        private static readonly ILog logger = LogManager.GetLogger<DmiDecodeService>();
         private readonly IProcessService ProcessService;
 
         public DmiDecodeService(IProcessService processService)
@@ -24,8 +25,16 @@ namespace ObmeLia.Utilities.Services
         public string GetSystemUuidValue()
         {
             // The command output is returned as it is, and whatever RunCommandGetOutput gives back
-            // on failure reaches SystemUuid.
-            return this.ProcessService.RunCommandGetOutput("dmidecode", "-s system-uuid", false);
+            // on failure reaches SystemUuid; without dmidecode at all it is empty.
+            try
+            {
+                return this.ProcessService.RunCommandGetOutput("dmidecode", "-s system-uuid", false);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("Unable to run dmidecode", ex);
+                return "";
+            }
         }
     }
 }

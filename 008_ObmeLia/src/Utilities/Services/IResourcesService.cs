@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace ObmeLia.Utilities.Services
 {
     /// <summary>
@@ -6,6 +8,9 @@ namespace ObmeLia.Utilities.Services
     public interface IResourcesService
     {
         HashSet<string> LoadPinnedCaCertificatesFromResources();
-        byte[] LoadResourceFromApplication(Uri resourceUri);
+        /// <summary>
+        /// The embedded resource at the URI's path, from the given assembly or else the program's.
+        /// </summary>
+        byte[] LoadResourceFromApplication(Uri resourceUri, Assembly assembly = null);
     }
 }

@@ -9,8 +9,8 @@ namespace ObmeLia.Utilities.Services
     /// </summary>
     public interface ITpmService
     {
-        (TpmPublic, TpmPrivate) CreateSigningKey(ITpm tpm);
-        (TpmPublic, TpmPrivate) CreateEncryptionKey(ITpm tpm);
+        (TpmPublic publicKey, TpmPrivate privateKey) CreateSigningKey(ITpm tpm);
+        (TpmPublic publicKey, TpmPrivate privateKey) CreateEncryptionKey(ITpm tpm);
         TpmHandle LoadKey(ITpm tpm, byte[] publicKeyBytes, byte[] privateKeyBytes);
         TpmHandle LoadPersistentKey(ITpm tpm, byte[] publicKeyBytes, byte[] privateKeyBytes, string privateKeyName);
         void RemovePersistedKeyIfPresent(ITpm tpm, string privateKeyName);
