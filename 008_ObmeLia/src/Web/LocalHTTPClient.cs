@@ -1,10 +1,8 @@
 using ObmeLia.Communication.RouteOptions;
-using ObmeLia.Communication.WebSocket;
 using ObmeLia.Configuration;
 using ObmeLia.Exceptions;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
-using ObmeLia.State;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Certificates;
