@@ -1,4 +1,7 @@
 using System.Diagnostics;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
 using LanteLor.Workers;
 using Microsoft.Extensions.DependencyInjection;
 using ObmeLia.Configuration;
@@ -86,6 +89,48 @@ public class AgentJobTests(AgentFixture agent)
         Assert.Contains("Cleared persisted TPM keys", withTpm.Output);
         Assert.Equal(0, withoutTpm.ExitCode);
         Assert.Contains("No TPM present", withoutTpm.Output);
+    }
+
+    [Fact]
+    public async Task StartedAsRootItServesHttpsOnTheFirstFreePortOfItsRange()
+    {
+        const string pfx = "/etc/opt/valnovan/elvemex/https/elvemex.pfx";
+        if (!File.Exists(pfx))
+        {
+            // What the installer puts there: a certificate for localhost, no password.
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddYears(1));
+            Directory.CreateDirectory(Path.GetDirectoryName(pfx));
+            File.WriteAllBytes(pfx, certificate.Export(X509ContentType.Pfx));
+        }
+        var start = new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(AppContext.BaseDirectory, "LanteLor.dll") }, RedirectStandardOutput = true };
+        using var process = Process.Start(start);
+        try
+        {
+            int port = 0;
+            while (await process.StandardOutput.ReadLineAsync() is { } line && !line.Contains("Starting WebServer"))
+            {
+                var binding = Regex.Match(line, "Binding to https port (\\d+)");
+                port = binding.Success ? int.Parse(binding.Groups[1].Value) : port;
+            }
+            using var client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
+            client.DefaultRequestHeaders.Add("Origin", AgentFixture.AcceptedOrigin);
+            HttpResponseMessage response = null;
+            // "Starting WebServer" comes just before the server starts listening.
+            for (var attempt = 0; response == null && attempt < 50; attempt++)
+            {
+                try { response = await client.GetAsync($"https://localhost:{port}/alive"); }
+                catch (HttpRequestException) { await Task.Delay(100); }
+            }
+
+            Assert.Contains(port, Constants.HttpsListenerPortRange);
+            Assert.Equal(System.Net.HttpStatusCode.NoContent, response.StatusCode);
+        }
+        finally
+        {
+            process.Kill();
+        }
     }
 
     [Fact]
