@@ -14,12 +14,12 @@ namespace ObmeLia.Utilities
                 DataSource = dbPath,
                 Mode = readOnly ? SqliteOpenMode.ReadOnly : SqliteOpenMode.ReadWrite
             }.ToString();
-            var connection = new Microsoft.Data.Sqlite.SqliteConnection(connectionString);
+            var connection = new SqliteConnection(connectionString);
             connection.Open();
             return new SqliteDbConnection(connection);
         }
 
-        private sealed class SqliteDbConnection(Microsoft.Data.Sqlite.SqliteConnection connection) : ISqliteConnection
+        private sealed class SqliteDbConnection(SqliteConnection connection) : ISqliteConnection
         {
             /// <summary>
             /// Every row of the result, each as its column values in order.
