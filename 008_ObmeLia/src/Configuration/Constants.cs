@@ -838,6 +838,26 @@ namespace ObmeLia.Configuration
         }
 
         /// <summary>
+        /// Security agent detection constants for Windows.
+        /// </summary>
+        public static class SecurityAgents
+        {
+            /// <summary>
+            /// Start accounts a security agent's service may run under.
+            /// </summary>
+            public static readonly string[] ApprovedServiceOwners =
+            {
+                "LocalSystem", @"NT AUTHORITY\SYSTEM", @"NT AUTHORITY\LocalService", @"NT AUTHORITY\NetworkService"
+            };
+
+            /// <summary>
+            /// Stands for a version number inside an agent's display-name label, e.g.
+            /// "Agent {version}" matches the uninstall entry "Agent 7.2.1".
+            /// </summary>
+            public const string SemanticVersionPlaceholder = "{version}";
+        }
+
+        /// <summary>
         /// Various filesystem and configuration constants that apply to the Linux RPM deployment only
         /// </summary>
         public static class Linux

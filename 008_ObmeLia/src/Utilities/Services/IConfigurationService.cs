@@ -2,7 +2,7 @@ using ObmeLia.DesktopSessions;
 
 namespace ObmeLia.Utilities.Services
 {
-    public interface IConfigurationService
+    public partial interface IConfigurationService
     {
         /// <summary>
         /// Nullable results mean nothing is configured, so each caller applies its own default.

@@ -3,7 +3,7 @@ using ObmeLia.Extensions;
 
 namespace ObmeLia.Utilities.Services
 {
-    public interface IProcessService
+    public partial interface IProcessService
     {
         /// <summary>
         /// Identity and location of the running executable.

@@ -6,6 +6,9 @@ namespace ObmeLia.Utilities.Services
     public interface IResourcesService
     {
         HashSet<string> LoadPinnedCaCertificatesFromResources();
-        byte[] LoadResourceFromApplication(Uri resourceUri);
+        /// <summary>
+        /// Looks in the given assembly, or in the entry assembly when none is given.
+        /// </summary>
+        byte[] LoadResourceFromApplication(Uri resourceUri, System.Reflection.Assembly assembly = null);
     }
 }

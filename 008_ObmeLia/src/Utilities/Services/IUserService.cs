@@ -5,7 +5,7 @@ namespace ObmeLia.Utilities.Services
     /// <summary>
     /// Returns a salt for the user name and stores it, so later calls can reuse it.
     /// </summary>
-    public interface IUserService
+    public partial interface IUserService
     {
         string GetAndStoreSalt(string userName);
     }

@@ -21,8 +21,7 @@ namespace ObmeLia.Utilities.Services
                 GetResourcePathsFromFolder(assembly)
                     .Select(resourceName =>
                     {
-                        var certificate = new X509Certificate2();
-                        certificate.Import(ReadManifestResource(assembly, resourceName));
+                        var certificate = X509CertificateLoader.LoadCertificate(ReadManifestResource(assembly, resourceName));
                         using (var sha256 = SHA256.Create())
                         {
                             // Fingerprints are SHA-256 of the DER bytes as dash-separated hex,
@@ -41,8 +40,9 @@ namespace ObmeLia.Utilities.Services
             return result;
         }
 
-        public byte[] LoadResourceFromApplication(Uri resourceUri, Assembly assembly)
+        public byte[] LoadResourceFromApplication(Uri resourceUri, Assembly assembly = null)
         {
+            assembly ??= Assembly.GetEntryAssembly();
             // The leading dot keeps a match on whole name segments, so "a.png" does not match
             // "data.png".
             var normalizedResourceSuffix = $@".{GetNormalizedResourceSuffix(resourceUri)}";
