@@ -28,5 +28,7 @@ namespace ObmeLia.Command
         ConfirmWindowsHello = 19,
         EnrollAuthenticatorBiometrics = 20,
         EnrollAuthenticatorKeypair = 21,
+        EnableWindowsHello = 22,
+        SseRegister = 23,
     }
 }

@@ -1068,6 +1068,19 @@ namespace ObmeLia.Configuration
         /// </summary>
         public static class DesktopAuthenticator
         {
+            /// <summary>
+            /// Where a request to set up Windows Hello came from.
+            /// </summary>
+            public enum RemediationSource
+            {
+                DeviceHealth,
+                Disk,
+                App,
+                FromEnrollment,
+                FromValnovanAuthent,
+                ValnovanWindows,
+                ValnovanMfa
+            }
 
             /// <summary>
             /// Keypair Types

@@ -46,11 +46,11 @@ namespace ObmeLia.Configuration
             public bool IsExactProductNameMatch { get; set; }
 
             [DataMember(Name = "services", EmitDefaultValue = false)]
-            [ValidateEnumerable(emitDefaultValue: false)]
+            [ValidateEnumerable(allowNullElements: false)]
             public List<SecurityAgentServiceConfig> Services { get; set; }
 
             [DataMember(Name = "registry_status_indicators", EmitDefaultValue = false)]
-            [ValidateEnumerable(emitDefaultValue: false)]
+            [ValidateEnumerable(allowNullElements: false)]
             public List<RegistryStatusIndicatorConfig> RegistryStatusIndicators { get; set; }
 
             [DataMember(Name = "versions_retriever", EmitDefaultValue = false)]

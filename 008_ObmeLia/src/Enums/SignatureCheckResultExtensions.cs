@@ -10,7 +10,7 @@ namespace ObmeLia.Enums
         {
             switch (me)
             {
-                case FileSignatureCheckResult.Validated:
+                case FileSignatureCheckResult.Valid:
                     return "validated";
                 case FileSignatureCheckResult.NoSignature:
                     return "no_signature";

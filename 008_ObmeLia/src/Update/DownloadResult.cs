@@ -1,7 +1,6 @@
 using WUApiLib;
 
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
 
 namespace ObmeLia.Update
 {

@@ -1,6 +1,6 @@
 #region 
 
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using JetBrains.Annotations;
 
 #endregion
