@@ -2,7 +2,7 @@ using System;
 
 namespace ObmeLia.Extensions
 {
-    public interface IProcess
+    public interface IProcess : IDisposable
     {
         string ProcessName { get; }
 

@@ -40,5 +40,10 @@ namespace ObmeLia.Extensions
         {
             return _process.GetMainModuleFileName();
         }
+
+        public void Dispose()
+        {
+            _process.Dispose();
+        }
     }
 }

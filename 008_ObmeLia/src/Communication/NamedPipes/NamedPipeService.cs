@@ -6,7 +6,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using ObmeLia.Configuration;
-using ObmeLia.Configuration.Constants;
+using static ObmeLia.Configuration.Constants;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;

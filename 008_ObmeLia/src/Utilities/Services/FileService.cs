@@ -90,7 +90,7 @@ namespace ObmeLia.Utilities.Services
                 security.AddAccessRule(accessRule);
                 // Because the rule is set through ContainerInherit and ObjectInherit, files and
                 // subfolders created inside also grant full control to Administrators.
-                di = Directory.CreateDirectory(tempDirectoryPath, security);
+                di = security.CreateDirectory(tempDirectoryPath);
             }
 
             // FullName is returned so callers get the normalized path that DeleteTempFolder later

@@ -31,7 +31,7 @@ namespace ObmeLia.Utilities.Services
         /// <inheritdoc/>
         public IPackage GetPackageByFamilyNameForUser(string packageFamilyName, string userSid)
         {
-            List<Package> packages;
+            List<Windows.ApplicationModel.Package> packages;
             
             // An empty SID would search the current user, so it is rejected to keep the lookup
             // tied to the named user.
@@ -44,7 +44,7 @@ namespace ObmeLia.Utilities.Services
                 throw new ArgumentException("A non-empty user SID is required", nameof(userSid));
             }
 
-            Package package = null;
+            Windows.ApplicationModel.Package package = null;
             switch (packages.Count)
             {
                 case 0:

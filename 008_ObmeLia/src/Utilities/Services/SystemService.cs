@@ -1,6 +1,6 @@
 using Windows.Security.Credentials.UI;
 using Windows.Security.Cryptography;
-using ObmeLia.Configuration.Constants;
+using static ObmeLia.Configuration.Constants;
 using ObmeLia.Enums;
 using ObmeLia.Extensions;
 using ObmeLia.Health.Identifiers;

@@ -1,11 +1,12 @@
 using ObmeLia.Configuration.Agents.AiAgents;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
+using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ObmeLia.Configuration.Constants;
+using static ObmeLia.Configuration.Constants;
 
 namespace ObmeLia.Health.Agents.AiAgents
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ObmeLia.Configuration.Agents.AiAgents;
-using ObmeLia.Constants;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
