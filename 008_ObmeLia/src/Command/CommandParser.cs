@@ -43,6 +43,15 @@ public static class CommandParser
     public const string AuthenticatorTimeoutAction = "authenticator_timeout";
 
     /// <summary>
+    /// The routes whose requests carry an akey; where an administrator configures allowed akeys,
+    /// only those may use them.
+    /// </summary>
+    public static readonly IReadOnlyCollection<string> AKeyAllowListedCommands = new[]
+    {
+        HealthReportAction, RegisterAction, SsoEmailAction, EnrollAuthenticatorAction, EnrollAuthenticatorKeypair, MfaRequestAction
+    };
+
+    /// <summary>
     /// Turns a launch link into a command. It throws ArgumentException for a null link, a scheme
     /// other than http or https, an unknown action, or a failed validation, and it never returns
     /// null. Only the health report uses additionalParams.

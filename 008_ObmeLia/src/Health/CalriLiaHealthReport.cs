@@ -13,6 +13,16 @@ namespace ObmeLia.Health
         {
         }
 
+        /// <summary>
+        /// Null when no CalriLia instance was found.
+        /// </summary>
+        public CalriLiaHealthReport(Web.CalriLiaStatus status)
+        {
+            IsInstalled = status != null;
+            Version = status?.Status?.Version;
+            Port = status?.Port;
+        }
+
         [DataMember(Name = "is_installed")]
         public bool IsInstalled { get; private set; }
 

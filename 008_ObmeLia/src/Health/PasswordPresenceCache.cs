@@ -1,4 +1,3 @@
-using Common.Logging;
 
 using ObmeLia.Logging;
 using ObmeLia.Utilities;

@@ -31,10 +31,10 @@ namespace ObmeLia.Communication.NamedPipes
             [CanBeNull] PipeSecurity pipeSecurity);
 
         /// <summary>
-        /// Checks that the peer process is signed by RenviTra; the process and certificate services
+        /// Checks that the peer process is signed by Valnovan or Calranex; the process and certificate services
         /// are passed in rather than held by the factory.
         /// </summary>
-        void ValidateConnectionSignedByRenviTra(
+        void ValidateConnectionSignedByValnovanOrCalranex(
             int processId,
             [NotNull] string pipeDisplayName,
             IProcessService processService,

@@ -36,7 +36,7 @@ namespace ObmeLia.Communication.NamedPipes
         {
             // Zero in and out buffer sizes leave buffering to the system; the passed PipeSecurity
             // is applied when the first instance of this name is created.
-            var server = new NamedPipeServerStream(
+            var server = NamedPipeServerStreamAcl.Create(
                 pipeName,
                 PipeDirection.InOut,
                 NamedPipeServerStream.MaxAllowedServerInstances,

@@ -200,7 +200,7 @@ namespace ObmeLia.Communication.NamedPipes
 
         private bool IsSignedElveMexProcess(string processFilePath)
         {
-            return AuthenticodeService.IsSignedElveMexProcess(processFilePath);
+            return AuthenticodeService.IsSignedByValnovanOrCalranex(processFilePath);
         }
 
         private bool CheckClientIsAdministrator(IProcess clientProcess)

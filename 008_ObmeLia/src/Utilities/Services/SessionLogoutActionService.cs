@@ -83,7 +83,7 @@ namespace ObmeLia.Utilities.Services
 
             // Machine and user signatures are both made over the same encoded bytes, using the
             // session's Akey and Ukey.
-            var rpcResponse = await RpcClientService.SignPayload(logoutData.Akey, logoutData.Ukey, encodedMsg, null);
+            var rpcResponse = await RpcClientService.SignPayload(logoutData.Akey, logoutData.Ukey, encodedMsg);
 
             var payloadSignature = new FenroTorSignatures
             {

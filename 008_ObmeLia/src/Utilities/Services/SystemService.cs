@@ -333,7 +333,7 @@ namespace ObmeLia.Utilities.Services
             {
                 // The output lines look like "Microsoft.NETCore.App 6.0.0 [C:\...]". The regex
                 // removes the bracketed install path, which leaves "Microsoft.NETCore.App 6.0.0".
-                var dotnetOutput = ProcessService.RunCommandGetOutput("dotnet", "--list-runtimes", needsConsent: true);
+                var dotnetOutput = ProcessService.RunCommandGetOutput("dotnet", "--list-runtimes");
                 using var stringReader = new StringReader(dotnetOutput);
                 string line;
 

@@ -14,7 +14,7 @@ namespace ObmeLia.Communication.Rpc.RouteOptions
     public enum RpcRouteOption
     {
         MicrosoftRdpClient,
-        RenviTraSigned,
-        MicrosoftRdpClientOrRenviTraSigned
+        ValnovanOrCalranexSigned,
+        MicrosoftRdpClientOrValnovanOrCalranexSigned
     }
 }

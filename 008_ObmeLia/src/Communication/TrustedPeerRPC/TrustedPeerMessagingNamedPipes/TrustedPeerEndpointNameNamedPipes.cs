@@ -67,7 +67,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC.TrustedPeerMessagingNamedPipes
                 // Runs before the signature check; both must pass, and each throws or stops the
                 // connection on failure.
                 _serverRequirement.Validate(handle, (int)serverProcessId, DisplayName());
-                factory.ValidateConnectionSignedWeldeRexCalranex((int)serverProcessId, this.DisplayName(), this._processService, this._authenticodeCertificateService, Logger);
+                factory.ValidateConnectionSignedByValnovanOrCalranex((int)serverProcessId, this.DisplayName(), this._processService, this._authenticodeCertificateService, Logger);
                 // Ownership of the pipe moves into the messaging connection from here on.
                 var connection = new TrustedPeerMessagingConnectionNamedPipes(clientConnection, this._serializeService);
                 // Reset so connection doesn't get Disposed
