@@ -684,5 +684,36 @@ namespace ObmeLia.Health
             var entraIdentifiers = SystemService.GetEntraJoinStatus();
             return entraIdentifiers;
         }
+
+        // IHealthInformationService, as the report builder asks for it, over the members above.
+
+        public async Task<bool> IsBiometricEnabled()
+        {
+            return await GetBiometricsEnrollmentStatus() == BiometricsEnrollmentStatus.Enrolled;
+        }
+
+        EncryptionStatus IHealthInformationService.GetEncryptionStatus()
+        {
+            return GetEncryptionStatus().GetAwaiter().GetResult();
+        }
+
+        public async Task<IEnumerable<Agent>> GetSecurityAgents(Uri customAgentsUrl, string customAgentsSha256)
+        {
+            return (await GetActiveAgents(customAgentsUrl, customAgentsSha256)).SecurityAgents;
+        }
+
+        public string GetDomainSid(string domainName, string hostName)
+        {
+            return GetDomainSid(domainName);
+        }
+
+        /// <summary>
+        /// The Windows app gathers no Wi-Fi fingerprint.
+        /// </summary>
+        public IEnumerable<string> GetWiFiFingerprint(string userName = null) => null;
+
+        public bool GetWiFiFingerprintIncludesBssid() => false;
+
+        public int? GetWiFiFingerprintAgeSeconds() => null;
     }
 }

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using ObmeLia.Health;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
-using ObmeLia.Utilities.WindowsPropertyEncryptionDetection;
 
 namespace ObmeLia.Utilities.Services
 {

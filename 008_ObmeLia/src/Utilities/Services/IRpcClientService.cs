@@ -17,5 +17,10 @@ namespace ObmeLia.Utilities.Services
         Task<bool> StoreLogoutParameters(string akey, string ukey, Uri serviceUri);
         Task<string> SseRegister(int orgId, string ztnaId, string valnovanDeviceId);
         Task<SseSecurePayloadSignatures> SignSsePayload(int orgId, string ztnaId, byte[] payload, string enrollKeypairName = null);
+        /// <summary>
+        /// The disk encryption state as the service reads it; a failed call is returned with its
+        /// exception rather than thrown.
+        /// </summary>
+        Task<RpcEncryptionStatus> GetEncryptionStatus();
     }
 }

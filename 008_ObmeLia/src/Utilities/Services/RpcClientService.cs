@@ -43,6 +43,24 @@ namespace ObmeLia.Utilities.Services
         }
 
         /// <inheritdoc/>
+        public async Task<RpcEncryptionStatus> GetEncryptionStatus()
+        {
+            try
+            {
+                using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.get_encryption_status");
+                await connection.Send(new GetEncryptionStatusRequest());
+                var response = await connection.Receive<GetEncryptionStatusResponse>();
+                return string.IsNullOrEmpty(response.ErrorMessage)
+                    ? new RpcEncryptionStatus(response.IsEnabled, response.IsSupported)
+                    : new RpcEncryptionStatus(false, false, new InvalidOperationException(response.ErrorMessage));
+            }
+            catch (Exception e)
+            {
+                return new RpcEncryptionStatus(false, false, e);
+            }
+        }
+
+        /// <inheritdoc/>
         public async Task<bool> StoreLogoutParameters(string akey, string ukey, Uri serviceUri)
         {
             using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.store_session_logout_data");
