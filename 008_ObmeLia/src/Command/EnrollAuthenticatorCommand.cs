@@ -9,7 +9,7 @@ namespace ObmeLia.Command
     /// A request command for enrolling with the authenticator for Windows.
     /// </summary>
     [DataContract]
-    public class EnrollAuthenticatorCommand : BasePostCommand
+    public class EnrollAuthenticatorCommand : BasePostCommand, IPostCommand
     {
         private string username;
         private Guid transactionId;

@@ -388,6 +388,34 @@ namespace ObmeLia.Configuration
         }
 
         /// <summary>
+        /// Constants of the session bridge, which carries health reports over the remote desktop
+        /// virtual channel.
+        /// </summary>
+        public static class SessionBridge
+        {
+            /// <summary>
+            /// How far a message's timestamp may lie before or after the receiver's clock.
+            /// </summary>
+            public static readonly System.TimeSpan MaxMessageAge = System.TimeSpan.FromMinutes(5);
+
+            /// <summary>
+            /// The path a bridged (nested) health report is posted to on the endpoint health service.
+            /// </summary>
+            public static readonly string NestedCheckinPath = "/v1/healthapp/nested_checkin";
+        }
+
+        /// <summary>
+        /// Constants of origin nonce validation against the endpoint health service.
+        /// </summary>
+        public static class OriginNonceValidation
+        {
+            /// <summary>
+            /// How long a validation request may take.
+            /// </summary>
+            public static readonly System.TimeSpan Timeout = System.TimeSpan.FromSeconds(10);
+        }
+
+        /// <summary>
         /// Desktop Sessions related constants and functions
         /// </summary>
         public static class DesktopSession

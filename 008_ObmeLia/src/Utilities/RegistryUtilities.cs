@@ -716,6 +716,14 @@ namespace ObmeLia.Utilities
         /// </summary>
         /// <param name="registryService">the registry service instance to use to retrieve the value</param>
         /// <returns>null if not configured or on error</returns>
+        public static bool GetUpdatesExplicitlyDisabled(IRegistryService registryService)
+        {
+            // Only an administrator's explicit opt-out counts, not an updater turned off by an
+            // update error.
+            return IsRegistryValueSet(Constants.AutoUpdater.LocalMachineRegistryPath,
+                Constants.AutoUpdater.DisabledByAdministratorRegistryValueName, "1", registryService);
+        }
+
         public static string[] GetAllowedAKeys(IRegistryService registryService)
         {
             try

@@ -11,7 +11,7 @@ namespace ObmeLia.Communication.Handlers
 {
     public class AuthenticatorTimeoutHandler : PostJsonDataHandler, IPostHandler
     {
-        private static ILog _logger = LogManager.GetLogger<EnrollAuthenticatorResponseHandler>();
+        private static ILog _logger = LogManager.GetLogger<AuthenticatorTimeoutHandler>();
         private readonly IUriHandler _handler;
 
         public AuthenticatorTimeoutHandler(IUriHandler handler)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Net;
-using Common.Logging;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Communication.RouteOptions;

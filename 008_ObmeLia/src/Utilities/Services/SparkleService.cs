@@ -1,4 +1,4 @@
-using Common.Logging;
+using ObmeLia.Logging;
 using ObmeLia.WinSparkle;
 using System;
 using System.Threading;
