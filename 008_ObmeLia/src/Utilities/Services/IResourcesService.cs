@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace ObmeLia.Utilities.Services
 {
     /// <summary>
@@ -7,8 +9,8 @@ namespace ObmeLia.Utilities.Services
     {
         HashSet<string> LoadPinnedCaCertificatesFromResources();
         /// <summary>
-        /// Looks in the given assembly, or in the entry assembly when none is given.
+        /// The embedded resource at the URI's path, from the given assembly or else the program's.
         /// </summary>
-        byte[] LoadResourceFromApplication(Uri resourceUri, System.Reflection.Assembly assembly = null);
+        byte[] LoadResourceFromApplication(Uri resourceUri, Assembly assembly = null);
     }
 }
