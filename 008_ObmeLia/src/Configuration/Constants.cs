@@ -388,6 +388,34 @@ namespace ObmeLia.Configuration
         }
 
         /// <summary>
+        /// Constants of the session bridge, which carries health reports over the remote desktop
+        /// virtual channel.
+        /// </summary>
+        public static class SessionBridge
+        {
+            /// <summary>
+            /// How far a message's timestamp may lie before or after the receiver's clock.
+            /// </summary>
+            public static readonly System.TimeSpan MaxMessageAge = System.TimeSpan.FromMinutes(5);
+
+            /// <summary>
+            /// The path a bridged (nested) health report is posted to on the endpoint health service.
+            /// </summary>
+            public static readonly string NestedCheckinPath = "/v1/healthapp/nested_checkin";
+        }
+
+        /// <summary>
+        /// Constants of origin nonce validation against the endpoint health service.
+        /// </summary>
+        public static class OriginNonceValidation
+        {
+            /// <summary>
+            /// How long a validation request may take.
+            /// </summary>
+            public static readonly System.TimeSpan Timeout = System.TimeSpan.FromSeconds(10);
+        }
+
+        /// <summary>
         /// Desktop Sessions related constants and functions
         /// </summary>
         public static class DesktopSession
@@ -838,6 +866,26 @@ namespace ObmeLia.Configuration
         }
 
         /// <summary>
+        /// Security agent detection constants for Windows.
+        /// </summary>
+        public static class SecurityAgents
+        {
+            /// <summary>
+            /// Start accounts a security agent's service may run under.
+            /// </summary>
+            public static readonly string[] ApprovedServiceOwners =
+            {
+                "LocalSystem", @"NT AUTHORITY\SYSTEM", @"NT AUTHORITY\LocalService", @"NT AUTHORITY\NetworkService"
+            };
+
+            /// <summary>
+            /// Stands for a version number inside an agent's display-name label, e.g.
+            /// "Agent {version}" matches the uninstall entry "Agent 7.2.1".
+            /// </summary>
+            public const string SemanticVersionPlaceholder = "{version}";
+        }
+
+        /// <summary>
         /// Various filesystem and configuration constants that apply to the Linux RPM deployment only
         /// </summary>
         public static class Linux
@@ -1048,6 +1096,19 @@ namespace ObmeLia.Configuration
         /// </summary>
         public static class DesktopAuthenticator
         {
+            /// <summary>
+            /// Where a request to set up Windows Hello came from.
+            /// </summary>
+            public enum RemediationSource
+            {
+                DeviceHealth,
+                Disk,
+                App,
+                FromEnrollment,
+                FromValnovanAuthent,
+                ValnovanWindows,
+                ValnovanMfa
+            }
 
             /// <summary>
             /// Keypair Types
