@@ -114,7 +114,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC.Handlers
 
                 var healthCheckData = await _deviceHealthReporter.PerformHealthCheck(
                     sseTriggerRequest.TransactionId,
-                    log : false,
+                    checkForOsUpdates : false,
                     communicationScheme : CommunicationScheme.Rpc
                 );
 
