@@ -1,4 +1,3 @@
-using Common.Logging;
 using Microsoft.Shell;
 using Redux;
 using System;
@@ -17,14 +16,13 @@ using ObmeLia.Command;
 using ObmeLia.Communication;
 using ObmeLia.Configuration;
 using ObmeLia.Health;
+using ObmeLia.Logging;
 using ObmeLia.Toast;
 using ObmeLia.Update;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Certificates;
-using ObmeLia.WiFi;
 using ObmeLia.Web;
-using ObmeLia.WinSparkle;
 using DHLConstants = ObmeLia.Configuration.Constants;
 
 namespace LanteLor {
@@ -40,191 +38,6 @@ namespace LanteLor {
                 new AppState()
             );
 
-        private static readonly ILog logger = LogManager.GetLogger<App>();
-
-        private HttpServer httpServer = null;
-        private HttpServer httpsServer = null;
-        private MainWindowStateUpdater windowStateUpdater;
-        private SystemTrayIcon TrayIcon;
-        private IDisposable TrayIconStateSubscription;
-
-        private bool MinimizeWindowToTaskBar = false;
-        private bool QuitShutsAppDown = false;
-        private HealthCheckUiData MockHealthCheckUiData = null;
-        private System.Timers.Timer OnlineUpdatesTimer;
-        private System.Timers.Timer SilentUpdateCheckTimer;
-        private WiFiScanner WiFiScanner;
-
-        public string LaunchUri { get; set; }
-        public IList<string> LaunchArguments { get; set; }
-        public ISecurityAgentScanner SecurityAgentScanner { get; private set; }
-        public IHealthInformationService HealthInformationService { get; private set; }
-        public IDeviceHealthReporter DeviceHealthReporter { get; private set; }
-        public IBaseHTTPClient ValnovanHTTPClient { get; private set; }
-        public IBaseHTTPClient LocalHTTPClient { get; private set; }
-        public CalriLiaService CalriLiaService { get; private set; }
-        public IUpdateService UpdateService { get; private set; }
-        public IActionCreator ActionCreator { get; private set; }
-        public CommandProcessor CommandProcessor { get; private set; }
-        public ToastService ToastService { get; private set; }
-        public static IToastNotificationWrapper ToastNotificationWrapper { get; private set; }
-        public IEncryptionStateService EncryptionStateService { get; private set; }
-        public IRegistryService RegistryService { get; private set; }
-        public IResourcesService ResourcesService { get; private set; }
-        public IWmiService WmiService { get; private set; }
-        public IFileService FileService { get; private set; }
-        public ISystemService SystemService { get; private set; }
-        public IPackageService PackageService { get; private set; }
-        public IProcessService ProcessService { get; private set; }
-        public ITimeService TimeService { get; private set; }
-        public ISerializeService SerializeService { get; private set; }
-        public ISparkleService SparkleService { get; private set; }
-        public IUserService UserService { get; private set; }
-        public IPasswordPresenceCache PasswordPresenceCache { get; private set; }
-        public IPasswordService PasswordService { get; private set; }
-        public IWin32Wrapper DllImportWrapper { get; private set; }
-        public IMarshalWrapper MarshalWrapper { get; private set; }
-        public ISignedCmsService SignedCmsService { get; private set; }
-        public IServerCertificateService ServerCertificateService { get; private set; }
-        public IConfigurationService ConfigurationService { get; private set; }
-        public IAuthenticodeCertificateService AuthenticodeCertificateService { get; private set; }
-        public IConnectionService ConnectionService { get; private set; }
-        public IHealthDataCache HealthDataCache { get; private set; }
-        public IWiFiService WiFiService { get; private set; }
-        public IHashingService HashingService { get; private set; }
-        public IProcessInfoService ProcessInfoService { get; private set; }
-
-        public App(string launchUri) {
-            LaunchUri = launchUri;
-
-            // Upgrade user settings from app.config here, or NLog won't receive the VerboseLogging setting
-            MigrateUserSettings();
-
-            // Configures NLog verbose logging programmatically
-            NLogLogLevel.SetVerboseLogging(LanteLor.Properties.Settings.Default.VerboseLogging);
-
-            FileService = new FileService();
-            SerializeService = new SerializeService();
-            ResourcesService = new ResourcesService(FileService);
-            // The pinned CA thumbprints are loaded before any HTTP client is built, because
-            // ServerCertificateService needs them for ValnovanHTTPClient.
-            HashSet<string> pinnedCaCertificateThumbprints = ResourcesService.LoadPinnedCaCertificatesFromResources();
-
-            try
-            {
-                var remediationResources = RemediationResources.LoadFromResource(new Uri("pack://application:,,,/resources/remediation.resources.json"), FileService, SerializeService);
-                if (remediationResources != null)
-                {
-                    Store.Dispatch(new SetRemediationResourcesAction(remediationResources));
-                }
-            }
-            catch(Exception ex)
-            {
-                // Failure here is only logged. The store then keeps its default remediation
-                // resources, and a null result is not dispatched.
-                logger.Error("Unable to load remediation resources from executable, a compile time error has occurred.", ex);
-                // This can't happen since the remediation resource is defined in the LanteLor application itself.
-            }
-
-            try
-            {
-                var healthStatusResources = new HealthStatusResources();
-                healthStatusResources.LoadFromResource(new Uri("pack://application:,,,/resources/healthstatus.resources.json"), FileService, SerializeService);
-                Store.Dispatch(new SetHealthStatusResourcesAction(healthStatusResources));
-            }
-            catch (Exception ex)
-            {
-                logger.Error("Unable to load health status resources from executable, a compile time error has occurred.", ex);
-                // This can't happen since the health status resource is defined in the LanteLor application itself.
-            }
-
-            // This starts as an empty dictionary, so if loading fails the scanner gets an empty
-            // mapping rather than null.
-            Dictionary<string, SecurityAgentLabelMapping> securityAgentMapping = new Dictionary<string, SecurityAgentLabelMapping>();
-            try
-            {
-                securityAgentMapping = SecurityAgentResources.LoadFromResource(new Uri("pack://application:,,,/resources/security.agents.json"), FileService, SerializeService);
-            }
-            catch (Exception ex)
-            {
-                logger.Error("Unable to load security agents from executable, a compile time error has occurred.", ex);
-                // This can't happen since the securityAgentMapping resource is defined in the LanteLor application itself.
-            }
-
-            logger.Info("application started successfully, loading dependencies");
-            ServerCertificateService = new ServerCertificateService(pinnedCaCertificateThumbprints);
-            UpdateService = new UpdateService(new UpdateApi());
-            ConnectionService = new ConnectionService();
-            ProcessInfoService = new ProcessInfoService();
-            ProcessService = new ProcessService();
-            DllImportWrapper = new Win32Wrapper();
-            MarshalWrapper = new MarshalWrapper();
-            SignedCmsService = new SignedCmsService();
-            AuthenticodeCertificateService = new AuthenticodeCertificateService(DllImportWrapper, MarshalWrapper, SignedCmsService);
-            // Ensures DNS is respected when handling new connections
-            System.Net.ServicePointManager.MaxServicePointIdleTime = 0;
-            ValnovanHTTPClient = new ValnovanHTTPClient(SerializeService, ServerCertificateService, AuthenticodeCertificateService, 
-                                                ConnectionService, ProcessInfoService, ProcessService);
-            LocalHTTPClient = new LocalHTTPClient(SerializeService, AuthenticodeCertificateService, ConnectionService, 
-                                                    ProcessInfoService, ProcessService);
-            CalriLiaService = new CalriLiaService(LocalHTTPClient, DHLConstants.CalriLia.HttpListenerPortRange);
-            RegistryService = new RegistryService();
-            WmiService = new WmiService();
-            SystemService = new SystemService();
-            PackageService = new PackageService();
-            TimeService = new TimeService();
-            DllImportWrapper = new Win32Wrapper();
-            MarshalWrapper = new MarshalWrapper();
-            SparkleService = new SparkleService(new WinSparkleClient(), RegistryService);
-            SecurityAgentScanner = new SecurityAgentScanner(WmiService, RegistryService, securityAgentMapping);
-            EncryptionStateService = new EncryptionStateService();
-            UserService = new UserService(ProcessService, RegistryService, null, null);
-            PasswordPresenceCache = new PasswordPresenceCache(UserService);
-            PasswordService = new PasswordService(UserService, PasswordPresenceCache);
-            ConfigurationService = new ConfigurationService(ProcessService, RegistryService);
-            HealthDataCache = new HealthDataCache();
-            HashingService = new HashingService();
-            HealthInformationService = new HealthInformationService(Assembly.GetExecutingAssembly(), UpdateService,
-                                                                    SecurityAgentScanner, RegistryService, WmiService,
-                                                                    EncryptionStateService, FileService, SystemService, 
-                                                                    PackageService, PasswordService, UserService, HealthDataCache,
-                                                                    (ICalriLiaHealthReporter)CalriLiaService);
-            ToastNotificationWrapper = new ToastNotificationWrapper();
-            ToastService = new ToastService(ToastNotificationWrapper, ProcessService);
-            DeviceHealthReporter = new DeviceHealthReporter(HealthInformationService, ValnovanHTTPClient,
-                                                            SerializeService, ConfigurationService);
-            ActionCreator = new ActionCreator(DeviceHealthReporter, ToastService);
-            CommandProcessor = new CommandProcessor(ValnovanHTTPClient, ActionCreator, Store, EncryptionStateService);
-
-            // The online updates timer is created only when the registry enables online Windows
-            // updates. Otherwise the field stays null, which is why Application_Exit disposes it
-            // with ?.
-            if (RegistryUtilities.GetOnlineWindowsUpdatesEnabled(RegistryService))
-            {
-                // new Timer with a 2 hour interval
-                OnlineUpdatesTimer = new System.Timers.Timer(2 * (60 * 60 * 1000));
-                // System.Timers.Timer raises Elapsed on a thread-pool thread, and an async void
-                // handler like this one can overlap the next tick if a check runs longer than the
-                // interval.
-                OnlineUpdatesTimer.Elapsed += async (object sender, System.Timers.ElapsedEventArgs e) => await HandleOnlineUpdatesTimer();
-                OnlineUpdatesTimer.Start();
-            }
-
-            // new Timer with a 1 houre interval for checking Sparkle updates silently
-            SilentUpdateCheckTimer = new System.Timers.Timer(1 * (60 * 60 * 1000));
-            SilentUpdateCheckTimer.Elapsed += (object sender, System.Timers.ElapsedEventArgs e) => HandleSilentUpdateCheckTimer();
-            SilentUpdateCheckTimer.Start();
-
-            // The salt is obtained before the scanner is built and passed to WiFiScanner.
-            // WiFiService is given a HashingService.
-            string salt = UserService.GetAndStoreSalt();
-            WiFiService = new WiFiService(HashingService);
-            WiFiScanner = new WiFiScanner(salt, WiFiService, HealthDataCache, new TimerAdapter());
-            // Background Wi-Fi scanning starts in the constructor, before the WPF application
-            // runs. Application_Exit stops it.
-            WiFiScanner.StartBackgroundScan();
-        }
-
         [STAThread]
         public static void Main(string[] args) {
             // Only the first instance builds App. A second launch shows a toast and exits, and
@@ -238,7 +51,7 @@ namespace LanteLor {
                         "LanteLor Application is Running",
                         "The LanteLor application is running."
                 );
-                logger.Info("Attempted to start the application when it was already running.");
+                logger.Info(AppAlreadyRunningMessage);
                 return;
             }
 
@@ -313,37 +126,33 @@ namespace LanteLor {
 
             logger.Info("Starting application with version " +  appVersion);
             IWindowsVersion windowsVersion = RegistryUtilities.GetWindowsVersion(SystemService, RegistryService);
-            string osVersion = SystemService.RetrieveOperatingSystemCaption(WmiService);
+            string osVersion = SystemService.RetrieveOperatingSystemCaption();
             logger.Info("Windows version " + osVersion + " " + windowsVersion.ToString());
             Store.Dispatch(new ApplicationNameAction(appName));
             Store.Dispatch(new ApplicationVersionAction(appVersion));
 
-            MainWindow mainWindow = new MainWindow(ActionCreator, 
-                                                   RegistryService, 
-                                                   ProcessService, 
-                                                   TimeService, 
-                                                   SparkleService, 
-                                                   FileService,
-                                                   SystemService);
-            windowStateUpdater = new MainWindowStateUpdater(mainWindow);
-            // The window starts minimized. It is shown only when MinimizeWindowToTaskBar is set.
-            windowStateUpdater.MinimizeWindow(false);
+            MainWindow mainWindow = new MainWindow(ActionCreator,
+                                                   RegistryService,
+                                                   ProcessService,
+                                                   SystemService,
+                                                   LogLevelManager,
+                                                   AutoUpdaterStateService,
+                                                   AppIsLatestVersionService,
+                                                   DllImportWrapper);
+            // MainWindow shows itself for the error reporting opt-out, else starts minimized.
+            windowStateUpdater = mainWindow.StateUpdater;
             mainWindow.StateChanged += MainWindow_StateChanged;
             mainWindow.Deactivated += MainWindow_Deactivated;
             mainWindow.Closing += MainWindow_Closing;
 
             TrayIcon = new SystemTrayIcon(appName, windowStateUpdater, RegistryService);
 
-            // The tray icon refreshes only when the pair of update flag and health state changes.
-            // Repeated dispatches that leave both values equal are filtered out.
-            TrayIconStateSubscription = Store.DistinctUntilChanged(state => new {
-                state.ApplicationUpdateAvailable,
-                state.HealthState
-            }).Subscribe(state => {
-                TrayIcon.ChangeIconDueToUpdates(state.ApplicationUpdateAvailable);
-            });
+            // A close command ends in CloseApplicationAction; the app shuts down once it is reduced.
+            CloseAppStateSubscription = Store
+                .DistinctUntilChanged(state => state.CloseAppState)
+                .Where(state => state.CloseAppState.CloseApplicationCalled)
+                .Subscribe(state => Dispatcher.Invoke(Shutdown));
 
-            InitializeSparkle();
             // The HTTPS listener is started before the plain HTTP one. Each start is independent,
             // so one failing does not stop the other.
             CreateHttpsServer();
@@ -359,14 +168,6 @@ namespace LanteLor {
                 // The launch URI is handled only after the window, tray icon and listeners exist,
                 // because commands may navigate the window.
                 HandleUri(LaunchUri);
-            }
-
-            // The flag is cleared and saved last, after InitializeSparkle has read it.
-            if (LanteLor.Properties.Settings.Default.IsFirstRun)
-            {
-                logger.Debug("recording the first run of the application");
-                LanteLor.Properties.Settings.Default.IsFirstRun = false;
-                LanteLor.Properties.Settings.Default.Save();
             }
         }
 
@@ -391,12 +192,10 @@ namespace LanteLor {
         private void Application_Exit(object sender, ExitEventArgs e) {
             try {
                 OnlineUpdatesTimer?.Dispose();
-                TrayIconStateSubscription.Dispose();
+                CloseAppStateSubscription?.Dispose();
                 TrayIcon.DestroyNotificationIcon();
-                CleanupSparkle();
                 CleanupHttpsServer();
                 CleanupHttpServer();
-                WiFiScanner.Stop();
             }
             catch (Exception ex) {
                 logger?.Error("Failed to properly shut down the app.", ex);
@@ -431,62 +230,6 @@ namespace LanteLor {
                 e.Cancel = true; // Avoid closing the window and all the user controls inside it.
                 windowStateUpdater.MinimizeWindow(MinimizeWindowToTaskBar);
             }
-        }
-
-        // requires sparkle resources in the directory that LanteLor.exe is located in
-        protected void InitializeSparkle() {
-            logger.Debug("initializing Sparkle update engine");
-            // The key is loaded as a pack resource embedded in the application. If loading fails,
-            // Sparkle is never initialized, and updates stay off for this run.
-            string resourceLocation = "resources/sparkle/sparkle.ecdsa.release.pub.pem";
-            byte[] certificate = null;
-            try
-            {
-                certificate = FileService.LoadResourceFromApplication(new Uri("pack://application:,,,/" + resourceLocation));
-            }
-            catch( Exception ex )
-            {
-                logger.Error("Error: could not obtain the update signature verification key, cannot update the application", ex);
-            }
-
-            if ( certificate != null )
-            {
-                logger.Debug("setting Sparkle encryption keys and appcast url [https://updates.example/appcast-v2-windows-latest.xml]");
-                // Encoding.Default is the system ANSI code page. The PEM text is ASCII, so the
-                // decoding does not depend on that code page.
-                string ecdsaPublicKey = System.Text.Encoding.Default.GetString(certificate);
-                SparkleService.SetECDSAPubPem(ecdsaPublicKey);
-                string appcastUrl = "https://updates.example/appcast-v2-windows-latest.xml";
-                SparkleService.SetAppcastUrl(appcastUrl);
-
-                // IsFirstRun is still true here because Application_Startup clears it only after
-                // InitializeSparkle runs. Moving that reset earlier would skip the default update
-                // settings.
-                if (LanteLor.Properties.Settings.Default.IsFirstRun)
-                {
-                    logger.Info("detected first application run, checking if automatic updates have already been disabled");
-                    if (!RegistryUtilities.GetUpdatesExplicitlyDisabled(RegistryService))
-                    {
-                        logger.Info("automatic updates have not been disabled. setting automatic check for updates to weekly");
-                        SparkleService.SetAutomaticCheckForUpdates(1);
-                        // 604800 seconds = 7 * 24 * 60 * 60, which is one week. These defaults are
-                        // set only on the first run, and only if the registry has not explicitly
-                        // disabled updates.
-                        SparkleService.SetUpdateCheckInterval(604800);
-                    }
-                    else
-                    {
-                        logger.Info("automatic updates have been disabled by registry key");
-                    }
-                }
-                // The key, the appcast URL and any defaults must be set before InitializeSparkle.
-                SparkleService.InitializeSparkle();
-            }
-        }
-
-        protected void CleanupSparkle() {
-           logger.Debug("taking Sparkle down");
-           SparkleService.CleanupSparkle();
         }
 
         /// <summary>
@@ -554,38 +297,6 @@ namespace LanteLor {
             return null;
         }
 
-        protected async Task ProcessCommand(ICommand command)
-        {
-            var actionUpdateFromCommand = await CommandProcessor.ProcessCommand(command);
-            if (actionUpdateFromCommand != null)
-            {
-                // The window is shown only after the dispatch completes, so the ActionRequired
-                // page renders the state produced by the StatusCommand.
-                await Store.Dispatch(actionUpdateFromCommand);
-                // after the action has processed we need to display the window for StatusCommands
-                if (command is StatusCommand)
-                {
-                    windowStateUpdater.ShowWindow();
-                    windowStateUpdater.SetNavigation(new ActionRequired(Store, ActionCreator));
-                    windowStateUpdater.BringWindowToFront();
-                }
-            }
-            // Unlike StatusCommand, the alert page is shown even when CommandProcessor returns no
-            // action.
-            if (command is CalriLiaAlertCommand)
-            {
-                CalriLiaAlertCommand calriLiaAlertCommand = command as CalriLiaAlertCommand;
-                windowStateUpdater.ShowWindow();
-                windowStateUpdater.SetNavigation(new CalriLiaAlert(Store, 
-                                                                     ActionCreator, 
-                                                                     SparkleService, 
-                                                                     RegistryService, 
-                                                                     calriLiaAlertCommand.CalriLiaRoute,
-                                                                     calriLiaAlertCommand.CalriLiaMessage));
-                windowStateUpdater.BringWindowToFront();
-            }
-        }
-
         private void HandleUri(string uriString)
         {
             Uri uri = CreateUriAndReportErrors(uriString);
@@ -594,54 +305,6 @@ namespace LanteLor {
             if (uri != null && !String.IsNullOrEmpty(uri.Host))
             {
                 HandleUri(uri);
-            }
-        }
-
-        private async Task HandleOnlineUpdatesTimer()
-        {
-            using (new CodeTimer(logger, "performing online updates check"))
-            {
-                await UpdateService.CheckForUpdates(true);
-            }
-        }
-
-        private void HandleSilentUpdateCheckTimer()
-        {
-            Action onUpdateAvailable = () =>
-            {
-                Store.Dispatch(new ApplicationUpdateAvailableAction(true));
-            };
-
-            Action onUpdateUnavailable = () =>
-            {
-                Store.Dispatch(new ApplicationUpdateAvailableAction(false));
-            };
-
-            // Elapsed runs off the UI thread, so the Dispatcher is passed so the callbacks can run
-            // where dispatches to the store and the tray icon are expected.
-            SparkleService.CheckUpdateSilently(onUpdateAvailable, onUpdateUnavailable, Dispatcher);
-        }
-
-        /// <summary>
-        /// This runs once per new version. UpgradeRequired is reset and saved after Upgrade so
-        /// later launches skip the migration. Any failure is only logged, and startup continues
-        /// with the current settings.
-        /// </summary>
-        private void MigrateUserSettings()
-        {
-            try
-            {
-                if (LanteLor.Properties.Settings.Default.UpgradeRequired)
-                {
-                    logger.Info("Migrating user settings from previous app version");
-                    LanteLor.Properties.Settings.Default.Upgrade();
-                    LanteLor.Properties.Settings.Default.UpgradeRequired = false;
-                    LanteLor.Properties.Settings.Default.Save();
-                }
-            }
-            catch (Exception ex)
-            {
-                logger.Error("Error migrating user settings", ex);
             }
         }
 

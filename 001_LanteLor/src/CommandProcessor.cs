@@ -8,7 +8,7 @@ namespace LanteLor
     using LanteLor.State;
     using LanteLor.State.Actions;
     using ObmeLia.Command;
-    using ObmeLia.Remediation.RemediationEntities;
+    using static ObmeLia.Remediation.RemediationEntities;
     using ObmeLia.Utilities.Services;
     using ObmeLia.Web;
     using Redux;
@@ -89,17 +89,17 @@ namespace LanteLor
                                     // ENCRYPTION_UNSUPPORTED, so the report marks encryption
                                     // unsupported instead of listing it as a fix. BROWSER entries
                                     // are dropped from both failures and messages.
-                                    if (entity == RemediationEntity.ENCRYPTION)
+                                    if (entity == RemediationEntity.Encryption)
                                     {
                                         if (!this.encryptionStateService.IsEncryptionSupported())
                                         {
                                             logger.Debug("Bitlocker is not supported by this device");
-                                            failures.Add(RemediationEntity.ENCRYPTION_UNSUPPORTED);
+                                            failures.Add(RemediationEntity.EncryptionUnsupported);
                                             continue;
                                         }
-                                        failures.Add(RemediationEntity.ENCRYPTION);
+                                        failures.Add(RemediationEntity.Encryption);
                                     }
-                                    else if (entity != RemediationEntity.BROWSER)
+                                    else if (entity != RemediationEntity.Unknown)
                                     {
                                         failures.Add(entity);
                                     }
@@ -114,7 +114,7 @@ namespace LanteLor
                                 // it.
                                 remediationMessages = ((Dictionary<string, object>)status.Status.RemediationMessages)
                                     .Select(pair => new KeyValuePair<RemediationEntity, string>(RemediationEntities.EntityFromString(pair.Key), pair.Value.ToString()))
-                                    .Where(pair => pair.Key != RemediationEntity.BROWSER)
+                                    .Where(pair => pair.Key != RemediationEntity.Unknown)
                                     .ToDictionary(pair => pair.Key, pair => pair.Value);
 
                             }

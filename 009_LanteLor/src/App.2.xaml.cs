@@ -1,24 +1,12 @@
 using System.Windows;
 using System.Windows.Threading;
-using CredentialProvider.Handler.Helpers;
 using ObmeLia.Communication;
 using ObmeLia.Logging;
-using ObmeLia.Models;
-using ObmeLia.Tasks;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Certificates;
-using ObmeLia.Utilities.Services.LDAP;
-using ObmeLia.Utilities.Services.Setup;
-using ObmeLia.Utilities.Services.UpdateManager;
-using ObmeLia.Utilities.Services.UpdateManager.Interfaces;
-using ObmeLia.Utilities.Services.Base;
 using ObmeLia.Web.Services;
-using ObmeLia.Web.Services.LogUpload;
-using ElveMex.FormValidation;
-using ElveMex.Views;
 using Microsoft.Shell;
-using static ElveMex.Constants.NameValueConstants;
 
 namespace LanteLor
 {

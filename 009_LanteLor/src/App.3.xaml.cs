@@ -4,39 +4,17 @@ namespace LanteLor
     using System.Security.Cryptography;
     using System.Windows;
     using System.Windows.Threading;
-    using LanteLor.Extensions;
-    using LanteLor.Infrastructure;
-    using LanteLor.Utilities.Pipes.Handlers;
     using LanteLor.Utilities.Services;
     using ObmeLia.Utilities.Services.Bluetooth;
     using ObmeLia.Utilities.Services.Certificates;
-    using LanteLor.ViewModels;
-    using LanteLor.Views;
     using ObmeLia.Communication;
-    using ObmeLia.Communication.Clients;
-    using ObmeLia.Communication.Pipes;
-    using ObmeLia.Communication.Pipes.Handlers;
     using ObmeLia.Communication.RouteOptions;
-    using ObmeLia.Components.Homepage;
-    using ObmeLia.DesktopAuthenticator.KeyCredentialPrompt;
     using ObmeLia.DesktopAuthenticator.Services;
-    using ObmeLia.DesktopAuthenticator.Sessions;
-    using ObmeLia.Logger;
-    using ObmeLia.Migration;
-    using ObmeLia.Models;
-    using ObmeLia.Revocation;
-    using ObmeLia.ThirdPartyDependencies;
     using ObmeLia.Utilities;
-    using ObmeLia.Utilities.Cookies;
-    using ObmeLia.Utilities.DeprecatedAlgorithms;
-    using ObmeLia.Utilities.Hash;
     using ObmeLia.Utilities.Services;
-    using ObmeLia.Utilities.WMI;
     using Microsoft.Shell;
     using Microsoft.Win32;
     using Polly;
-    using Valnovan.Injector.Pipes.Contracts;
-    using DeviceHealthUtilities = ObmeLia.Utilities.Utilities;
 
     public partial class App : Application, ISingleInstanceApp, IUriHandler
     {

@@ -4,11 +4,8 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Security.Cryptography.X509Certificates;
 using ObmeLia.Utilities.Services.Certificates;
-using ObmeLia.Client;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
-using LanteLor.CommandLine;
-using LanteLor.Logging;
 using LanteLor.Monitoring;
 using LanteLor.Models;
 using LanteLor.Properties;
@@ -16,9 +13,7 @@ using LanteLor.State;
 using LanteLor.State.Actions;
 using LanteLor.Utilities.Services;
 using ObmeLia.Health;
-using ObmeLia.Utilities.Services.AutomaticPowerUp;
 using ObmeLia.Utilities.Services.Bluetooth;
-using ObmeLia.Web.E164;
 using ObmeLia.Browser;
 using ObmeLia.Logging;
 using ObmeLia.Web;
@@ -34,27 +29,17 @@ using Redux;
 using ObmeLia.Web.Services;
 using ObmeLia.DesktopAuthenticator.Services;
 using ObmeLia.Enums;
-using ObmeLia.Utilities.Services.Spe;
-using ObmeLia.Utilities.Services.Spe.Repositories;
-using LanteLor.Command;
 using LanteLor.Delegates;
 using ObmeLia.Update;
 using System.Linq;
 using System.Timers;
-using LanteLor.Extensions;
-using LanteLor.Update;
 using Microsoft.Win32;
 using System.Reflection;
 using ObmeLia.Configuration;
-using ObmeLia.Utilities.Services.Wmi;
 using ObmeLia.Monitoring;
 using ObmeLia.SessionBridge.Services;
-using ObmeLia.SessionBridge.Extensions;
 using System.Threading;
 using ObmeLia.SessionBridge;
-using ObmeLia.Enums.DeviceHealth;
-using ObmeLia.Utilities.Services.Bluetooth.DeviceInfo;
-using ObmeLia.Utilities.Services.Wmi.DeviceInfo;
 using Polly;
 
 
@@ -121,7 +106,7 @@ namespace LanteLor
 
             try
             {
-                var remediationResources = RemediationResources.LoadFromResource(new Uri(Constants.RemediationResource), ResourcesService, SerializeService);
+                var remediationResources = RemediationResources.LoadFromResource(new Uri(RemediationResource), ResourcesService, SerializeService);
                 if (remediationResources != null)
                 {
                     Store.Dispatch(new SetRemediationResourcesAction(remediationResources));
@@ -129,19 +114,19 @@ namespace LanteLor
             }
             catch (Exception ex)
             {
-                logger.ErrorAndReport(Constants.RemediationResource, ex);
+                logger.ErrorAndReport(RemediationResource, ex);
             }
 
             try
             {
                 var healthStatusResources = new HealthStatusResources();
-                healthStatusResources.LoadFromResource(new Uri(Constants.HealthStatusTitleResource), ResourcesService, SerializeService);
+                healthStatusResources.LoadFromResource(new Uri(HealthStatusTitleResource), ResourcesService, SerializeService);
 
                 Store.Dispatch(new SetHealthStatusResourcesAction(healthStatusResources));
             }
             catch (Exception ex)
             {
-                logger.ErrorAndReport(Constants.HealthStatusTitleResource, ex);
+                logger.ErrorAndReport(HealthStatusTitleResource, ex);
             }
 
             logger.Info("Loaded resources");
@@ -317,6 +302,13 @@ namespace LanteLor
 
             DesktopAuthenticatorCommandQueue = new DesktopAuthenticatorCommandQueue();
 
+            EndpointHealthAvailabilityService = new EndpointHealthAvailabilityService(
+                Dispatcher.Invoke,
+                Store,
+                ValnovanHTTPClient,
+                new NetworkInterfaceAdapter(),
+                ObmeLia.Utilities.ResilienceUtilities.GetHealthReportRetryPolicy());
+
             ActionCreator = new ActionCreator(
                 DeviceHealthReporter,
                 BluetoothDataExchangeService,
@@ -339,7 +331,8 @@ namespace LanteLor
             var monitors = new List<IContinuousMonitor>
             {
                 new BluetoothDeviceContinuousMonitor(Store, managementEventWatcherFactory, BluetoothStatusService, Dispatcher.Invoke),
-                new EntraJoinStatusMonitor(managementEventWatcherFactory, Store, SystemService, RegistryService, Dispatcher.Invoke)
+                new EntraJoinStatusMonitor(managementEventWatcherFactory, Store, SystemService, RegistryService, Dispatcher.Invoke),
+                new EndpointHealthServContinuousMonitor(Store, Dispatcher.Invoke, EndpointHealthAvailabilityService)
             };
 
             monitors.Add(new ErrorReportingOptOutContinuousMonitor(managementEventWatcherFactory, RegistryService));
@@ -356,7 +349,7 @@ namespace LanteLor
                 OnlineUpdatesTimer.Start();
             }
 
-            Store.Dispatch(new ApplicationLifecycleAction(ApplicationState.AppLaunched));
+            Store.Dispatch(new ApplicationLifecycleAction(ApplicationState.Running));
         }
     }
 }

@@ -6,12 +6,8 @@ namespace LanteLor
     using LanteLor.State;
     using Redux;
     using LanteLor.State.Actions;
-    using LanteLor.Ipc;
-    using LanteLor.Service;
-    using LanteLor.State.AppState;
     using ObmeLia.Command;
     using LanteLor.Pages.DesktopAuthenticator;
-    using LanteLor.EventLogger;
     using LanteLor.Pages;
     using ObmeLia.Configuration;
     using LanteLor.Pages.DesktopAuthenticator.Enums;

@@ -1,20 +1,8 @@
-using LanteLor.About;
-using LanteLor.Common;
-using LanteLor.Dashboard;
-using LanteLor.Dashboard.ViewModels;
-using LanteLor.Log;
-using LanteLor.Log.ViewModels;
-using LanteLor.ProblemReporting;
-using LanteLor.ProblemReporting.ViewModels;
-using LanteLor.Settings;
-using LanteLor.Settings.ViewModels;
 using ObmeLia.Communication;
 using ObmeLia.Communication.NamedPipes;
 using ObmeLia.Communication.TrustedPeerRPC;
 using ObmeLia.Communication.TrustedPeerRPC.Handlers;
 using ObmeLia.Communication.TrustedPeerRPC.TrustedPeerMessagingNamedPipes;
-using ObmeLia.DesktopAPI;
-using ObmeLia.Diagnostics;
 using Microsoft.Win32;
 using Microsoft.Shell;
 using Polly;
@@ -22,20 +10,18 @@ using Polly.Timeout;
 using Polly.Wrap;
 using System;
 
-using ObmeLia.Community;
 using System.Windows;
 using System.Security.Principal;
 using Redux;
-using ObmeLia.Services.Interfaces;
 using System.Reflection.Emit;
-using ObmeLia.DesktopAPI.Models;
 
 namespace LanteLor
 {
     public partial class App : Application, ISingleInstanceApp,IUriHandler
-    {        private async void ConnectToRPCServer()
+    {
+        private async void SetupTrustedPeerMessageBrokerConnection()
         {
-            _defaultEndpoint = new TrustedPeerEndpointNameNamedPipes(Apps.ClientRPCEndpointPipeName,
+            _defaultEndpoint = new TrustedPeerEndpointNameNamedPipes(Apps.Client.RPCEndpointPipeName,
                     NamedPipeSecurityRule.LocalReadWriteAuthUsersMultipleConnections,
                     DllImportWrapper,
                     ProcessService,
@@ -53,6 +39,23 @@ namespace LanteLor
             }
             Microsoft.Win32.SystemEvents.SessionSwitch += new Microsoft.Win32.SessionSwitchEventHandler(HandleSessionSwitch);
             await _rpcConnection.Connect(_defaultEndpoint);
+        }
+
+        /// <summary>
+        /// Back in the session, the message broker connection is made again if it is down
+        /// (Connect keeps a live one).
+        /// </summary>
+        private async void HandleSessionSwitch(object sender, SessionSwitchEventArgs e)
+        {
+            switch (e.Reason)
+            {
+                case SessionSwitchReason.SessionLogon:
+                case SessionSwitchReason.SessionUnlock:
+                case SessionSwitchReason.ConsoleConnect:
+                case SessionSwitchReason.RemoteConnect:
+                    await _rpcConnection.Connect(_defaultEndpoint);
+                    break;
+            }
         }
     }
 }

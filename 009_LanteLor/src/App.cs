@@ -3,55 +3,23 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using ObmeLia;
-using ObmeLia.Adapter;
 using ObmeLia.Communication;
 using ObmeLia.Logging;
 using Microsoft.Shell;
-using ObmeLia.Security;
-using LanteLor.Adapters;
 using ObmeLia.Utilities;
 using ObmeLia.Update;
 using LanteLor.Properties;
 using Exception = System.Exception;
-using LanteLor.actions;
-using LanteLor.reducers;
 using Microsoft.Win32;
 using ObmeLia.Enums;
-using LanteLor.Anonlytics;
-using LanteLor.Actions;
-using LanteLor.Middleware;
 using LanteLor.Models;
-using LanteLor.Mvvm.Models;
-using ObmeLia.PolicyCompliance;
 using System.Windows.Controls;
-using ObmeLia.ApplicationData;
-using LanteLor.HealthReport;
 using LanteLor.Pages;
-using LanteLor.Pages.MacPrerequisites;
-using LanteLor.Pages.MacUnlockWarning;
 using LanteLor.Pages.DesktopAuthenticator;
 using LanteLor.Pages.DesktopAuthenticator.Enums;
-using LanteLor.Pages.RemediationHealthReport;
-using LanteLor.Pages.Accessibility;
-using ObmeLia.Requests;
-using LanteLor.Pages.WindowsReportedDevices;
-using IRpcHandler = ObmeLia.Communication.IRpcHandler;
-using ObmeLia.DeviceHealth;
-using ObmeLia.Services;
 using Redux;
-using LanteLor.reducers.ExtendedLockout;
-using LanteLor.Mfa;
 using ObmeLia.Command;
 using ObmeLia.DesktopAuthenticator.Models;
-using ObmeLia.DesktopAuthenticator.DTO.Request;
-using ObmeLia.DesktopAuthenticator.Models.Auth;
-using LanteLor.Pages.DeviceBlocked;
-using LanteLor.middleware;
-using LanteLor.reducers.DeviceState;
-using LanteLor.reducers.General;
-using ObmeLia.Telemetry;
-using LanteLor.Pages.Preferences;
-using LanteLor.Adapters.RestClients.Events;
 
 namespace LanteLor
 {
@@ -60,25 +28,7 @@ namespace LanteLor
     /// </summary>
     public partial class App : System.Windows.Application, ISingleInstanceApp, IUriHandler
     {
-        private async void RunCommandAsync<T>(T command, Action<Exception> handler = null)
-        {
-            try
-            {
-                try
-                {
-                    await CommandDispatcher.ProcessCommand(command);
-                }
-                catch (Exception e)
-                {
-                    logger.ErrorAndReport(ClientString.FailedToProcessCommand + command.GetType().Name, e);
-                }
-            }
-            catch (Exception true_e)
-            {
-                logger.ErrorAndReport(ClientString.FailedToSendCommand, true_e);
-            }
-        }
-        private async Task ShowLoginPageOrProcessNextCommand(EnrollAuthenticatorCommand enrollAuthCommand)
+        private async Task HandleEnrollAuthenticatorCommand(EnrollAuthenticatorCommand enrollAuthCommand)
         {
             if (enrollAuthCommand.BiometricsRequired)
             {
@@ -100,18 +50,18 @@ namespace LanteLor
             }
         }
 
-        private async Task ShowMfaPromptOrProcessNextCommand(MfaCompletedCommand mfaCompletedCommand)
+        private async Task HandleMfaCompletedCommand(MfaCompletedCommand mfaCompletedCommand)
         {
-            if (mfaCompletedCommand.Response == MfaResponse.Successful)
+            if (mfaCompletedCommand.Response == MfaResponse.Approve)
             {
-                var page = new MfaConfirmation(Store, ActionCreator, windowStateUpdater, MfaResponse.Successful);
+                var page = new MfaConfirmation(Store, ActionCreator, windowStateUpdater, MfaResponse.Approve);
                 windowStateUpdater.SetNavigation(page);
                 await Task.Delay(TimeSpan.FromSeconds(1));
                 ProcessNextAuthenticatorCommand();
             }
             else
             {
-                var page = new MfaConfirmation(Store, ActionCreator, windowStateUpdater, MfaResponse.Canceled);
+                var page = new MfaConfirmation(Store, ActionCreator, windowStateUpdater, MfaResponse.Deny);
                 windowStateUpdater.SetNavigation(page);
                 await Task.Delay(TimeSpan.FromSeconds(1));
                 ProcessNextAuthenticatorCommand();
@@ -125,19 +75,90 @@ namespace LanteLor
             }
         }
 
-        private async Task PerformMfaCommand(PerformMfaCommand performMfaCommand)
+        /// <summary>
+        /// Commands handed in by the action creator and the local HTTP handlers take the same
+        /// route as launch links: health reports run off the UI thread, every other command on it.
+        /// </summary>
+        public async Task<bool> HandleCommand(ICommand command)
         {
-            Queue<string> channels = new Queue<string>();
-            channels.Enqueue(PersistanceKeys.SSOAuthenticators);
-
-            var page = new Mfa.MfaPromptWindow(Environment.UserName, true, channels);
-           page.Show();
+            try
+            {
+                if (command is HealthReportCommand)
+                {
+                    _ = Task.Run(() => ProcessCommand(command));
+                }
+                else
+                {
+                    await Dispatcher.Invoke(() => ProcessCommand(command));
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                logger.Error("exception encountered while handling command " + command?.Type, ex);
+                return false;
+            }
         }
 
-
-        private async Task Logout(DesktopSessionsLogoutType logoutType)
+        /// <summary>
+        /// Shows the window on the page and raises it above the others. Clearing the back stack
+        /// keeps Back from leading to the page the command interrupted.
+        /// </summary>
+        private void ShowPageAndBringToFront(Page page, bool clearBackStack = false)
         {
-            await SessionLogoutService.Logout(logoutType);
+            windowStateUpdater.ShowWindow();
+            if (clearBackStack)
+            {
+                windowStateUpdater.SetNavigationAndClearBackStack(page);
+            }
+            else
+            {
+                windowStateUpdater.SetNavigation(page);
+            }
+            windowStateUpdater.BringWindowToFront();
+        }
+
+        private Page GetDefaultPage()
+        {
+            return new HealthCheck(Store, ActionCreator, RegistryService, windowStateUpdater, ProcessService);
+        }
+
+        /// <summary>
+        /// Runs on the online updates timer: the OS update check, then the endpoint health
+        /// service availability that the communication error banner shows.
+        /// </summary>
+        private async Task UpdateAvailableAppAndHealthCheckAvailabilityStatus()
+        {
+            try
+            {
+                await CheckForUpdates();
+            }
+            catch (Exception ex)
+            {
+                logger.Error("online updates check failed", ex);
+            }
+            await Store.Dispatch(((State.ActionCreator)ActionCreator).CheckAvailability);
+        }
+
+        /// <summary>
+        /// Earlier versions kept their preferences in the per-user settings file; they are read
+        /// from the registry now, so the old file is removed.
+        /// </summary>
+        private void CleanUpDeprecatedUserSettings()
+        {
+            try
+            {
+                var settingsPath = System.Configuration.ConfigurationManager
+                    .OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
+                if (System.IO.File.Exists(settingsPath))
+                {
+                    System.IO.File.Delete(settingsPath);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Warn("Could not remove the deprecated user settings", ex);
+            }
         }
     }
 }

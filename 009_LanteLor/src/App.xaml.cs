@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
-using LanteLor.Command;
 using LanteLor.Monitoring;
 using LanteLor.State;
 using LanteLor.Utilities.Services;
@@ -40,12 +39,6 @@ namespace LanteLor
         public string LaunchUri { get; set; }
 
         public IList<string> LaunchArguments { get; set; }
-
-        /// <summary>
-        /// Get-only, so the store can be assigned only during construction and the same store is
-        /// kept for the app's lifetime; replacing it later is not possible.
-        /// </summary>
-        public IStore<AppState> Store { get; }
 
         public ISecurityAgentService SecurityAgentService { get; private set; }
 
@@ -157,19 +150,19 @@ namespace LanteLor
 
         private RateLimitEnforcement rateLimitEnforcement;
 
-        private IDesktopAuthenticatorCommandQueue desktopAuthenticatorCommandQueue;
+        private IDesktopAuthenticatorCommandQueue gh;
 
         private ITrustedPeerEndpointName _defaultEndpoint;
 
-        private IRdpVirtualChannelService rdpVirtualChannelService;
+        private IRdpVirtualChannelService gi;
 
-        private IRdpVirtualChannelManager rdpVirtualChannelManager;
+        private IRdpVirtualChannelManager gj;
 
-        private IWindowsIdentityFactory windowsIdentityFactory;
+        private IWindowsIdentityFactory gk;
 
-        private IMetricReporter metricReporter;
+        private IMetricReporter gl;
 
-        private IResiliencePipelineProvider resiliencePipelineProvider;
+        private IResiliencePipelineProvider gm;
 
         /// <summary>
         /// Two separate server instances are held, one for plain HTTP and one for HTTPS, so each
@@ -203,7 +196,13 @@ namespace LanteLor
         /// <summary>
         /// Static and created once per type, so all App instances share this logger.
         /// </summary>
-        private static readonly ILog logger = LogManager.GetLog(typeof(App));
+        private static readonly ILog logger = LogManager.GetLogger<App>();
+
+        /// <summary>
+        /// Resources that ship inside the app, read with the ResourcesService.
+        /// </summary>
+        private const string RemediationResource = "pack://application:,,,/resources/remediation.resources.json";
+        private const string HealthStatusTitleResource = "pack://application:,,,/resources/healthstatus.resources.json";
 
         /// <summary>
         /// Kept as a constant so the same text is used wherever a second start is reported.

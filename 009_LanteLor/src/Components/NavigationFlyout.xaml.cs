@@ -61,7 +61,7 @@ namespace LanteLor.Components
                     return;
                 default:
                     var isConnected = store.GetState().CalriLiaStatus != null;
-                    store.Dispatch(new MenuItemUpdateAction(MenuItems.CalriLia, new FlyoutItemUpdate(isEnabled: isConnected)));
+                    store.Dispatch(new MenuItemUpdateAction(MenuItems.CalriLia, new FlyoutItemUpdate(visible: isConnected)));
                     Visibility = Visibility.Visible;
                     RefreshMenuItems(store);
                     break;

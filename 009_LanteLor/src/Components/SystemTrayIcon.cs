@@ -15,7 +15,7 @@ namespace LanteLor.Components
     using State;
 
     using Application = System.Windows.Application;
-    using ContextMenu = System.Windows.Forms.ContextMenu;
+    using ContextMenuStrip = System.Windows.Forms.ContextMenuStrip;
     using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
     using MouseEventHandler = System.Windows.Forms.MouseEventHandler;
 
@@ -23,7 +23,7 @@ namespace LanteLor.Components
     {
         readonly NotifyIcon notifyIcon;
 
-        readonly ContextMenu systemTrayMenu;
+        readonly ContextMenuStrip systemTrayMenu;
 
         readonly MainWindowStateUpdater windowStateUpdater;
 
@@ -41,12 +41,12 @@ namespace LanteLor.Components
                 Visible = true
             };
 
-            this.systemTrayMenu = new ContextMenu();
+            this.systemTrayMenu = new ContextMenuStrip();
 
-            var showMenu = new MenuItem($"{LocalizationResources.SystemTrayMenu_Show} {applicationName}", SystemTrayMenuShowOption);
-            var quitMenu = new MenuItem($"{LocalizationResources.SystemTrayMenu_Quit}", SystemTrayMenuQuitOption);
+            var showMenu = new ToolStripMenuItem($"{LocalizationResources.SystemTrayMenu_Show} {applicationName}", null, SystemTrayMenuShowOption);
+            var quitMenu = new ToolStripMenuItem($"{LocalizationResources.SystemTrayMenu_Quit}", null, SystemTrayMenuQuitOption);
 
-            this.systemTrayMenu.MenuItems.AddRange(new[] { showMenu, quitMenu });
+            this.systemTrayMenu.Items.AddRange(new[] { showMenu, quitMenu });
 
             this.notifyIcon.MouseClick += (sender, args) =>
             {
@@ -64,14 +64,14 @@ namespace LanteLor.Components
                 iconName = "LanteLorIconLight.ico";
             }
 
-            this.notifyIcon.ContextMenu = this.systemTrayMenu;
+            this.notifyIcon.ContextMenuStrip = this.systemTrayMenu;
 
             LoadSystemTrayIconByName(iconName);
         }
 
         void LoadSystemTrayIconByName(string iconName)
         {
-            using (var iconFileStream = Application.GetResourceStream(new Uri("Resources/" + iconName)).Stream)
+            using (var iconFileStream = Application.GetResourceStream(new Uri("Resources/" + iconName, UriKind.Relative)).Stream)
             {
                 this.notifyIcon.Icon = new Icon(iconFileStream);
             }

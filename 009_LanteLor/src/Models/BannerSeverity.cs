@@ -5,7 +5,7 @@ namespace LanteLor.Models
     /// </summary>
     public enum BannerSeverity
     {
-        Warn,
+        Warning,
         Error
     }
 }

@@ -1,4 +1,4 @@
-using LanteLor.Components.NavigationFlyout;
+using static LanteLor.Components.NavigationFlyout;
 
 namespace LanteLor.Models
 {

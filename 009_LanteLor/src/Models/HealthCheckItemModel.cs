@@ -51,14 +51,14 @@ namespace LanteLor.Models
             internal set { _healthStatus = value; }
         }
         /// <summary>
-        /// Throws KeyNotFoundException for any status other than Healthy or Unhealthy, since only
+        /// Throws KeyNotFoundException for any status other than Ok or Critical, since only
         /// those two keys are ever stored.
         /// </summary>
         public string ItemText => _statusText[HealthStatus];
         /// <summary>
-        /// Any status other than Healthy counts as needing a fix.
+        /// Any status other than Ok counts as needing a fix.
         /// </summary>
-        public bool NeedsRemediation => HealthStatus != HealthStatus.Healthy;
+        public bool NeedsRemediation => HealthStatus != HealthStatus.Ok;
 
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace LanteLor.Models
         public Action ExternalRemediationCallback;
         public bool ExternalRemediation => ExternalRemediationCallback != null;
 
-        public HealthCheckItemModel(RemediationEntity entity, HealthStatusResources healthStatusResources, HealthStatus healthStatus = HealthStatus.Healthy, Action externalRemediationCallback = null)
+        public HealthCheckItemModel(RemediationEntity entity, HealthStatusResources healthStatusResources, HealthStatus healthStatus = HealthStatus.Ok, Action externalRemediationCallback = null)
         {
             RemediationEntity = entity;
             RemediationEntityString = RemediationEntities.EntityToString(RemediationEntity);
@@ -75,7 +75,7 @@ namespace LanteLor.Models
             ImageKey = RemediationEntities.ResourceKeyForEntity(RemediationEntity);
             // Both keys are created before SetImageAndStatus, which overwrites their values with
             // the looked-up text.
-            _statusText = new Dictionary<HealthStatus, string> { { HealthStatus.Healthy, "" }, { HealthStatus.Unhealthy, "" } };
+            _statusText = new Dictionary<HealthStatus, string> { { HealthStatus.Ok, "" }, { HealthStatus.Critical, "" } };
             this.ExternalRemediationCallback = externalRemediationCallback;
             SetImageAndStatus(RemediationEntity, healthStatusResources);
         }
@@ -87,8 +87,8 @@ namespace LanteLor.Models
 
             string entityString = entity.ToString();
             // Looked up by the entity's enum name, not by RemediationEntityString.
-            _statusText[HealthStatus.Healthy] = healthStatusResources.RetrieveStatusText(entityString, HealthStatus.Healthy);
-            _statusText[HealthStatus.Unhealthy] = healthStatusResources.RetrieveStatusText(entityString, HealthStatus.Unhealthy);
+            _statusText[HealthStatus.Ok] = healthStatusResources.RetrieveStatusText(entityString, HealthStatus.Ok);
+            _statusText[HealthStatus.Critical] = healthStatusResources.RetrieveStatusText(entityString, HealthStatus.Critical);
         }
     }
 }

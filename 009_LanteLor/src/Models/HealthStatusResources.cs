@@ -9,7 +9,6 @@ using System.Windows;
 
 namespace LanteLor.Models
 {
-    using Apps.Common;
 
     public class HealthStatusResources
     {
@@ -75,7 +74,7 @@ namespace LanteLor.Models
 
         private string CreateStatusTextName(string remediationEntity, HealthStatus status)
         {
-            return "" + remediationEntity + status.ToString();
+            return "HealthStatus_" + remediationEntity + status.ToString();
         }
 
         public string RetrieveStatusText(string remediationEntity, HealthStatus status)

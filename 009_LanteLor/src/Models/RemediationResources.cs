@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using LanteLor.Remediation;
-using LanteLor.Remediation.RemediationEntities;
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using ObmeLia.Utilities.Services;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -10,7 +8,6 @@ using LanteLor.Utilities.Services;
 
 namespace LanteLor.Models
 {
-    using Apps.Common;
 
     [DataContract]
     public class RemediationResources

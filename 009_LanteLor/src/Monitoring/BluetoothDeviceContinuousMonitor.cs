@@ -2,7 +2,6 @@ using System;
 using System.Management;
 using System.Threading.Tasks;
 using LanteLor.Delegates;
-using LanteLor.Services;
 using LanteLor.State;
 using LanteLor.State.Actions;
 using ObmeLia.Enums;

@@ -9,7 +9,7 @@ using LanteLor.Models;
 using LanteLor.State;
 using ObmeLia.Enums;
 using ObmeLia.Health;
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using Redux;
 
 namespace LanteLor.Pages
@@ -74,7 +74,7 @@ namespace LanteLor.Pages
         private void HealthCheckItem_Click(object sender, RoutedEventArgs e)
         {
             HealthCheckItemModel model = (sender as HealthCheckItem)?.DataContext as HealthCheckItemModel;
-            if (model.HealthStatus != HealthStatus.Passed)
+            if (model.HealthStatus != HealthStatus.Ok)
             {
                 RemediationEntity entity = model.RemediationEntity;
                 this.windowNavigationService.SetNavigation(new RemediationInstructions(store, this.windowNavigationService, entity));

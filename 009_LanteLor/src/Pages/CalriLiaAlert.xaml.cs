@@ -39,7 +39,7 @@ namespace LanteLor.Pages
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             var pageName = char.ToUpper(route[0]) + route.Substring(1);
-            var resourceName = $"{pageName}_{message}";
+            var resourceName = $"CalriLia_Alert_{pageName}_{message}";
 
             alertTitle.Text = LocalizationResources.ResourceManager.GetString($"{resourceName}_Title");
             alertDescription.Text = LocalizationResources.ResourceManager.GetString($"{resourceName}_Description");

@@ -1,7 +1,6 @@
 using LanteLor.Apps;
 using LanteLor.Components;
 using LanteLor.Models;
-using LanteLor.Navigation.Pages;
 using LanteLor.Resources;
 using LanteLor.State;
 using LanteLor.State.Actions;
@@ -9,7 +8,7 @@ using ObmeLia.Enums;
 using ObmeLia.Health;
 using ObmeLia.Logging;
 using ObmeLia.Remediation;
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using Redux;
@@ -97,7 +96,7 @@ namespace LanteLor.Pages
         private void HealthCheckItem_Click(object sender, RoutedEventArgs e)
         {
             HealthCheckItemModel healthCheckItem = (sender as HealthCheckItem).DataContext as HealthCheckItemModel;
-            if (healthCheckItem.HealthStatus == HealthStatus.GOOD)
+            if (healthCheckItem.HealthStatus == HealthStatus.Ok)
             {
                 return;
             }
@@ -156,28 +155,28 @@ namespace LanteLor.Pages
         {
             HealthItems.Clear();
             var resources = store.GetState().HealthStatusResources;
-            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.OPERATING_SYSTEM, RegistryService))
+            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Updates, RegistryService))
             {
-                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.OPERATING_SYSTEM, resources, data.IsOperatingSystemUpToDate == true ? HealthStatus.GOOD : HealthStatus.WARNING));
+                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Updates, resources, data.IsOperatingSystemUpToDate == true ? HealthStatus.Ok : HealthStatus.Critical));
             }
-            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.USER_PASSWORD, RegistryService) && !RegistryUtilities.IsPasswordCheckDisabled(RegistryService))
+            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Password, RegistryService) && !RegistryUtilities.IsPasswordCheckDisabled(RegistryService))
             {
-                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.USER_PASSWORD, resources, data.IsPasswordSet == true ? HealthStatus.GOOD : HealthStatus.WARNING));
+                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Password, resources, data.IsPasswordSet == true ? HealthStatus.Ok : HealthStatus.Critical));
             }
-            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.ENCRYPTION, RegistryService))
+            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Encryption, RegistryService))
             {
                 if (data.IsEncryptionSupported)
                 {
-                    HealthItems.Add(new HealthCheckItemModel(RemediationEntity.ENCRYPTION, resources, data.IsEncryptionEnabled ? HealthStatus.GOOD : HealthStatus.WARNING));
+                    HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Encryption, resources, data.IsEncryptionEnabled ? HealthStatus.Ok : HealthStatus.Critical));
                 }
                 else
                 {
-                    HealthItems.Add(new HealthCheckItemModel(RemediationEntity.ENCRYPTION_NOT_SUPPORTED, resources, HealthStatus.WARNING));
+                    HealthItems.Add(new HealthCheckItemModel(RemediationEntity.EncryptionUnsupported, resources, HealthStatus.Critical));
                 }
             }
-            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.FIREWALL, RegistryService))
+            if (RegistryUtilities.IsHealthEntityVisible(RemediationEntity.Firewall, RegistryService))
             {
-                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.FIREWALL, resources, data.IsFirewallEnabled ? HealthStatus.GOOD : HealthStatus.WARNING));
+                HealthItems.Add(new HealthCheckItemModel(RemediationEntity.Firewall, resources, data.IsFirewallEnabled ? HealthStatus.Ok : HealthStatus.Critical));
             }
 
             loadingText.Visibility = Visibility.Collapsed;

@@ -214,7 +214,7 @@ namespace LanteLor.Pages
             _actionCreator = actionCreator;
 
             AutoUpdaterState autoUpdaterState = _autoUpdaterStateService.GetAutoUpdaterState();
-            AutoUpdateOptionVisible = autoUpdaterState != AutoUpdaterState.NotInstalled;
+            AutoUpdateOptionVisible = autoUpdaterState != AutoUpdaterState.ServiceNotFound;
 
             // Automatically enable or disable all the pertinent options that are impacted by the defaults
             // Assumes defaults are already saved completely into the registry
@@ -269,10 +269,10 @@ namespace LanteLor.Pages
 
             switch (state)
             {
-                case AutoUpdaterState.Enabled:
+                case AutoUpdaterState.ServiceRunning:
                     ToggleAutoUpdatesSetting();
                     break;
-                case AutoUpdaterState.Disabled:
+                case AutoUpdaterState.ServiceStopped:
                     ToggleAutoUpdatesSetting();
                     break;
             }
@@ -378,7 +378,7 @@ namespace LanteLor.Pages
                 RenderPropertyChange(Constants.VerboseLoggingIsCheckedPropertyName);
 
                 VerboseLoggingIsSettable = RegistryUtilities.IsVerboseLoggingSetByAdmin(_registryService) == false;
-                RenderPropertyChange(Constants.VerboseLoggingIsCheckedPropertyName);
+                RenderPropertyChange(nameof(VerboseLoggingIsSettable));
 
                 DesktopSessionsIsChecked =
                     RegistryUtilities.GetDesktopSessionsDisabledByUser(_registryService) == false;
@@ -392,14 +392,14 @@ namespace LanteLor.Pages
 
                 switch (autoUpdaterState)
                 {
-                    case AutoUpdaterState.Disabled:
+                    case AutoUpdaterState.ServiceStopped:
                         AutoUpdateIsChecked = false;
                         RenderPropertyChange(Constants.AutoUpdateIsCheckedPropertyName);
 
                         AutoUpdateDescription = LocalizationResources.Preferences_AutoUpdatesEnabledDescription;
                         RenderPropertyChange(Constants.AutoUpdateDescriptionPropertyName);
                         break;
-                    case AutoUpdaterState.Enabled:
+                    case AutoUpdaterState.ServiceRunning:
                         AutoUpdateIsChecked = true;
                         RenderPropertyChange(Constants.AutoUpdateIsCheckedPropertyName);
 
@@ -433,7 +433,7 @@ namespace LanteLor.Pages
 
         private void ToggleAutoUpdatesSetting()
         {
-            bool autoUpdatesEnabled = _autoUpdaterStateService.GetAutoUpdaterState() == AutoUpdaterState.Enabled;
+            bool autoUpdatesEnabled = _autoUpdaterStateService.GetAutoUpdaterState() == AutoUpdaterState.ServiceRunning;
 
             string disabledBy = autoUpdatesEnabled ? Constants.DisabledByUser : Constants.NotApplicable;
             string registryCommand = UpdateRegistryUtilities.GetSetRegistryValueCommand(Constants.DisabledBy, Constants.UserStartVersion, disabledBy);
@@ -453,7 +453,7 @@ namespace LanteLor.Pages
                 _logger.Error(Constants.AutoUpdateReenableErrorMessage + ex.Message, ex);
             }
 
-            AutoUpdateIsChecked = _autoUpdaterStateService.GetAutoUpdaterState() == AutoUpdaterState.Enabled;
+            AutoUpdateIsChecked = _autoUpdaterStateService.GetAutoUpdaterState() == AutoUpdaterState.ServiceRunning;
             RenderPropertyChange(Constants.AutoUpdateIsCheckedPropertyName);
         }
 

@@ -1,7 +1,7 @@
 using LanteLor.Models;
 using LanteLor.State;
 using ObmeLia.Remediation;
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using System.Windows;
 using System.Windows.Controls;
 using ObmeLia.Utilities.Services;

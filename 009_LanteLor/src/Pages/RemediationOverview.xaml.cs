@@ -66,12 +66,12 @@ namespace LanteLor.Pages
 
             switch (RemediationEntity)
             {
-                case RemediationEntity.BitLockerEncryption:
+                case RemediationEntity.Encryption:
                     {
                         isEncryptionSupported = appState.HealthState.HealthCheckData.IsEncryptionSupported;
                         break;
                     }
-                case RemediationEntity.MinimumOsVersion:
+                case RemediationEntity.Updates:
                     {
                         var systemService = new SystemService(
                             new MarshalWrapper(),
@@ -102,7 +102,7 @@ namespace LanteLor.Pages
                 logger
                     .Debug($"{nameof(RemediationOverview)}: Encryption is not supported;");
 
-                RemediationEntity = RemediationEntity.UnsupportedOperatingSystem;
+                RemediationEntity = RemediationEntity.EncryptionUnsupported;
             }
             InitializeComponent();
         }

@@ -1,5 +1,4 @@
 using LanteLor.State.Actions;
-using LanteLor.State.Reducers;
 using ObmeLia.Communication;
 using ObmeLia.Command;
 using ObmeLia.DesktopAuthenticator.Models;

@@ -4,10 +4,8 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Windows.Security.Credentials;
 using ObmeLia.Command;
-using ObmeLia.WAA.Models;
 using ObmeLia.DesktopAuthenticator.Models;
-using ObmeLia.DesktopAuthenticator.Abstractions;
-using ObmeLia.Configuration.Constants.DesktopAuthenticator;
+using static ObmeLia.Configuration.Constants.DesktopAuthenticator;
 
 namespace LanteLor.State
 {

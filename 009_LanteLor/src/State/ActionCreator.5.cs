@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using LanteLor.Command.Messages.Windows;
 using LanteLor.State.Actions;
 using ObmeLia.Health;
 using ObmeLia.SessionBridge.Messages;
@@ -37,14 +36,13 @@ namespace LanteLor.State
                 var a = healthReportCommand.AKey;
                 var u = healthReportCommand.UKey;
                 var serviceUri = healthReportCommand.ServiceUri;
-                var enableRdp = healthReportCommand.EnableRemoteDesktopSessions;
                 DeviceHealthReportResult result = null;
                 var exceptionThrown = false;
 
                 try
                 {
                     var healthCheckResultTask = _deviceHealthReporter.SignAndReportHealthData(serviceUri,
-                        healthCheckData, a, u, enableRdp);
+                        healthCheckData, a, u);
                     await healthCheckResultTask;
                     result = healthCheckResultTask.Result;
                 }
@@ -93,7 +91,7 @@ namespace LanteLor.State
             }.Uri;
 
             var collectedData = await _deviceHealthReporter.PerformHealthCheck("", false, null,
-                healthReportRequest.HttpOrigin, null, null, null, null, null, null, null, null, null, a, u);
+                healthReportRequest.HttpOrigin, null, null, null, null, null, null, null, null, null);
 
             var healthCheckData = new HealthCheckData(healthReportRequest.TransactionID.ToString(), null, null, null, null,
                 collectedData)
@@ -102,7 +100,7 @@ namespace LanteLor.State
             };
 
             logger.Debug("" + serviceUri.AbsoluteUri);
-            var result = await _deviceHealthReporter.SignAndReportHealthData(serviceUri, healthCheckData, a, u, false);
+            var result = await _deviceHealthReporter.SignAndReportHealthData(serviceUri, healthCheckData, a, u);
 
             UpdateAvailableUpdateVersionState(reduxDispatch, result?.AvailableUpdateVersion);
             UpdateLastEndpointHealthServHostState(reduxDispatch, serviceUri);

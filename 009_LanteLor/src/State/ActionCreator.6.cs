@@ -10,7 +10,7 @@ namespace LanteLor.State
 {
     public partial class ActionCreator : IActionCreator
     {
-        public AsyncActionsCreator<AppState> ReportHealth(RegisterCommand registerCommand)
+        public AsyncActionCreator<AppState> ReportHealth(RegisterCommand registerCommand)
         {
             return async (reduxDispatch, getState) =>
             {
@@ -20,13 +20,13 @@ namespace LanteLor.State
 
                     // Perform the health check
                     await PerformHealthCheck(
-                                verbose: false,
+                                checkForOsUpdates: false,
                                 communicationScheme: registerCommand.CommunicationScheme,
                                 httpOrigin: registerCommand.HttpOrigin,
                                 browserFilename: registerCommand.BrowserFilename,
                                 browserProcessOwner: registerCommand.BrowserProcessOwner,
                                 browserProcessUserSid: registerCommand.BrowserProcessUserSid,
-                                healthCheckResults: null,
+                                desktopSessionKey: null,
                                 browserProcessLookupTiming: registerCommand.BrowserProcessLookupTiming,
                                 browserProcessInfoLookupTiming: registerCommand.BrowserProcessInfoLookupTiming,
                                 browserProcessUserSidLookupTiming: registerCommand.BrowserProcessUserSidLookupTiming
@@ -64,9 +64,8 @@ namespace LanteLor.State
             };
         }
 
-        public AsyncActionsCreator<AppState> CloseApplication(ApplicationState applicationState)
+        public AsyncActionCreator<AppState> CloseApplication(int closeAppRetryInterval, ApplicationState applicationState)
         {
-            int closeAppRetryInterval = Constants.CloseAppRetryInterval;
             return async (reduxDispatch, getState) =>
             {
                 try
@@ -88,37 +87,6 @@ namespace LanteLor.State
                     logger.ErrorAndReport("Failed to close application.", e);
                 }
             };
-        }
-
-        public AsyncActionsCreator<AppState> DispatchActionAsync(Redux.IAction action)
-        {
-            return async (reduxDispatch, getState) =>
-            {
-                DispatchToUIThread(delegate
-                {
-                    reduxDispatch(action);
-                });
-            };
-        }
-
-        public void DispatchOnUIThread(Redux.Dispatcher dispatcher, Redux.IAction action)
-        {
-            this.DispatchIfUIThread(delegate
-            {
-                return dispatcher(action);
-            }, null, null);
-        }
-
-        // DispatchToUIThreadCallback
-        // Allow an action to be displatched to the UIThread, while using the actionCreator
-        public void DispatchToUIThread(Action callback)
-        {
-            // getState and reduxDispatch will be null
-            this.DispatchIfUIThread(delegate
-            {
-                callback();
-                return null;
-            }, null, null);
         }
     }
 }

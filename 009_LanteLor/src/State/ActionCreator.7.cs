@@ -1,42 +1,26 @@
 using LanteLor.Apps;
-using LanteLor.Apps.ValnovanUniversalPromptApp;
-using LanteLor.Debug;
-using LanteLor.Framework;
-using LanteLor.Integration.AgentRestCalls;
 using LanteLor.State;
 using LanteLor.State.Actions;
-using LanteLor.State.Services;
 using ObmeLia.DesktopAuthenticator;
 using ObmeLia.DesktopAuthenticator.Models;
 using System;
 using System.Threading.Tasks;
-using ValnovanNativeAndroidWindowsApp.Framework.Agent.Stateless;
 using Redux;
-using LanteLor.Framework.Agent;
-using ObmeLia.Certificate;
-using ObmeLia.ValnovanUniversalPromptApp;
-using ObmeLia.SendCommandLibrary;
-using ObmeLia.ValnovanEmbeddedUserAuthApp;
-using ObmeLia.ValnovanNative;
 using ObmeLia.DesktopAuthenticator.Services;
-using ValnovanEndpointSecurityService.SignServerSessionService;
-using ValnovanNativeAppWindows.Framework.Commands;
-using ValnovanNativeAndroidWindowsApp.Framework.Agent.Stateless.CommandAndResponseData;
-using LanteLor.State.Models;
 using System.Security.Cryptography;
 
 namespace LanteLor.State
 {
     public partial class ActionCreator : IActionCreator
     {
-        public async Task ConfirmEnrollAuthenticator_withPreSyncBackUpRestore(Redux.Dispatcher reduxDispatch, Func<AppState> getState)
+        public async Task ConfirmEnrollAuthenticator_withPreSyncBackUpRestore(Redux.Dispatcher reduxDispatch, Func<AppState> getState, string serviceId, string encryptedPayload)
         {
             await _bluetoothDataExchangeService.Advertise(serviceId, encryptedPayload);
 
             return ;
         }
 
-        public Func<Redux.Dispatcher, Func<AppState>, Task> ConfirmEnrollAuthenticator_withOfflineQRbasedMFAActivationcode(ObmeLia.DesktopAuthenticator.Models.EnrollmentData enrollmentData)
+        public AsyncActionCreator<AppState> ConfirmEnrollAuthenticator_withOfflineQRbasedMFAActivationcode(ObmeLia.DesktopAuthenticator.Models.EnrollmentData enrollmentData)
         {
             return async (reduxDispatch, getState) =>
             {

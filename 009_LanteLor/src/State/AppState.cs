@@ -47,7 +47,7 @@ namespace LanteLor.State
             ApplicationName = "";
             ApplicationVersion = "";
             // The app always starts in self-check mode.
-            ApplicationState = ApplicationState.SelfHealth;
+            ApplicationState = ApplicationState.Initializing;
             CloseAppState = new CloseAppState();
             // Explicitly null rather than a default object, so code that reads connect status must
             // handle null until a status is set.

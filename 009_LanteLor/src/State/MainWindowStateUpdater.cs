@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Navigation;
 using LanteLor.Attributes;
-using LanteLor.Components.NavigationFlyout;
+using static LanteLor.Components.NavigationFlyout;
 using LanteLor.Models;
 using LanteLor.State;
 using ObmeLia.Logging;

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using LanteLor.Components.NavigationFlyout;
+using static LanteLor.Components.NavigationFlyout;
 using LanteLor.Models;
 using LanteLor.Resources;
 

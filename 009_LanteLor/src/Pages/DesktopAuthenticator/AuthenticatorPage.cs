@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
 using Redux;
+using LanteLor.Resources;
 using LanteLor.State;
 
 namespace LanteLor.Pages.DesktopAuthenticator

@@ -10,8 +10,8 @@ using LanteLor.Attributes;
 using LanteLor.Pages.DesktopAuthenticator.Enums;
 using LanteLor.State;
 
-using ObmeLia.Configuration.Constants;
-using ObmeLia.Configuration.Constants.DesktopAuthenticator;
+using ObmeLia.Configuration;
+using static ObmeLia.Configuration.Constants.DesktopAuthenticator;
 using ObmeLia.DesktopAuthenticator.Models;
 using ObmeLia.DesktopAuthenticator.Services;
 using ObmeLia.Logging;
@@ -95,8 +95,8 @@ namespace LanteLor.Pages.DesktopAuthenticator
         private void ContinueToSetupButton_Click(object sender, RoutedEventArgs e)
         {
             var remediationSource = _mode == ConfirmWindowsHelloMode.EnrollmentSetupRequired
-                ? RemediationSource.FromEnrollment
-                : RemediationSource.FromValnovanAuthent;
+                ? RemediationSource.ValnovanWindows
+                : RemediationSource.ValnovanMfa;
 
             continueToSetupButton.IsEnabled = false;
             Keyboard.ClearFocus();

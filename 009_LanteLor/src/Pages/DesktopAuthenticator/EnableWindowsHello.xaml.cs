@@ -7,11 +7,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ObmeLia.Configuration.Constants;
+using ObmeLia.Configuration;
 using ObmeLia.DesktopAuthenticator.Services;
 using ObmeLia.Logging;
 using ObmeLia.Remediation;
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
 using Redux;
@@ -40,7 +40,7 @@ namespace LanteLor.Pages.DesktopAuthenticator
         private bool _timersDisposed;
         private const int PollingIntervalMs = 2000;
         public new event PropertyChangedEventHandler PropertyChanged;
-        public RemediationInstructions Instructions { get; private set; }
+        public Models.RemediationInstructions Instructions { get; private set; }
         public bool SetupComplete
         {
             get => _setupComplete;
@@ -84,7 +84,7 @@ namespace LanteLor.Pages.DesktopAuthenticator
             _remediationSource = remediationSource;
             _desktopAuthenticatorService = desktopAuthenticatorService;
 
-            Instructions = new RemediationInstructions
+            Instructions = new Models.RemediationInstructions
             {
                 EntityString = "hellosettings",
                 Title = "hellosettings",
@@ -187,7 +187,7 @@ namespace LanteLor.Pages.DesktopAuthenticator
         private void SignInOptionsLinkText_Click(object sender, RoutedEventArgs e)
         {
             var remediator = new Remediator(new ProcessService(null, null, null));
-            remediator.RemediateEntity(RemediationEntity.WindowsHelloLoginOptions);
+            remediator.RemediateEntity(RemediationEntity.WindowsHelloNotEnrolled);
         }
 
         private void StartSpinnerAnimation()

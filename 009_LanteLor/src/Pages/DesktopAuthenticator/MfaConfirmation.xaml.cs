@@ -31,7 +31,7 @@ namespace LanteLor.Pages.DesktopAuthenticator
 
             InitializeComponent();
 
-            if (mfaResponse == MfaResponse.Approved)
+            if (mfaResponse == MfaResponse.Approve)
             {
                 ConfirmationMessage.Text = LocalizationResources.DesktopAuthenticator_MfaRequest_Confirmation_Approved;
             }
@@ -46,11 +46,10 @@ namespace LanteLor.Pages.DesktopAuthenticator
             string imageSource;
             switch (mfaResponse)
             {
-                case MfaResponse.Approved:
+                case MfaResponse.Approve:
                     imageSource = LayoutResourceKeys.MfaRequestWelcome_Approved;
                     break;
-                case MfaResponse.Denied:
-                case MfaResponse.Timeout:
+                case MfaResponse.Deny:
                 default:
                     imageSource = LayoutResourceKeys.MfaRequestWelcome_Denied;
                     break;

@@ -1,4 +1,4 @@
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using Redux;
 using System.Collections.Generic;
 

@@ -1,7 +1,5 @@
-using LanteLor.Components.NavigationFlyout;
+using static LanteLor.Components.NavigationFlyout;
 using LanteLor.Models;
-using LanteLor.PersistentHealth.Enums;
-using LanteLor.PersistentHealth.State;
 using ObmeLia.DesktopAuthenticator.Models;
 using ObmeLia.Enums;
 using ObmeLia.Health;

@@ -40,7 +40,7 @@ namespace LanteLor.State.Actions
         /// Creates a new action
         /// </summary>
         /// <param name="numberOfAttempts">Number of attempts</param>
-        public CloseApplicationAction(int numberOfAttempts, ApplicationState applicationState = ApplicationState.CloseFromNewAppStart)
+        public CloseApplicationAction(int numberOfAttempts, ApplicationState applicationState = ApplicationState.Restarting)
         {
             NumberOfAttempts = numberOfAttempts;
             ApplicationState = applicationState;

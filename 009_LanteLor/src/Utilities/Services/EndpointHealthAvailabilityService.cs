@@ -49,13 +49,13 @@ namespace LanteLor.Utilities.Services
             if (!_networkInterface.GetIsNetworkAvailable())
             {
                 Log.Warn("Unable to communicate with remote endpoint due to lack of network availability");
-                this.StoreServerAvailability(communicationAvailabilityState, ServerAvailability.Unknown);
+                this.StoreServerAvailability(communicationAvailabilityState, ServerAvailability.NetworkUnavailable);
                 return;
             }
 
             string lastEndpointHealthHost = communicationAvailabilityState.LastEndpointHealthServHost ?? DefaultEndpointHealthHost;
 
-            ServerAvailability serverAvailability = ServerAvailability.Unknown;
+            ServerAvailability serverAvailability = ServerAvailability.NetworkUnavailable;
 
             Uri uri = new Uri("https://" + lastEndpointHealthHost + "/v1/signup-info");
             try
@@ -64,11 +64,11 @@ namespace LanteLor.Utilities.Services
                 if (!httpResponseMessage.IsSuccessStatusCode)
                 {
                     Log.Warn(string.Format("Unable to reach endpoint service {0}.  Received status code [{1}]", uri, httpResponseMessage.StatusCode));
-                    serverAvailability = ServerAvailability.Offline;
+                    serverAvailability = ServerAvailability.ServerUnavailable;
                 }
                 else
                 {
-                    serverAvailability = ServerAvailability.Online;
+                    serverAvailability = ServerAvailability.Available;
                 }
             }
             catch (Exception e)
@@ -78,7 +78,7 @@ namespace LanteLor.Utilities.Services
                     throw;
                 }
                 Log.Warn(string.Format("Unable to reach endpoint service {0}", uri), e);
-                serverAvailability = ServerAvailability.Offline;
+                serverAvailability = ServerAvailability.ServerUnavailable;
             }
 
             this.StoreServerAvailability(communicationAvailabilityState, serverAvailability);
@@ -92,7 +92,7 @@ namespace LanteLor.Utilities.Services
 
                 switch (newServerAvailability)
                 {
-                    case ServerAvailability.Offline:
+                    case ServerAvailability.ServerUnavailable:
                         CommunicationErrorBannerItem item = new CommunicationErrorBannerItem();
                         _dispatcherInvoke(() => _store.Dispatch(new Action.ErrorBannerAddItemAction(item)));
                         break;

@@ -1,13 +1,16 @@
 namespace LanteLor.Pages.DesktopAuthenticator.Enums
 {
     /// <summary>
-    /// Setup-required modes cover both enrollment and MFA, giving four combinations in all.
+    /// Setup-required modes cover both enrollment and MFA; the remediation modes come from a
+    /// Windows Hello remediation command (from disk or elsewhere).
     /// </summary>
     public enum ConfirmWindowsHelloMode
     {
         Enrollment,
         Mfa,
         EnrollmentSetupRequired,
-        MfaSetupRequired
+        MfaSetupRequired,
+        DiskRemediation,
+        Remediation
     }
 }
