@@ -14,6 +14,8 @@ using LanteLor.State;
 using LanteLor.State.Actions;
 using ObmeLia.Command;
 using ObmeLia.Communication;
+using ObmeLia.Communication.Handlers;
+using ObmeLia.Communication.RouteOptions;
 using ObmeLia.Configuration;
 using ObmeLia.Health;
 using ObmeLia.Logging;
@@ -179,8 +181,7 @@ namespace LanteLor {
              */
             base.OnSessionEnding(e);
             // Unhooking Exit here means Application_Exit does not run once a logoff or shutdown
-            // has begun, so the timers, tray icon, Sparkle, listeners and Wi-Fi scanner are not
-            // torn down in that case. Move any cleanup that must survive a session end somewhere
+            // has begun, so the timers, tray icon and listeners are not torn down in that case. Move any cleanup that must survive a session end somewhere
             // other than Application_Exit.
             Exit -= Application_Exit;
         }
@@ -240,6 +241,7 @@ namespace LanteLor {
         {
             try {
                 httpsServer = new HttpServer(this, "https://127.0.0.1", DHLConstants.HttpsListenerPortRange, AuthenticodeCertificateService, ConnectionService, ProcessService, ProcessInfoService);
+                AddAppRoutes(httpsServer);
                 httpsServer.Start();
             } catch(Exception ex)
             {
@@ -252,12 +254,30 @@ namespace LanteLor {
         {
             try {
                 httpServer = new HttpServer(this, "http://127.0.0.1", DHLConstants.HttpListenerPortRange, AuthenticodeCertificateService, ConnectionService, ProcessService, ProcessInfoService);
+                AddAppRoutes(httpServer);
                 httpServer.Start();
             } catch (Exception ex)
             {
                 logger.Error("Error starting HttpServer", ex);
                 httpServer = null;
             }
+        }
+
+        /// <summary>
+        /// The routes whose handlers use the app's services, and the route checks that both
+        /// listeners share (one rate limit and one origin nonce validation for the app).
+        /// </summary>
+        private void AddAppRoutes(HttpServer server)
+        {
+            server.PostRoutes[CommandParser.EnrollAuthenticatorAction] = new EnrollAuthenticatorHandler(this, DesktopAuthenticatorService);
+            server.PostRoutes[CommandParser.EnrollAuthenticatorResponseAction] = new EnrollAuthenticatorResponseHandler(this);
+            server.PostRoutes[CommandParser.EnrollAuthenticatorKeypair] = new EnrollAuthenticatorKeypairHandler(this);
+            server.PostRoutes[CommandParser.MfaRequestAction] = new MfaRequestHandler(this, DesktopAuthenticatorService);
+            server.PostRoutes[CommandParser.OpenSystemBrowserAction] = new OpenSystemBrowserHandler(this);
+            server.GetRoutes[CommandParser.SsoEmailAction] = new SsoEmailHandler(this, ConfigurationService, SerializeService);
+            server.GetRoutes["available_update"] = new AvailableAppUpdateHandler(_availableAppUpdateService, SerializeService);
+            server.Enforcements[RouteOption.RateLimited] = RateLimitEnforcement;
+            server.Enforcements[RouteOption.OriginNonce] = new OriginNonceEnforcement(OriginNonceValidationService);
         }
 
         protected void CleanupHttpsServer()

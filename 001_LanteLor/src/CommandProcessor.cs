@@ -4,10 +4,12 @@ namespace LanteLor
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using Common.Logging;
+    using ObmeLia.Health;
+    using ObmeLia.Logging;
     using LanteLor.State;
     using LanteLor.State.Actions;
     using ObmeLia.Command;
+    using ObmeLia.DesktopAuthenticator.Models;
     using static ObmeLia.Remediation.RemediationEntities;
     using ObmeLia.Utilities.Services;
     using ObmeLia.Web;
@@ -21,7 +23,11 @@ namespace LanteLor
     {
         private static ILog logger = LogManager.GetLogger<App>();
 
-        private readonly IEncryptionStateService encryptionStateService;
+        private readonly IRpcClientService rpcClientService;
+
+        private readonly ISerializeService serializeService;
+
+        private readonly IHealthInformationService healthInformationService;
 
         public IBaseHTTPClient ValnovanHTTPClient { get; private set; } = null;
 
@@ -29,12 +35,14 @@ namespace LanteLor
 
         public IStore<AppState> Store { get; private set; } = null;
 
-        public CommandProcessor(IBaseHTTPClient client, IActionCreator actionCreator, IStore<AppState> store, IEncryptionStateService encryptionStateService)
+        public CommandProcessor(IBaseHTTPClient client, IActionCreator actionCreator, IStore<AppState> store, IRpcClientService rpcClientService, ISerializeService serializeService, IHealthInformationService healthInformationService)
         {
             this.ValnovanHTTPClient = client;
             this.ActionCreator = actionCreator;
             this.Store = store;
-            this.encryptionStateService = encryptionStateService;
+            this.rpcClientService = rpcClientService;
+            this.serializeService = serializeService;
+            this.healthInformationService = healthInformationService;
         }
 
         /// <summary>
@@ -44,20 +52,14 @@ namespace LanteLor
         {
             switch (command.Type)
             {
-                case CommandType.HealthCheck:
+                case CommandType.Report:
                     {
                         logger.Debug("Executing health check report command");
 
                         // The cast relies on Type matching the concrete class. A mismatch throws
                         // InvalidCastException, which is not caught here.
                         var healthReportCommand = (HealthReportCommand)command;
-                        return this.ActionCreator.ReportHealthData(
-                            healthReportCommand.ServiceUri,
-                            healthReportCommand.TransactionID.ToString(),
-                            healthReportCommand.CommunicationScheme,
-                            healthReportCommand.BrowserLabel,
-                            healthReportCommand.BrowserVersion,
-                            healthReportCommand.BrowserProcessName);
+                        return this.ActionCreator.ReportHealthData(healthReportCommand, this.rpcClientService, this.serializeService);
 
                     }
                 case CommandType.Status:
@@ -91,7 +93,7 @@ namespace LanteLor
                                     // are dropped from both failures and messages.
                                     if (entity == RemediationEntity.Encryption)
                                     {
-                                        if (!this.encryptionStateService.IsEncryptionSupported())
+                                        if (!this.healthInformationService.GetEncryptionStatus().IsSupported)
                                         {
                                             logger.Debug("Bitlocker is not supported by this device");
                                             failures.Add(RemediationEntity.EncryptionUnsupported);
@@ -135,6 +137,45 @@ namespace LanteLor
                     }
 
                     break;
+                case CommandType.CloseApp:
+                    {
+                        var closeAppCommand = (CloseAppCommand)command;
+                        return this.ActionCreator.CloseApp(closeAppCommand.CallingProcessFileName, closeAppCommand.CloseCommandInterval, closeAppCommand.ApplicationState);
+                    }
+                case CommandType.NotifyUpdate:
+                    return this.ActionCreator.AsyncAction(new NotifyUpdateAction(true));
+                case CommandType.Register:
+                    return this.ActionCreator.Register((RegisterCommand)command, this.rpcClientService, this.serializeService);
+                case CommandType.BluetoothAdvertisement:
+                    {
+                        var advertisementCommand = (BluetoothAdvertisementCommand)command;
+                        return this.ActionCreator.StartBluetoothAdvertisement(advertisementCommand.ServiceId, advertisementCommand.EncryptedPayload);
+                    }
+                case CommandType.EnrollAuthenticator:
+                    {
+                        var enrollCommand = (EnrollAuthenticatorCommand)command;
+                        return this.ActionCreator.EnrollAuthenticator(new AuthenticatorEnrollmentData(enrollCommand));
+                    }
+                case CommandType.EnrollAuthenticatorKeypair:
+                    {
+                        var keypairCommand = (EnrollAuthenticatorKeypairCommand)command;
+                        return this.ActionCreator.EnrollAuthenticator(new AuthenticatorAdditionalKeypairEnrollmentData(
+                            keypairCommand.TransactionId, keypairCommand.DesktopAuthenticatorKey, keypairCommand.AccountKey,
+                            keypairCommand.UserKey, keypairCommand.EnrollmentUrl, keypairCommand.RequestTraceGroup,
+                            keypairCommand.BiometricsRequired));
+                    }
+                case CommandType.EnrollAuthenticatorResponse:
+                    {
+                        var responseCommand = (EnrollAuthenticatorResponseCommand)command;
+                        return this.ActionCreator.EnrollAuthenticatorResponse(new AuthenticatorEnrollmentResponseData(
+                            responseCommand.TransactionId, responseCommand.RequestTraceGroup, responseCommand.DesktopAuthenticatorKey,
+                            responseCommand.AccountKey, responseCommand.UserKey, responseCommand.ContinueRegistrationUrl,
+                            responseCommand.Success, responseCommand.OriginNonce));
+                    }
+                case CommandType.PerformMfa:
+                    return this.ActionCreator.InitializeMfaState((PerformMfaCommand)command);
+                case CommandType.AuthenticatorTimeout:
+                    return this.ActionCreator.ProcessAuthenticatorTimeout();
             }
 
             return null;

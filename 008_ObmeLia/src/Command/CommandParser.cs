@@ -45,7 +45,7 @@ public static class CommandParser
     /// <summary>
     /// Turns a launch link into a command. It throws ArgumentException for a null link, a scheme
     /// other than http or https, an unknown action, or a failed validation, and it never returns
-    /// null. Only the health report uses additionalParams.
+    /// null. Only the health report and the CalriLia alert use additionalParams.
     /// </summary>
     public static ICommand ParseUriString(Uri launchUri, Dictionary<string, string> additionalParams = null)
     {
@@ -85,6 +85,9 @@ public static class CommandParser
                 break;
             case SsoEmailAction:
                 parsedCommand = ParseSsoEmailCommand(queryParameters);
+                break;
+            case CalriLiaAlertAction:
+                parsedCommand = ParseCalriLiaAlertCommand(launchUri, additionalParams);
                 break;
             default:
                 parsedCommand = null;
@@ -229,6 +232,22 @@ public static class CommandParser
             browserVersion, browserProcessName, browserProcessOwner, browserProcessPath, browserProcessUserSid, aKey, ukey,
             desktopSessionKey, ssoUserEmail, browserProcessInfoTiming, processInfoTiming, userSidTiming, customAgentsUri,
             customAgentsSha256);
+    }
+
+    // The route is the path segment after the action (as in /calrilia/error), the message the code
+    // that CalriLiaHandler passes in.
+    private static CalriLiaAlertCommand ParseCalriLiaAlertCommand(Uri launchUri, Dictionary<string, string> additionalParams)
+    {
+        var routeIndex = Constants.Http.AllowedIncomingHosts.Contains(launchUri.Host) ? 2 : 1;
+        var route = launchUri.Segments.Length > routeIndex ? launchUri.Segments[routeIndex].Trim('/') : null;
+        var message = GetValueOrNull(additionalParams, CalriLiaCodeKey);
+
+        if (string.IsNullOrEmpty(route) || string.IsNullOrEmpty(message))
+        {
+            throw new ArgumentException("CalriLia alert needs a route and a " + CalriLiaCodeKey);
+        }
+
+        return new CalriLiaAlertCommand(route, message);
     }
 
     private static SsoEmailCommand ParseSsoEmailCommand(NameValueCollection queryParameters)

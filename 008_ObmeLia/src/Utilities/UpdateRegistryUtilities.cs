@@ -10,15 +10,13 @@ namespace ObmeLia.Utilities
     /// </summary>
     public static class UpdateRegistryUtilities
     {
-        private const string AutoUpdaterRegistryKey = @"SOFTWARE\Valnovan\LanteLor\AutoUpdater";
-
         /// <summary>
         /// The reg.exe command that writes <paramref name="value"/> as <paramref name="valueName"/>
         /// under the auto-updater key's <paramref name="subKey"/>.
         /// </summary>
         public static string GetSetRegistryValueCommand(string valueName, string subKey, string value)
         {
-            return $"REG ADD \"HKLM\\{AutoUpdaterRegistryKey}\\{subKey}\" /v {valueName} /t REG_SZ /d \"{value}\" /f";
+            return $"REG ADD \"HKLM\\{Constants.AutoUpdater.LocalMachineRegistryPath}\\{subKey}\" /v {valueName} /t REG_SZ /d \"{value}\" /f";
         }
 
         /// <summary>
@@ -26,8 +24,8 @@ namespace ObmeLia.Utilities
         /// </summary>
         public static bool GetAutoUpdatesServiceDisabled(IRegistryService registryService)
         {
-            return registryService.RetrieveSubKeyRegistryValue(RegistryHive.LocalMachine, RegistryView.Registry64,
-                AutoUpdaterRegistryKey, Constants.AutoUpdater.DisabledByAdministratorRegistryValueName) == "1";
+            return registryService.GetValue<int?>(RegistryHive.LocalMachine, RegistryView.Registry64,
+                Constants.AutoUpdater.LocalMachineRegistryPath, Constants.AutoUpdater.DisabledByAdministratorRegistryValueName) == 1;
         }
     }
 }

@@ -1,4 +1,5 @@
 using LanteLor.State.Actions;
+using Redux;
 using ObmeLia.Command;
 using ObmeLia.Enums;
 using ObmeLia.Health;

@@ -1,9 +1,7 @@
 using ObmeLia.Communication.Models;
 using ObmeLia.Communication.RouteOptions;
-using ObmeLia.Communication.Utilities;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
-using ObmeLia.Services;
 using ObmeLia.Utilities.Services;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ObmeLia.Communication.RouteOptions;
-using ObmeLia.Communication.UriHandlers;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Web;

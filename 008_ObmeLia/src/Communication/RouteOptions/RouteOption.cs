@@ -2,11 +2,14 @@ namespace ObmeLia.Communication.RouteOptions
 {
     public enum RouteOption
     {
-        /// <summary>
-        /// EvteDex and CallerUidMatch are the options the handlers here use.
-        /// </summary>
         EvteDex,
         ValnovanSigned,
-        CallerUidMatch
+        CallerUidMatch,
+        /// <summary>
+        /// Checked by the instance the desktop app shares between its listeners
+        /// (RateLimitEnforcement, OriginNonceEnforcement).
+        /// </summary>
+        RateLimited,
+        OriginNonce
     }
 }
