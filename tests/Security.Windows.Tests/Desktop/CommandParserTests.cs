@@ -1,0 +1,43 @@
+using ObmeLia.Command;
+
+namespace Security.Windows.Tests.Desktop;
+
+public class CommandParserTests
+{
+    private const string ServiceUrl = "https%3A%2F%2Fdl.svc-vendor.example%2Fcheckin";
+
+    [Theory]
+    [InlineData("http://127.0.0.1:53106/report?txid=2f1c2d9e-8a4b-4d6e-9a3f-1b2c3d4e5f60&eh_service_url=" + ServiceUrl, CommandType.Report)]
+    [InlineData("http://127.0.0.1:53106/status?eh_status_url=" + ServiceUrl, CommandType.Status)]
+    [InlineData("http://127.0.0.1:53106/close?process_file_name=installer.exe", CommandType.CloseApp)]
+    [InlineData("http://127.0.0.1:53106/notify_update", CommandType.NotifyUpdate)]
+    [InlineData("http://127.0.0.1:53106/feature?fid=sessions", CommandType.Feature)]
+    [InlineData("http://127.0.0.1:53106/sso_username?akey=DAAAAAAAAAAAAAAAAAAA", CommandType.SsoEmail)]
+    [InlineData("https://status?eh_status_url=" + ServiceUrl, CommandType.Status)]
+    public void EachLaunchActionGivesItsCommand(string uri, CommandType expected)
+    {
+        Assert.Equal(expected, CommandParser.ParseUriString(new Uri(uri)).Type);
+    }
+
+    [Fact]
+    public void CalriLiaAlertTakesRouteFromPathAndMessageFromCode()
+    {
+        var command = (CalriLiaAlertCommand)CommandParser.ParseUriString(
+            new Uri("http://127.0.0.1:53106/calrilia/error"),
+            new Dictionary<string, string> { { CommandParser.CalriLiaCodeKey, "CertificateError" } });
+
+        Assert.Equal("error", command.CalriLiaRoute);
+        Assert.Equal("CertificateError", command.CalriLiaMessage);
+        Assert.Throws<ArgumentException>(() => CommandParser.ParseUriString(new Uri("http://127.0.0.1:53106/calrilia/error")));
+    }
+
+    [Theory]
+    [InlineData("http://127.0.0.1:53106/unknown")]
+    [InlineData("ftp://status?eh_status_url=" + ServiceUrl)]
+    [InlineData("http://127.0.0.1:53106/report?txid=not-a-guid&eh_service_url=" + ServiceUrl)]
+    [InlineData("http://127.0.0.1:53106/report?txid=2f1c2d9e-8a4b-4d6e-9a3f-1b2c3d4e5f60&eh_service_url=https%3A%2F%2Fattacker.test%2F")]
+    public void RejectsUnknownActionsSchemesAndBadReportParameters(string uri)
+    {
+        Assert.Throws<ArgumentException>(() => CommandParser.ParseUriString(new Uri(uri)));
+    }
+}
