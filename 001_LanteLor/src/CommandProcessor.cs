@@ -176,6 +176,8 @@ namespace LanteLor
                     return this.ActionCreator.InitializeMfaState((PerformMfaCommand)command);
                 case CommandType.AuthenticatorTimeout:
                     return this.ActionCreator.ProcessAuthenticatorTimeout();
+                case CommandType.OpenSystemBrowser:
+                    return this.ActionCreator.OpenSystemBrowser(((OpenSystemBrowserCommand)command).Url);
             }
 
             return null;
