@@ -154,7 +154,11 @@ namespace LanteLor
                 case CommandType.EnrollAuthenticator:
                     {
                         var enrollCommand = (EnrollAuthenticatorCommand)command;
-                        return this.ActionCreator.EnrollAuthenticator(new AuthenticatorEnrollmentData(enrollCommand));
+                        return this.ActionCreator.EnrollAuthenticator(new AuthenticatorEnrollmentData(
+                            enrollCommand.Username, enrollCommand.TransactionId, enrollCommand.AccountKey, enrollCommand.UserKey,
+                            enrollCommand.DesktopAuthenticatorKey, enrollCommand.EnrollmentUrl, enrollCommand.RequestTraceGroup,
+                            enrollCommand.AccountName, enrollCommand.IsSilentEnroll, enrollCommand.BiometricsRequired,
+                            enrollCommand.OriginNonce));
                     }
                 case CommandType.EnrollAuthenticatorKeypair:
                     {
