@@ -2,7 +2,11 @@ using System.IO.Pipes;
 using NSubstitute;
 using ObmeLia.Communication.NamedPipes;
 using ObmeLia.Communication.Rpc;
+using ObmeLia.Configuration;
+using ObmeLia.Configuration.Agents.AiAgents;
 using ObmeLia.Health;
+using ObmeLia.Health.Agents;
+using ObmeLia.Health.Agents.AiAgents;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
@@ -15,13 +19,18 @@ namespace Security.Windows.Tests.Service;
 /// <summary>
 /// The service's RPC host with its key services wired as OnStart wires them, serving its route
 /// table on this machine's named pipes. The TPM stand-in plays the device, an in-memory registry
-/// the service's registry, and the pipes skip the Windows peer checks (PipesWithoutPeerChecks).
+/// the service's registry, substitutes the Windows agent scanners and definitions, and the pipes skip the Windows peer checks (PipesWithoutPeerChecks).
 /// </summary>
 public class ServiceHost : IDisposable
 {
     public readonly string StoragePath = Path.Combine(Path.GetTempPath(), "svc-keys-" + Guid.NewGuid());
     public readonly IStore<AppState> Store = new Store<AppState>(reducer: AppReducer.ReduceAppState, initialState: new AppState());
     public readonly IEncryptionStateService Wmi = Substitute.For<IEncryptionStateService>();
+    public readonly ISecurityAgentScanner<WindowsSecurityAgentDefinition> Scanner = Substitute.For<ISecurityAgentScanner<WindowsSecurityAgentDefinition>>();
+    public readonly IAgentDefinitionManager<WindowsSecurityAgentDefinition> SecurityDefinitions = Substitute.For<IAgentDefinitionManager<WindowsSecurityAgentDefinition>>();
+    public readonly IAgentDefinitionManager<WindowsSecurityAgentDefinition> ManagementDefinitions = Substitute.For<IAgentDefinitionManager<WindowsSecurityAgentDefinition>>();
+    public readonly IAiAgentService AiAgents = Substitute.For<IAiAgentService>();
+    public readonly IAgentDefinitionManager<AiAgentDefinition> AiDefinitions = Substitute.For<IAgentDefinitionManager<AiAgentDefinition>>();
     public readonly IRegistrationService RegistrationService;
     public readonly IRpcConnectionFactory Client;
     private readonly RpcServiceHost host;
@@ -48,7 +57,7 @@ public class ServiceHost : IDisposable
             new RemoteKeyProvider(tpmConnector, tpmService, stateStore, softwareEncryptionService),
             new LocalKeyProvider(tpmConnector, tpmService, stateStore, softwareEncryptionService),
             Substitute.For<ISystemService>(),
-            null, null, registryService, null, null, null, null, null,
+            null, null, registryService, Scanner, SecurityDefinitions, ManagementDefinitions, AiAgents, AiDefinitions,
             new EncryptionStatusService(Store, Wmi),
             configurationService);
         host.Start();

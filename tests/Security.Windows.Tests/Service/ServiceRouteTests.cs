@@ -5,6 +5,8 @@ using NSubstitute;
 using ObmeLia.Communication.NamedPipes;
 using ObmeLia.Communication.Rpc;
 using ObmeLia.Communication.Rpc.Messages;
+using ObmeLia.Configuration;
+using ObmeLia.Configuration.Agents.AiAgents;
 using ObmeLia.DesktopAuthenticator.Models;
 using ObmeLia.Health;
 using ObmeLia.Utilities.Services;
@@ -103,6 +105,28 @@ public class ServiceRouteTests : IClassFixture<ServiceHost>
         service.Store.Dispatch(new EncryptionStatusChangedAction(new EncryptionStatus(false, true)));
         Assert.False((await client.GetEncryptionStatus()).IsEnabled);
         await service.Wmi.Received(1).GetEncryptionStatus();
+    }
+
+    [Fact]
+    public async Task ActiveAgentsAreScannedWithTheCustomDefinitions()
+    {
+        var url = new Uri("https://tenant.endpointhealth.svc-vendor.example/agents.json");
+        var securityDefinitions = new List<WindowsSecurityAgentDefinition>();
+        var managementDefinitions = new List<WindowsSecurityAgentDefinition>();
+        var aiDefinitions = new List<AiAgentDefinition>();
+        service.SecurityDefinitions.GetRemoteDefinitions(url, "sha").Returns(securityDefinitions);
+        service.ManagementDefinitions.GetRemoteDefinitions(url, "sha").Returns(managementDefinitions);
+        service.AiDefinitions.GetRemoteDefinitions(url, "sha").Returns(aiDefinitions);
+        service.Scanner.GetActiveSecurityAgents(securityDefinitions).Returns(new[] { new Agent("defender", "4.18", true) });
+        service.Scanner.GetActiveSecurityAgents(managementDefinitions).Returns(new[] { new Agent("intune", "1.9", true) });
+        service.AiAgents.GetAgentsForUser(aiDefinitions, Arg.Any<string>()).Returns(new[] { new AiAgent("copilot", "1.0") });
+
+        var response = await Call<GetActiveAgentsRequest, GetActiveAgentsResponse>("get_active_security_agents",
+            new GetActiveAgentsRequest { CustomAgentsUrl = url, CustomAgentsSha256 = "sha" });
+
+        Assert.Equal("defender", response.SecurityAgents.Single().ProductLabel);
+        Assert.Equal("intune", response.ManagementAgents.Single().ProductLabel);
+        Assert.Equal("copilot", response.AiAgents.Single().ApiLabel);
     }
 
     [Fact]
