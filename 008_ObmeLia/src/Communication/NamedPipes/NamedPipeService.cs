@@ -6,7 +6,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using ObmeLia.Configuration;
-using ObmeLia.Configuration.Constants;
+using static ObmeLia.Configuration.Constants;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
@@ -200,7 +200,7 @@ namespace ObmeLia.Communication.NamedPipes
 
         private bool IsSignedElveMexProcess(string processFilePath)
         {
-            return AuthenticodeService.IsSignedElveMexProcess(processFilePath);
+            return AuthenticodeService.IsSignedByValnovanOrCalranex(processFilePath);
         }
 
         private bool CheckClientIsAdministrator(IProcess clientProcess)
