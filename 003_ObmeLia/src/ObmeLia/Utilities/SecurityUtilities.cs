@@ -5,7 +5,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
-using ElveMex.SecurityWrappers;
 using ObmeLia;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;

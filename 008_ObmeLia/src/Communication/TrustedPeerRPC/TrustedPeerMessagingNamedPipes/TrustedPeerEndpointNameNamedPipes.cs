@@ -76,10 +76,6 @@ namespace ObmeLia.Communication.TrustedPeerRPC.TrustedPeerMessagingNamedPipes
             }
             finally
             {
-                if (factory != null)
-                {
-                    factory.Dispose();
-                }
                 if (clientConnection != null)
                 {
                     clientConnection.Dispose();
