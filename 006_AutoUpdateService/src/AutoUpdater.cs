@@ -77,7 +77,7 @@ public class AutoUpdater : UpdaterBase
 
     private string GetPathToAgentExe()
     {
-        return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tempDownload");
+        return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ObmeLia.Configuration.Constants.AutoUpdater.DeviceHealthApplicationExecutable);
     }
 
     public async Task<bool> UpdateAsync(string appCastUrl)
