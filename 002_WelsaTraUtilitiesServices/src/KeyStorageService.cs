@@ -29,7 +29,14 @@ public class KeyStorageService : IKeyStorageService
         // machine.
         var dir = GetOrCreateKeyDirectoryIfNeeded();
         var file = GetFullPathAndEnsureInRootPath([dir.FullName, name]);
-        // Files are written as owner read/write only.
+        // Files are written as owner read/write only; Windows has no file modes, and the files
+        // take the folder's permissions there.
+        if (OperatingSystem.IsWindows())
+        {
+            filesystemService.WriteAllBytes(file, bytes);
+            return;
+        }
+
         filesystemService.WriteAllBytes(file, bytes, (UnixFileMode.UserRead | UnixFileMode.UserWrite));
     }
 
@@ -127,5 +134,7 @@ public class KeyStorageService : IKeyStorageService
     }
 
     private DirectoryInfo GetOrCreateKeyDirectoryIfNeeded() =>
-        filesystemService.CreateDirectory(rootPath, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        OperatingSystem.IsWindows()
+            ? filesystemService.CreateDirectory(rootPath)
+            : filesystemService.CreateDirectory(rootPath, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 }
