@@ -6,8 +6,6 @@ using ObmeLia.Logging;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Extensions;
 using ObmeLia.Utilities;
-// ObmeLia.Utilities also holds an older IFileService; FileService implements this one.
-using IFileService = ObmeLia.Utilities.Services.IFileService;
 
 public class AutoUpdater : UpdaterBase
 {
