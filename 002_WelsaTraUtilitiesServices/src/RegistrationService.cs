@@ -1,6 +1,8 @@
+using System.Security.Cryptography;
 using System.Text;
 
 using ObmeLia.Exceptions;
+using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services;
@@ -191,9 +193,23 @@ public class RegistrationService : IRegistrationService
         }
     }
 
+    /// <summary>
+    /// A key pair the provider can't open counts as not found (IOException), which callers treat
+    /// as an absent optional signature.
+    /// </summary>
     public byte[] SignWithKspKeypair(string keypairName, byte[] dataToSign)
     {
-        using(var keypair = ECDsaConnector.Connect(keypairName))
+        IECDsa keypair;
+        try
+        {
+            keypair = ECDsaConnector.Connect(keypairName);
+        }
+        catch (CryptographicException e)
+        {
+            throw new FileNotFoundException("Key pair " + keypairName + " not found", e);
+        }
+
+        using(keypair)
         {
             return keypair.SignDataAsAsn1Der(dataToSign);
         }

@@ -19,7 +19,7 @@ namespace Security.Windows.Tests.Service;
 /// <summary>
 /// The service's RPC host with its key services wired as OnStart wires them, serving its route
 /// table on this machine's named pipes. The TPM stand-in plays the device, an in-memory registry
-/// the service's registry, substitutes the Windows agent scanners and definitions, and the pipes skip the Windows peer checks (PipesWithoutPeerChecks).
+/// the service's registry, substitutes the key storage provider (CNG), the Windows agent scanners and definitions, and the pipes skip the Windows peer checks (PipesWithoutPeerChecks).
 /// </summary>
 public class ServiceHost : IDisposable
 {
@@ -31,6 +31,7 @@ public class ServiceHost : IDisposable
     public readonly IAgentDefinitionManager<WindowsSecurityAgentDefinition> ManagementDefinitions = Substitute.For<IAgentDefinitionManager<WindowsSecurityAgentDefinition>>();
     public readonly IAiAgentService AiAgents = Substitute.For<IAiAgentService>();
     public readonly IAgentDefinitionManager<AiAgentDefinition> AiDefinitions = Substitute.For<IAgentDefinitionManager<AiAgentDefinition>>();
+    public readonly IECDsaConnector KeyStorageProvider = Substitute.For<IECDsaConnector>();
     public readonly IRegistrationService RegistrationService;
     public readonly IRpcConnectionFactory Client;
     private readonly RpcServiceHost host;
@@ -44,7 +45,7 @@ public class ServiceHost : IDisposable
         var tpmConnector = new TpmConnector();
         var tpmService = new TpmService(configurationService, new LocalDataService(registryService), stateStore);
         var softwareEncryptionService = new SoftwareEncryptionService();
-        RegistrationService = new RegistrationService(tpmConnector, tpmService, stateStore, new ECDsaConnector(), new HashingService(), softwareEncryptionService);
+        RegistrationService = new RegistrationService(tpmConnector, tpmService, stateStore, KeyStorageProvider, new HashingService(), softwareEncryptionService);
         new RegistrationHandler(RegistrationService, stateStore, new FilesystemService()).PerformInitializationRegistration(StoragePath);
 
         var pipes = new PipesWithoutPeerChecks();

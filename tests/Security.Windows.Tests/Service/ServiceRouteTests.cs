@@ -8,6 +8,7 @@ using ObmeLia.Communication.Rpc.Messages;
 using ObmeLia.Configuration;
 using ObmeLia.Configuration.Agents.AiAgents;
 using ObmeLia.DesktopAuthenticator.Models;
+using ObmeLia.Extensions;
 using ObmeLia.Health;
 using ObmeLia.Utilities.Services;
 
@@ -54,8 +55,18 @@ public class ServiceRouteTests : IClassFixture<ServiceHost>
         const string ztnaId = "ztna-device-1";
         var payload = Encoding.UTF8.GetBytes("sse payload");
 
+        using var enrollKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        var enrollKeypair = Substitute.For<IECDsa>();
+        enrollKeypair.SignDataAsAsn1Der(Arg.Any<byte[]>()).Returns(call => enrollKey.SignData(call.Arg<byte[]>(), HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence));
+        service.KeyStorageProvider.Connect("enroll-key").Returns(enrollKeypair);
+        service.KeyStorageProvider.Connect("absent-key").Returns(_ => throw new CryptographicException("Keyset does not exist"));
+
         var devicePublicKey = await client.SseRegister(42, ztnaId, "valnovan-device-1");
-        var signatures = await client.SignSsePayload(42, ztnaId, payload);
+        var signatures = await client.SignSsePayload(42, ztnaId, payload, "enroll-key");
+        Assert.True(SignedBy(devicePublicKey, payload, signatures.DeviceSignature));
+        Assert.True(enrollKey.VerifyData(payload, Convert.FromBase64String(signatures.RegistrationSignature), HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence));
+        // The enrollment key pair is optional: without it only the device signs.
+        signatures = await client.SignSsePayload(42, ztnaId, payload, "absent-key");
         Assert.True(SignedBy(devicePublicKey, payload, signatures.DeviceSignature));
         Assert.Null(signatures.RegistrationSignature);
         // The device id is encrypted and stored after the reply.
