@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO.Pipes;
 using NSubstitute;
 using ObmeLia.Communication.NamedPipes;
@@ -35,10 +36,14 @@ public class ServiceHost : IDisposable
     public readonly IRegistrationService RegistrationService;
     public readonly IRpcConnectionFactory Client;
     private readonly RpcServiceHost host;
+    private readonly PipesWithoutPeerChecks pipes = new PipesWithoutPeerChecks();
 
     public ServiceHost()
     {
         Environment.SetEnvironmentVariable("TPM2LIB_SOFTWARE_TPM", "1");
+        // Here a pipe is a socket in the temporary folder; a folder of this run's own keeps other
+        // runs of these tests on this machine off the service's fixed pipe names.
+        Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateTempSubdirectory("svc-pipes-").FullName);
         var registryService = new FakeRegistryService();
         var configurationService = new ConfigurationService(new ProcessService(), registryService, null);
         var stateStore = new PersistentStateStore(new KeyStorageService(StoragePath, new FilesystemService()), LogManager.GetLogger<PersistentStateStore>());
@@ -48,7 +53,6 @@ public class ServiceHost : IDisposable
         RegistrationService = new RegistrationService(tpmConnector, tpmService, stateStore, KeyStorageProvider, new HashingService(), softwareEncryptionService);
         new RegistrationHandler(RegistrationService, stateStore, new FilesystemService()).PerformInitializationRegistration(StoragePath);
 
-        var pipes = new PipesWithoutPeerChecks();
         var serializeService = new SerializeService();
         host = new RpcServiceHost(
             new RpcConnectionFactory(pipes, serializeService, ResilienceUtilities.GetRpcConnectionRetryPolicy()),
@@ -68,6 +72,7 @@ public class ServiceHost : IDisposable
     public void Dispose()
     {
         host.Stop();
+        pipes.Dispose();
         Directory.Delete(StoragePath, true);
     }
 
@@ -75,16 +80,42 @@ public class ServiceHost : IDisposable
     /// The service's pipes without the pipe ACL and the Windows checks of the peer process (its
     /// signature and SID), which need Win32 calls.
     /// </summary>
-    private class PipesWithoutPeerChecks : INamedPipeService
+    private class PipesWithoutPeerChecks : INamedPipeService, IDisposable
     {
+        /// <summary>
+        /// Here a pipe name is one listening socket, shared by its server instances and closed
+        /// with the last; an idle instance per name keeps it listening between connections, as a
+        /// Windows pipe keeps a client waiting for the next instance.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, NamedPipeServerStream> listeners = new();
+
         public Task<INamedPipeConnection> SecureConnectAsync(string pipeName) => new NamedPipeConnectionFactory().ConnectToPipeAsync(pipeName);
 
         public async Task<INamedPipeConnection> WaitForSecureConnectionAsync(string pipeName, CancellationToken cancellationToken)
         {
-            var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
-                PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-            await server.WaitForConnectionAsync(cancellationToken);
+            listeners.GetOrAdd(pipeName, NewServer);
+            var server = NewServer(pipeName);
+            try
+            {
+                await server.WaitForConnectionAsync(cancellationToken);
+            }
+            catch
+            {
+                server.Dispose();
+                throw;
+            }
             return new NamedPipeConnection(server);
         }
+
+        public void Dispose()
+        {
+            foreach (var listener in listeners.Values)
+            {
+                listener.Dispose();
+            }
+        }
+
+        private static NamedPipeServerStream NewServer(string pipeName) => new NamedPipeServerStream(pipeName, PipeDirection.InOut,
+            NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
     }
 }

@@ -69,7 +69,7 @@ public class ServiceRouteTests : IClassFixture<ServiceHost>
         signatures = await client.SignSsePayload(42, ztnaId, payload, "absent-key");
         Assert.True(SignedBy(devicePublicKey, payload, signatures.DeviceSignature));
         Assert.Null(signatures.RegistrationSignature);
-        // The device id is encrypted and stored after the reply.
+        // The device id is encrypted and stored after the reply (read until it is whole).
         Assert.Equal("valnovan-device-1", await Eventually(() => service.RegistrationService.RetrieveAndDecryptValnovanDeviceId(ztnaId, 42)));
 
         var cleanup = await Call<SseCleanupRegistrationDataRequest, SseCleanupRegistrationDataResponse>("sse_cleanup_registration_data",
@@ -198,7 +198,7 @@ public class ServiceRouteTests : IClassFixture<ServiceHost>
             {
                 return read();
             }
-            catch (IOException) when (attempt < 50)
+            catch (Exception) when (attempt < 50)
             {
                 await Task.Delay(100);
             }
