@@ -10,6 +10,7 @@ namespace LanteLor
     using LanteLor.State.Actions;
     using ObmeLia.Command;
     using ObmeLia.DesktopAuthenticator.Models;
+    using ObmeLia.Remediation;
     using static ObmeLia.Remediation.RemediationEntities;
     using ObmeLia.Utilities.Services;
     using ObmeLia.Web;

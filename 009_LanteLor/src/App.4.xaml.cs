@@ -176,7 +176,7 @@ namespace LanteLor
             //Valnovan-21649, to prevent this application from not getting the updated certs
             System.Net.ServicePointManager.MaxServicePointIdleTime = 0;
 
-            RateLimitEnforcement = new RateLimitEnforcement(new DateTimeProvider(), httpRateLimitsInSeconds: 4 * 60, httpFailureRateLimitsInSeconds: 1 * 60);
+            RateLimitEnforcement = new RateLimitEnforcement(new DateTimeProvider(), requestLimit: 4 * 60, windowSeconds: 1 * 60);
 
             ValnovanHTTPClient = new ValnovanHTTPClient(
                 SerializeService,
@@ -208,7 +208,7 @@ namespace LanteLor
                 WmiService,
                 ProcessService,
                 userConsentVerifierWrapper,
-                forceHypervisorBasedCodeIntegrityDetector: true);
+                initializeDsregCmdCache: true);
             FirewallManager = new FirewallManager();
             PackageService = new PackageService(); // This class queries for windows features that could slow down the application. Keep this as the last package service in order to reduce the impact
 
@@ -275,7 +275,6 @@ namespace LanteLor
                 UserService);
 
             MetricReporter = MetricReporterFactory.GetMetricReporter();
-            ResiliencePipelineProvider = new ResiliencePipelineProvider();
             OriginNonceValidationService = new OriginNonceValidationService(ValnovanHTTPClient, MetricReporter);
 
             DeviceHealthReporter = new DeviceHealthReporter(
@@ -285,10 +284,7 @@ namespace LanteLor
                 ConfigurationService,
                 RpcClientService,
                 SessionLogoutStorageService,
-                RdpVirtualChannelService,
-                RdpVirtualChannelManager,
-                ResiliencePipelineProvider,
-                MetricReporter);
+                ObmeLia.Utilities.ResilienceUtilities.GetHealthReportRetryPolicy());
 
             KeyCredentialService = new KeyCredentialService();
 

@@ -118,7 +118,7 @@ namespace LanteLor.Pages
             }
         }
 
-        private ObservableCollection<RegisteredServerItem> RegisteredScopesToItems(List<string> servers)
+        private ObservableCollection<RegisteredServerItem> RegisteredScopesToItems(IEnumerable<string> servers)
         {
             return new ObservableCollection<RegisteredServerItem>(servers
                 .Where(s => !String.IsNullOrWhiteSpace(s))

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using LanteLor.State.Actions;
+using ObmeLia.Command;
 using ObmeLia.Health;
 using ObmeLia.SessionBridge.Messages;
 using ObmeLia.Configuration;

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 
-using ObmeLia.Api;
 using ObmeLia.Extensions;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
@@ -95,13 +94,14 @@ namespace ObmeLia.Communication.RouteOptions
 
             // Only the routes in ConsumeOnValidateRoutes ask the service to use up the nonce.
             // Every other route validates it without consuming it.
-            await validationService.Validate(
+            if (!await validationService.ValidateNonceAgainstRemoteAsync(
                 validationParams.OriginNonce,
-                validationParams.ValidateUrl,
                 validationParams.TransactionId,
-                TransactionIntent.ClientInitiated,
-                consumeNonce: ConsumeOnValidateRoutes.Contains(route),
-                isProtectedRequest: false);
+                validationParams.ValidateUrl,
+                consume: ConsumeOnValidateRoutes.Contains(route)))
+            {
+                throw new HttpListenerException(403, "Origin nonce was not validated");
+            }
         }
 
         public void Enforce(Uri requestUri)

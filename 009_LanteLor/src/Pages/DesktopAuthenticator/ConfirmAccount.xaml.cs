@@ -38,7 +38,7 @@ namespace LanteLor.Pages.DesktopAuthenticator
         // Replaces placeholder content
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
-            EnrollmentDataBase dataBase = this._appStateStore.GetState().EnrollAuthenticatorState.EnrollmentData;
+            EnrollmentData dataBase = this._appStateStore.GetState().EnrollAuthenticatorState.EnrollmentData;
             if (dataBase is AuthenticatorEnrollmentData enrollmentData)
             {
                 SetAccountName(enrollmentData.Username);
