@@ -236,9 +236,7 @@ namespace LanteLor
                 SerializeService,
                 ObmeLia.Utilities.ResilienceUtilities.GetRpcConnectionRetryPolicy());
 
-            RpcClientService = new RpcClientService(
-                rpcService,
-                ObmeLia.Utilities.ResilienceUtilities.GetRpcRequestRetryPolicy());
+            RpcClientService = new RpcClientService(rpcService);
 
             EncryptionStateService = new EncryptionStateService(
                 RpcClientService,

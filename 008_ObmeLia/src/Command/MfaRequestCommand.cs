@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.Serialization;
 
 namespace ObmeLia.Command
 {
     /// <summary>
-    /// An MFA request for this device: who asks, from where, and for which integration.
+    /// An MFA request for this device: who asks, from where, and for which integration. The
+    /// service posts it as JSON.
     /// </summary>
+    [DataContract]
     public class MfaRequestCommand
     {
         public MfaRequestCommand(Guid transactionId, string requestTraceGroup, string accountKey, string userKey,
@@ -27,33 +30,46 @@ namespace ObmeLia.Command
             OriginNonce = originNonce;
         }
 
-        public Guid TransactionId { get; }
+        [DataMember(Name = "txid")]
+        public Guid TransactionId { get; private set; }
 
-        public string RequestTraceGroup { get; }
+        [DataMember(Name = "req_trace_group")]
+        public string RequestTraceGroup { get; private set; }
 
-        public string AccountKey { get; }
+        [DataMember(Name = "akey")]
+        public string AccountKey { get; private set; }
 
-        public string UserKey { get; }
+        [DataMember(Name = "ukey")]
+        public string UserKey { get; private set; }
 
-        public List<string> DesktopAuthenticatorKeys { get; }
+        [DataMember(Name = "dakeys")]
+        public List<string> DesktopAuthenticatorKeys { get; private set; }
 
-        public string AccountName { get; }
+        [DataMember(Name = "account_name")]
+        public string AccountName { get; private set; }
 
-        public Uri EndpointHealthServUrl { get; }
+        [DataMember(Name = "eh_serv_url")]
+        public Uri EndpointHealthServUrl { get; private set; }
 
-        public MfaRequestInfo RequestInfo { get; }
+        [DataMember(Name = "request_info")]
+        public MfaRequestInfo RequestInfo { get; private set; }
 
-        public MfaRequestIntegrationInfo IntegrationInfo { get; }
+        [DataMember(Name = "integration_info")]
+        public MfaRequestIntegrationInfo IntegrationInfo { get; private set; }
 
-        public bool BiometricsRequired { get; }
+        [DataMember(Name = "biometrics_required")]
+        public bool BiometricsRequired { get; private set; }
 
-        public bool IsSilentEnroll { get; }
+        [DataMember(Name = "is_silent_enroll")]
+        public bool IsSilentEnroll { get; private set; }
 
-        public string OriginNonce { get; }
+        [DataMember(Name = "origin_nonce")]
+        public string OriginNonce { get; private set; }
 
         /// <summary>
         /// Where and when the login that asks for MFA happened.
         /// </summary>
+        [DataContract]
         public class MfaRequestInfo
         {
             public MfaRequestInfo(string location, string username, string mfaTime)
@@ -63,11 +79,14 @@ namespace ObmeLia.Command
                 MfaTime = mfaTime;
             }
 
-            public string Location { get; }
+            [DataMember(Name = "location")]
+            public string Location { get; private set; }
 
-            public string Username { get; }
+            [DataMember(Name = "username")]
+            public string Username { get; private set; }
 
-            public string MfaTime { get; }
+            [DataMember(Name = "mfa_time")]
+            public string MfaTime { get; private set; }
 
             /// <summary>
             /// MfaTime read as a date, or DateTime.MinValue when it is empty or not a date.
@@ -79,6 +98,7 @@ namespace ObmeLia.Command
         /// <summary>
         /// How the integration that asks for MFA presents itself.
         /// </summary>
+        [DataContract]
         public class MfaRequestIntegrationInfo
         {
             public MfaRequestIntegrationInfo(string name, string customerColor, string logo)
@@ -88,11 +108,14 @@ namespace ObmeLia.Command
                 Logo = logo;
             }
 
-            public string Name { get; }
+            [DataMember(Name = "name")]
+            public string Name { get; private set; }
 
-            public string CustomerColor { get; }
+            [DataMember(Name = "customer_color")]
+            public string CustomerColor { get; private set; }
 
-            public string Logo { get; }
+            [DataMember(Name = "logo")]
+            public string Logo { get; private set; }
         }
     }
 }

@@ -1,4 +1,5 @@
 using ObmeLia.Communication.Rpc.Messages;
+using ObmeLia.DesktopAuthenticator.Models;
 using ObmeLia.DesktopSessions;
 using ObmeLia.Health;
 
@@ -22,5 +23,10 @@ namespace ObmeLia.Utilities.Services
         /// exception rather than thrown.
         /// </summary>
         Task<RpcEncryptionStatus> GetEncryptionStatus();
+        Task<ActiveAgentsResult> GetActiveAgents(Uri customAgentsUrl, string customAgentsSha256);
+        Task<string> CreateAuthenticatorSigningKey(string akey, string ukey, KeypairType keypairType);
+        Task<string> SignAuthenticatorPayload(string akey, string ukey, KeypairType keypairType, byte[] unsignedPayload);
+        Task EncryptAndStoreAuthenticatorKey(string akey, string ukey, string dakey);
+        Task<string> DecryptAndRetrieveAuthenticatorKey(string akey, string ukey);
     }
 }

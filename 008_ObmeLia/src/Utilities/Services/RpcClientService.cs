@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using ObmeLia.Communication.Rpc;
 using ObmeLia.Communication.Rpc.Messages;
+using ObmeLia.DesktopAuthenticator.Models;
 using ObmeLia.DesktopSessions;
 using ObmeLia.Health;
 using ObmeLia.Logging;
@@ -192,6 +193,89 @@ namespace ObmeLia.Utilities.Services
                 throw new InvalidOperationException(response.ErrorMessage);
             }
             return response;
+        }
+
+        /// <summary>
+        /// The agents the privileged service finds running; throws when it reports an error.
+        /// </summary>
+        public async Task<ActiveAgentsResult> GetActiveAgents(Uri customAgentsUrl, string customAgentsSha256)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.get_active_security_agents");
+            await connection.Send(new GetActiveAgentsRequest { CustomAgentsUrl = customAgentsUrl, CustomAgentsSha256 = customAgentsSha256 });
+
+            var response = await connection.Receive<GetActiveAgentsResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return new ActiveAgentsResult(response.SecurityAgents, response.ManagementAgents, response.AiAgents,
+                response.SecurityAgentScanDuration, response.ManagementAgentScanDuration, response.AiAgentScanDuration);
+        }
+
+        /// <summary>
+        /// Creates the authenticator signing key of the given type and returns its PEM public key.
+        /// </summary>
+        public async Task<string> CreateAuthenticatorSigningKey(string akey, string ukey, KeypairType keypairType)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.create_authenticator_signing_key");
+            await connection.Send(new CreateAuthenticatorSigningKeyRequest { ApplicationKey = akey, UserKey = ukey, KeypairType = keypairType });
+
+            var response = await connection.Receive<CreateAuthenticatorSigningKeyResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage) || string.IsNullOrEmpty(response.PublicKey))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return response.PublicKey;
+        }
+
+        /// <summary>
+        /// Signs with the authenticator key of the given type and returns the Base64 signature.
+        /// </summary>
+        public async Task<string> SignAuthenticatorPayload(string akey, string ukey, KeypairType keypairType, byte[] unsignedPayload)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.sign_authenticator_payload");
+            await connection.Send(new SignAuthenticatorPayloadRequest
+            {
+                ApplicationKey = akey,
+                UserKey = ukey,
+                KeypairType = keypairType,
+                UnsignedPayloadBase64 = Convert.ToBase64String(unsignedPayload)
+            });
+
+            var response = await connection.Receive<SignAuthenticatorPayloadResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage) || string.IsNullOrEmpty(response.DesktopAuthenticatorSignatureBase64))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return response.DesktopAuthenticatorSignatureBase64;
+        }
+
+        public async Task EncryptAndStoreAuthenticatorKey(string akey, string ukey, string dakey)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.encrypt_and_store_authenticator_key");
+            await connection.Send(new EncryptAndStoreAuthenticatorKeyRequest { ApplicationKey = akey, UserKey = ukey, DesktopAuthenticatorKey = dakey });
+
+            var response = await connection.Receive<EncryptAndStoreAuthenticatorKeyResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+        }
+
+        /// <summary>
+        /// The stored authenticator key of the account and user; throws when none is stored.
+        /// </summary>
+        public async Task<string> DecryptAndRetrieveAuthenticatorKey(string akey, string ukey)
+        {
+            using var connection = await RpcConnectionFactory.SecureConnectAsync("com.melmerex.dha.decrypt_and_retrieve_authenticator_key");
+            await connection.Send(new DecryptAndRetrieveAuthenticatorKeyRequest { ApplicationKey = akey, UserKey = ukey });
+
+            var response = await connection.Receive<DecryptAndRetrieveAuthenticatorKeyResponse>();
+            if (!string.IsNullOrEmpty(response.ErrorMessage) || string.IsNullOrEmpty(response.DesktopAuthenticatorKey))
+            {
+                throw new InvalidOperationException(response.ErrorMessage);
+            }
+            return response.DesktopAuthenticatorKey;
         }
     }
 }
