@@ -6,8 +6,6 @@ using ObmeLia.Logging;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Extensions;
 using ObmeLia.Utilities;
-// ObmeLia.Utilities also holds an older IFileService; FileService implements this one.
-using IFileService = ObmeLia.Utilities.Services.IFileService;
 
 public class AutoUpdater : UpdaterBase
 {
@@ -77,7 +75,7 @@ public class AutoUpdater : UpdaterBase
 
     private string GetPathToAgentExe()
     {
-        return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tempDownload");
+        return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ObmeLia.Configuration.Constants.AutoUpdater.DeviceHealthApplicationExecutable);
     }
 
     public async Task<bool> UpdateAsync(string appCastUrl)
