@@ -22,7 +22,7 @@ namespace LanteLor
     /// </summary>
     public class CommandProcessor
     {
-        private static ILog logger = LogManager.GetLogger<App>();
+        private static ILog logger = LogManager.GetLogger<CommandProcessor>();
 
         private readonly IRpcClientService rpcClientService;
 
