@@ -10,6 +10,7 @@ namespace LanteLor
     using LanteLor.State.Actions;
     using ObmeLia.Command;
     using ObmeLia.DesktopAuthenticator.Models;
+    using ObmeLia.Remediation;
     using static ObmeLia.Remediation.RemediationEntities;
     using ObmeLia.Utilities.Services;
     using ObmeLia.Web;
@@ -21,7 +22,7 @@ namespace LanteLor
     /// </summary>
     public class CommandProcessor
     {
-        private static ILog logger = LogManager.GetLogger<App>();
+        private static ILog logger = LogManager.GetLogger<CommandProcessor>();
 
         private readonly IRpcClientService rpcClientService;
 
