@@ -1,4 +1,7 @@
+using System.Text;
 using ObmeLia.Command;
+using ObmeLia.Communication.Handlers;
+using ObmeLia.Extensions;
 
 namespace Security.Windows.Tests.Desktop;
 
@@ -39,5 +42,37 @@ public class CommandParserTests
     public void RejectsUnknownActionsSchemesAndBadReportParameters(string uri)
     {
         Assert.Throws<ArgumentException>(() => CommandParser.ParseUriString(new Uri(uri)));
+    }
+
+    private const string Keys = "\"akey\":\"DIAAAAAAAAAAAAAAAAAA\",\"ukey\":\"DUAAAAAAAAAAAAAAAAAA\"";
+
+    [Theory]
+    [InlineData(typeof(RegisterCommand), "{\"txid\":\"2f1c2d9e-8a4b-4d6e-9a3f-1b2c3d4e5f60\",\"eh_service_url\":\"https://dl.svc-vendor.example/r\"," + Keys + "}")]
+    [InlineData(typeof(BluetoothAdvertisementCommand), "{\"service_uuid\":\"service\",\"encrypted_payload\":\"payload\"}")]
+    [InlineData(typeof(EnrollAuthenticatorKeypairCommand), "{\"txid\":\"2f1c2d9e-8a4b-4d6e-9a3f-1b2c3d4e5f60\",\"req_trace_group\":\"t\",\"dakey\":\"DAAAAAAAAAAAAAAAAAAA\",\"enroll_url\":\"https://dl.svc-vendor.example/e\",\"biometrics_required\":true," + Keys + "}")]
+    [InlineData(typeof(OpenSystemBrowserCommand), "{\"url\":\"https://help.vendor.example/page\"}")]
+    public void PostedBodiesParseIntoTheirCommands(Type commandType, string json)
+    {
+        Assert.IsType(commandType, ParsePosted(commandType, json));
+    }
+
+    [Fact]
+    public void OpenSystemBrowserRefusesPagesOffTheAllowList()
+    {
+        var refused = Assert.Throws<System.Reflection.TargetInvocationException>(() =>
+            ParsePosted(typeof(OpenSystemBrowserCommand), "{\"url\":\"https://attacker.test/page\"}"));
+        Assert.IsType<ArgumentException>(refused.InnerException);
+    }
+
+    private static object ParsePosted(Type commandType, string json)
+    {
+        var (request, _) = Fake<IHttpListenerRequest>.Create((method, args) => method.Name switch
+        {
+            "get_ContentType" => "application/json",
+            "get_ContentEncoding" => Encoding.UTF8,
+            _ => new MemoryStream(Encoding.UTF8.GetBytes(json))
+        });
+        return typeof(PostJsonDataHandler).GetMethod(nameof(PostJsonDataHandler.GetPostDataJsonFromRequest))
+            .MakeGenericMethod(commandType).Invoke(new PostJsonDataHandler(), new object[] { request });
     }
 }
