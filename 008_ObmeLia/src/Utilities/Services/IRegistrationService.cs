@@ -106,6 +106,7 @@ namespace ObmeLia.Utilities.Services
 
         /// <summary>
         /// Signs with the named key pair of the key storage provider (DER-encoded ASN.1 signature).
+        /// Throws an IOException when the provider has no such key pair.
         /// </summary>
         byte[] SignWithKspKeypair(string keypairName, byte[] dataToSign);
 
