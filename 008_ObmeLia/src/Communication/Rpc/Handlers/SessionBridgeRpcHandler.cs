@@ -153,7 +153,7 @@ namespace ObmeLia.Communication.Rpc.Handlers
 		{
 			try
 			{
-				var response = new HealthReportResponse
+				var response = new SessionBridge.Messages.HealthReportResponse
 				{
 					Success = success,
 					ReplyTo = replyTo,
