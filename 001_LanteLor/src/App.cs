@@ -270,10 +270,10 @@ namespace LanteLor {
         private void AddAppRoutes(HttpServer server)
         {
             server.PostRoutes[CommandParser.EnrollAuthenticatorAction] = new EnrollAuthenticatorHandler(this, DesktopAuthenticatorService);
-            server.PostRoutes[CommandParser.EnrollAuthenticatorResponseAction] = new EnrollAuthenticatorResponseHandler(this);
-            server.PostRoutes[CommandParser.EnrollAuthenticatorKeypair] = new EnrollAuthenticatorKeypairHandler(this);
+            server.PostRoutes[CommandParser.EnrollAuthenticatorResponseAction] = new CommandPostHandler<EnrollAuthenticatorResponseCommand>(this, RouteOption.RateLimited, RouteOption.EvteDex, RouteOption.OriginNonce);
+            server.PostRoutes[CommandParser.EnrollAuthenticatorKeypair] = new CommandPostHandler<EnrollAuthenticatorKeypairCommand>(this, RouteOption.RateLimited, RouteOption.EvteDex);
             server.PostRoutes[CommandParser.MfaRequestAction] = new MfaRequestHandler(this, DesktopAuthenticatorService);
-            server.PostRoutes[CommandParser.OpenSystemBrowserAction] = new OpenSystemBrowserHandler(this);
+            server.PostRoutes[CommandParser.OpenSystemBrowserAction] = new CommandPostHandler<OpenSystemBrowserCommand>(this, RouteOption.RateLimited, RouteOption.EvteDex, RouteOption.OriginNonce);
             server.GetRoutes[CommandParser.SsoEmailAction] = new SsoEmailHandler(this, ConfigurationService, SerializeService);
             server.GetRoutes["available_update"] = new AvailableAppUpdateHandler(_availableAppUpdateService, SerializeService);
             server.Enforcements[RouteOption.RateLimited] = RateLimitEnforcement;

@@ -10,30 +10,33 @@ using ObmeLia.Extensions;
 namespace ObmeLia.Communication.Handlers
 {
     /// <summary>
-    /// Hands the posted OpenSystemBrowserCommand to the app: 204 when it is taken, 400 otherwise.
+    /// Hands a posted command of type T to the app: 204 when it is taken, 400 otherwise. Serves the
+    /// desktop routes whose command needs nothing but the app (enroll_authenticator_response,
+    /// enroll_authenticator_keypair, open_system_browser).
     /// </summary>
-    public class OpenSystemBrowserHandler : PostJsonDataHandler, IPostHandler
+    public class CommandPostHandler<T> : PostJsonDataHandler, IPostHandler where T : IPostCommand
     {
-        private static ILog _logger = LogManager.GetLogger<OpenSystemBrowserHandler>();
+        private static ILog _logger = LogManager.GetLogger<CommandPostHandler<T>>();
         private readonly IUriHandler _handler;
 
-        public OpenSystemBrowserHandler(IUriHandler handler)
+        public CommandPostHandler(IUriHandler handler, params RouteOption[] routeOptions)
         {
             _handler = handler;
+            RouteOptions = routeOptions;
         }
 
-        public IEnumerable<RouteOption> RouteOptions => new List<RouteOption>() { RouteOption.RateLimited, RouteOption.EvteDex, RouteOption.OriginNonce };
+        public IEnumerable<RouteOption> RouteOptions { get; }
 
         public async Task Post(IHttpListenerRequest request, IHttpListenerResponse response)
         {
-            OpenSystemBrowserCommand command;
+            T command;
             try
             {
-                command = GetPostDataJsonFromRequest<OpenSystemBrowserCommand>(request);
+                command = GetPostDataJsonFromRequest<T>(request);
             }
             catch (Exception e)
             {
-                throw new HttpListenerException((int)HttpStatusCode.BadRequest, $"unable to extract {nameof(OpenSystemBrowserCommand)} from post data: {e.Message}");
+                throw new HttpListenerException((int)HttpStatusCode.BadRequest, $"unable to extract {typeof(T).Name} from post data: {e.Message}");
             }
 
             if (!await _handler.HandleCommand(command))
