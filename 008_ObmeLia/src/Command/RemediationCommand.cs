@@ -2,7 +2,7 @@
 
 using System.Collections.Generic;
 using System.Linq;
-using ObmeLia.Remediation.RemediationEntities;
+using static ObmeLia.Remediation.RemediationEntities;
 using JetBrains.Annotations;
 
 #endregion
@@ -26,7 +26,7 @@ namespace ObmeLia.Command
         /// <summary>
         /// A new list is built on each access; changes made to it do not reach Entities.
         /// </summary>
-        public IList<string> EntitiesStrings => Entities.Select(e => e.EntityToString()).ToList();
+        public IList<string> EntitiesStrings => Entities.Select(e => EntityToString(e)).ToList();
 
         [PublicAPI]
         public const string Name = "remediation";
@@ -35,7 +35,7 @@ namespace ObmeLia.Command
         {
             // Strings that map to RemediationEntity.Empty are dropped, so the entity count can be
             // lower than the argument count.
-            Entities = entities.Select(e => e.EntityFromString()).Where(e => e != RemediationEntity.Empty).ToList();
+            Entities = entities.Select(e => EntityFromString(e)).Where(e => e != RemediationEntity.Empty).ToList();
         }
 
         public RemediationCommand([ItemNotNull] IList<RemediationEntity> entities)

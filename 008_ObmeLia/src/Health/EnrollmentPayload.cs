@@ -15,9 +15,9 @@ namespace ObmeLia.Health
     /// safe but renaming this string is not.
     /// </summary>
     [DataMember(Name = "epkey")]
-    public override string EndpointKey { get; set; }
+    public string EndpointKey { get; set; }
     [DataMember(Name = "secure_payload")]
-    public override SecurePayload SecurePayload { get; set; }
+    public SecurePayload SecurePayload { get; set; }
     /// <summary>
     /// The base receives two trailing nulls here, while the other constructors pass the copied
     /// payload instead.

@@ -70,6 +70,9 @@ namespace ObmeLia.Health
         [DataMember(Name = "security_agents")]
         public IEnumerable<Agent> SecurityAgents { get; internal set; }
 
+        [DataMember(Name = "management_agents")]
+        public IEnumerable<Agent> ManagementAgents { get; internal set; }
+
         [DataMember(Name = "is_screen_lock_enabled")]
         public bool IsScreenLockEnabled { get; internal set; }
 

@@ -37,6 +37,8 @@ namespace ObmeLia.Remediation
 
             [EnumMember(Value = "windows_hello_not_enrolled")]
             WindowsHelloNotEnrolled,
+
+            Empty = Unknown,
         }
 
         /// <summary>

@@ -38,18 +38,17 @@ namespace LanteLor.Monitoring
       this.store.Dispatch((IAction) action);
     }
 
-    protected override Task OnPoll()
+    protected override async Task OnPoll()
     {
       ContinuousHealthState continuousHealthState = this.store.GetState().ContinuousHealthState;
       EncryptionStatus encryptionStatus = continuousHealthState != null ? continuousHealthState.EncryptionStatus : (EncryptionStatus) null;
-      WindowsEncryptionStatus encryptionStatus1 = this.encryptionStateService.GetEncryptionStatus();
+      WindowsEncryptionStatus encryptionStatus1 = (WindowsEncryptionStatus) await this.encryptionStateService.GetEncryptionStatus();
       if (!((EncryptionStatus) encryptionStatus1).Equals(encryptionStatus))
       {
         EncryptionContinuousMonitor.log.Info(string.Format(Client.b("0yayLnoH8ehHTI9Gu9OXpfR8Y7KejD6d", 17), (object) encryptionStatus1.EncryptionState));
         EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction(encryptionStatus1);
         this.dispatcherInvoke.Invoke((Func<IAction>) (() => this.store.Dispatch((IAction) action)));
       }
-      return Task.CompletedTask;
     }
   }
 }

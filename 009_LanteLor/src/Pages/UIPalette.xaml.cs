@@ -89,8 +89,6 @@ namespace LanteLor.Pages
             var button = (Button)sender;
             var parentContainer = (WrapPanel)button.Parent;
 
-            UIPaletteUtilities.SetUIPalettePage((string)button.Tag);
-
             _flyoutNavigate(_pageBuilders[parentContainer.Name][(string)button.Tag]());
         }
     }

@@ -20,6 +20,7 @@ namespace LanteLor.State
         public BluetoothStatus? BluetoothStatus { get; private set; }
         public EntraIdentifiers EntraIdentifiers { get; private set; }
         public bool IsEntraStatusInitialized { get; private set; }
+        public EncryptionStatus EncryptionStatus { get; private set; }
 
         public bool IsInitialized
         {
@@ -74,7 +75,8 @@ namespace LanteLor.State
             bool initializingPasswordState,
             BluetoothStatus? bluetoothStatus,
             EntraIdentifiers entraIdentifiers,
-            bool isEntraStatusInitialized)
+            bool isEntraStatusInitialized,
+            EncryptionStatus encryptionStatus)
         {
             IsFirewallEnabled = isFirewallEnabled;
             SecurityAgents = securityAgents;
@@ -84,6 +86,7 @@ namespace LanteLor.State
             BluetoothStatus = bluetoothStatus;
             EntraIdentifiers = entraIdentifiers;
             IsEntraStatusInitialized = isEntraStatusInitialized;
+            EncryptionStatus = encryptionStatus;
         }
     }
 }
