@@ -89,6 +89,8 @@ namespace LanteLor.Pages
             var button = (Button)sender;
             var parentContainer = (WrapPanel)button.Parent;
 
+            UIPaletteUtilities.SetUIPalettePage((string)button.Tag);
+
             _flyoutNavigate(_pageBuilders[parentContainer.Name][(string)button.Tag]());
         }
     }
