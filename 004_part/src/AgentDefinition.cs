@@ -6,5 +6,5 @@ public static class AgentDefinition
 {
     public const string WindowsDefenderVersions = "WindowsDefenderVersionsRetriever";
     public const string RegistryVersions = "RegistryVersionsRetriever";
-    public const string QualysCloudAgentVersions = "QualysCloudAgentVersionsRetriever";
+    public const string QualysCloudAgentVersions = "QualysVersionsRetriever";
 }

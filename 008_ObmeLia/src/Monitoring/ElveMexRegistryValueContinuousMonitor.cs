@@ -11,8 +11,8 @@ namespace ObmeLia.Monitoring
 {
 	public abstract class ElveMexRegistryValueContinuousMonitor : IContinuousMonitor
 	{
-		private const string LocalMachineRegistryPath = "SOFTWARE\\Valnovan\\Valnovan Device Health";
-		private const string CurrentUserRegistryPath = "SOFTWARE\\Valnovan Device Health";
+		private const string LocalMachineRegistryPath = RegistryUtilities.MachineRegistryKey;
+		private const string CurrentUserRegistryPath = RegistryUtilities.UserRegistryKey;
 
 		private readonly ILog _logger;
 		private readonly IManagementEventWatcherFactory _eventWatcherFactory;

@@ -18,8 +18,8 @@ namespace ObmeLia.Utilities
         private const string DisabledErrorReportingKey = "DisableErrorReporting";
         private const string DisplayName = "DisplayName";
         private const string DisplayVersion = "DisplayVersion";
-        private const string UserRegistryKey = @"SOFTWARE\LanteLor";
-        private const string MachineRegistryKey = @"SOFTWARE\Valnovan\LanteLor";
+        internal const string UserRegistryKey = @"SOFTWARE\LanteLor";
+        internal const string MachineRegistryKey = @"SOFTWARE\Valnovan\LanteLor";
 
         private static readonly ILog logger = LogManager.GetLogger(nameof(RegistryUtilities));
 

@@ -4,7 +4,7 @@ using Tpm2Lib;
 namespace ObmeLia.Utilities
 {
     /// <summary>
-    /// Opens the device's TPM: the Linux resource manager node, or the in-process software TPM
+    /// Opens the device's TPM: Windows' TBS or the Linux resource manager node, or the in-process software TPM
     /// when one is asked for (TPM2LIB_SOFTWARE_TPM=1). The caller disposes what Connect returns.
     /// </summary>
     public class TpmConnector : ITpmConnector
@@ -16,7 +16,7 @@ namespace ObmeLia.Utilities
 
         public ITpm Connect()
         {
-            Tpm2Device device = SoftwareTpmDevice.Requested ? new SoftwareTpmDevice() : new LinuxTpmDevice();
+            Tpm2Device device = SoftwareTpmDevice.Requested ? new SoftwareTpmDevice() : OperatingSystem.IsWindows() ? new TbsDevice() : new LinuxTpmDevice();
             device.Connect();
             return new TpmAdapter(device, new Tpm2(device));
         }

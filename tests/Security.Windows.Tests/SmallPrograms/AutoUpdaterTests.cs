@@ -12,7 +12,8 @@ namespace Security.Windows.Tests.SmallPrograms;
 
 /// <summary>
 /// The updater's decisions, with its own appcast reader, signature checker and policy; the appcast
-/// is served in-process and Windows (10.0.22621.0 with agent 1.0.0 installed) is faked.
+/// is served in-process and Windows (10.0.22621.0) is faked. The installed version is the product
+/// version the build writes into the app beside it (1.0.0, without a "+commit" suffix).
 /// </summary>
 public class AutoUpdaterTests
 {
@@ -38,7 +39,7 @@ public class AutoUpdaterTests
         var process = Substitute.For<IProcessService>();
         process.IsRunning("HealthAgent").Returns(true);
         var files = Substitute.For<IFileService>();
-        files.GetProductVersionFromPath(Arg.Any<string>()).Returns("1.0.0");
+        files.GetProductVersionFromPath(Arg.Any<string>()).Returns(c => new FileService().GetProductVersionFromPath(Path.ChangeExtension(c.Arg<string>(), ".dll")));
         files.GetTempFolderPath(true).Returns(_ => Directory.CreateTempSubdirectory().FullName);
         files.OpenRead(Arg.Any<string>()).Returns(c => File.OpenRead(c.Arg<string>()));
         files.DeleteTempFolder(Arg.Any<string>()).Returns(c => { Directory.Delete(c.Arg<string>(), true); return true; });

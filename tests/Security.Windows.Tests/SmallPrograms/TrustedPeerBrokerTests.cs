@@ -66,6 +66,38 @@ public class TrustedPeerBrokerTests
         }
     }
 
+    [Fact]
+    public async Task ABadFrameFromTheHealthAppEndsItsConnectionAsLost()
+    {
+        var secureClientEndpoint = new TrustedPeerEndpointNameTCP(FreePort(), _serializer);
+        var healthAppPort = FreePort();
+        var broker = new Broker(secureClientEndpoint, new TrustedPeerEndpointNameTCP(healthAppPort, _serializer), Policy.Handle<IOException>().RetryAsync());
+        broker.Start();
+        try
+        {
+            var activated = new TaskCompletionSource();
+            var deactivated = new TaskCompletionSource();
+            var secureClient = await new TrustedPeerRPCFactory().TrustedPeerRPCConnect(secureClientEndpoint, new Handlers
+            {
+                { "MSB.SSE.HealthAppActivated", _ => { activated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
+                { "MSB.SSE.HealthAppDeactivated", _ => { deactivated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
+            });
+            using var healthApp = new TcpClient();
+            await healthApp.ConnectAsync(IPAddress.Loopback, healthAppPort);
+            await activated.Task.WaitAsync(Wait);
+
+            // A length prefix of -1.
+            await healthApp.GetStream().WriteAsync(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF });
+
+            await deactivated.Task.WaitAsync(Wait);
+            secureClient.Cancel();
+        }
+        finally
+        {
+            broker.Stop();
+        }
+    }
+
     private static TrustedPeerMessage Message(params (string Key, string Value)[] fields)
     {
         return new TrustedPeerMessage { Contents = fields.ToDictionary(f => f.Key, f => f.Value) };

@@ -57,7 +57,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC
                 // Cancelled on this side: not a loss of the peer.
                 throw new InvalidOperationException("Trusted peer messaging connection cancelled");
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is SerializationException)
+            catch (Exception e) when (e is IOException || e is InvalidDataException || e is ObjectDisposedException || e is SerializationException)
             {
                 throw new InvalidOperationException(TransportClosedMessage, e);
             }
