@@ -12,6 +12,8 @@ namespace LanteLor
     using ObmeLia.Configuration;
     using LanteLor.Pages.DesktopAuthenticator.Enums;
     using System.Threading.Tasks;
+    using LanteLor.Resources;
+    using ObmeLia.Toast;
 
     public partial class App : Application, Microsoft.Shell.ISingleInstanceApp, IUriHandler
     {
@@ -55,6 +57,14 @@ namespace LanteLor
                 windowStateUpdater.ShowWindow();
                 windowStateUpdater.SetNavigation(new CalriLiaAlert(Store, ActionCreator, RegistryService, windowStateUpdater, ProcessService, calriLiaAlertCommand.CalriLiaRoute, calriLiaAlertCommand.CalriLiaMessage));
                 windowStateUpdater.BringWindowToFrontDeprecated();
+            }
+
+            if (command is NotifyUpdateCommand)
+            {
+                new ToastService(new ToastNotificationWrapper(), ProcessService).ToastGenericRequest(
+                    Constants.AutoUpdater.UpdateNotification.GroupId, Constants.AutoUpdater.UpdateNotification.TagId,
+                    LocalizationResources.Notification_Update_Title, LocalizationResources.Notification_Update_Caption,
+                    new UpdateNotificationToastResponder(ProcessService));
             }
 
             if (command is CompleteEnrollAuthenticatorCommand completeEnrollAuthenticatorCommand)
