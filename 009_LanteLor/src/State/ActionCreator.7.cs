@@ -32,6 +32,15 @@ namespace LanteLor.State
                     {
                         await ConfirmEnrollAuthenticator()(reduxDispatch, getState);
                     }
+                    else if (enrollmentData is ObmeLia.DesktopAuthenticator.Models.AuthenticatorAdditionalKeypairEnrollmentData)
+                    {
+                        var status = await _desktopAuthenticatorService.ConfirmEnrollment(enrollmentData);
+                        if (status != null && status != Windows.Security.Credentials.KeyCredentialStatus.Success)
+                        {
+                            throw new Exception(string.Format(Resources.Strings.EnrollCancelFromToast, status));
+                        }
+                        DispatchToStore(reduxDispatch, new ClearEnrollmentStateAction());
+                    }
                 }
                 catch (Exception e)
                 {

@@ -46,7 +46,7 @@ namespace ObmeLia.DesktopAuthenticator.Services
         /// signed enrollment. The Windows Hello status is returned for a biometric enrollment
         /// (the enrollment stops at a status other than Success), null for the other.
         /// </summary>
-        public async Task<KeyCredentialStatus?> ConfirmEnrollment(AuthenticatorEnrollmentData enrollmentData)
+        public async Task<KeyCredentialStatus?> ConfirmEnrollment(EnrollmentData enrollmentData)
         {
             var payload = new EnrollAuthenticatorPayload
             {

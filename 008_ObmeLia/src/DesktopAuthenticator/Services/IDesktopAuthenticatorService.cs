@@ -11,7 +11,7 @@ namespace ObmeLia.DesktopAuthenticator.Services
         /// The status is nullable, so callers must handle a result with no KeyCredentialStatus at
         /// all.
         /// </summary>
-        Task<KeyCredentialStatus?> ConfirmEnrollment(AuthenticatorEnrollmentData enrollmentData);
+        Task<KeyCredentialStatus?> ConfirmEnrollment(EnrollmentData enrollmentData);
         Task CancelEnrollment(EnrollmentData enrollmentData);
         Task CompleteEnrollment(AuthenticatorEnrollmentResponseData enrollmentData);
         Task<MfaResponse> SendMfaResponse(AuthenticatorMfaData mfaData, MfaResponse mfaResponse);
