@@ -65,7 +65,7 @@ namespace LanteLor.Pages
             var state = store.GetState();
             this.Failures = state.RemediationState.Failures;
             this.HelpdeskText = state.RemediationState.HelpdeskText;
-            this.HealthItems = new ObservableCollection<HealthCheckItemModel>(this.Failures.Select(entity => new HealthCheckItemModel(entity, state.HealthStatusResources)));
+            this.HealthItems = new ObservableCollection<HealthCheckItemModel>(this.Failures.Select(entity => new HealthCheckItemModel(entity, state.HealthStatusResources, HealthStatus.Critical)));
             IHealthCheckData healthCheckData = state.HealthState?.HealthCheckData;
             if (healthCheckData == null) store.Dispatch(actionCreator.PerformHealthCheck());
             InitializeComponent();
