@@ -35,9 +35,9 @@ namespace LanteLor.Pages
             public const string NotApplicable = "not_applicable";
 
             public const string AutoUpdatesServiceName = ObmeLia.Configuration.Constants.AutoUpdater.ServiceName;
-            public const string AutoUpdatesHelperName = ObmeLia.Configuration.Constants.AutoUpdater.PathToToggleAutoUpdateExe;
-            public const string SetRegistryValueSwitch = "--set-registry-value ";
-            public const string EnableDisableSwitch = " --set-service-state ";
+            public const string AutoUpdatesHelperName = "cmd.exe";
+            public const string SetRegistryValueSwitch = "/c ";
+            public const string EnableDisableSwitch = " && ";
         }
     }
 }

@@ -225,9 +225,10 @@ namespace LanteLor.Pages
             InitializeComponent();
         }
 
-        private void Page_Loaded(object sender, RoutedEventArgs e)
+        private async void Page_Loaded(object sender, RoutedEventArgs e)
         {
             SetElementDefaults();
+            await InitializeAppUpToDateStatus();
         }
 
         private async Task InitializeAppUpToDateStatus()
@@ -241,7 +242,7 @@ namespace LanteLor.Pages
                     return;
                 }
 
-                appIsLatestVersion = await _appIsLatestVersionService.AppIsLatestVersion(AppVersion, CancellationToken.None);
+                appIsLatestVersion = await _appIsLatestVersionService.AppIsLatestVersion(_store.GetState().ApplicationVersion, CancellationToken.None);
             }
             catch (Exception ex)
             {
