@@ -31,11 +31,7 @@ public class TrustedPeerBrokerTests
         {
             var activated = new TaskCompletionSource();
             var deactivated = new TaskCompletionSource();
-            var secureClient = await new TrustedPeerRPCFactory().TrustedPeerRPCConnect(secureClientEndpoint, new Handlers
-            {
-                { "MSB.SSE.HealthAppActivated", _ => { activated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
-                { "MSB.SSE.HealthAppDeactivated", _ => { deactivated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
-            });
+            var secureClient = await ConnectSecureClient(secureClientEndpoint, activated, deactivated);
 
             var received = new List<TrustedPeerMessage>();
             var healthApp = await new TrustedPeerRPCFactory().TrustedPeerRPCConnect(healthAppEndpoint, new Handlers
@@ -77,11 +73,7 @@ public class TrustedPeerBrokerTests
         {
             var activated = new TaskCompletionSource();
             var deactivated = new TaskCompletionSource();
-            var secureClient = await new TrustedPeerRPCFactory().TrustedPeerRPCConnect(secureClientEndpoint, new Handlers
-            {
-                { "MSB.SSE.HealthAppActivated", _ => { activated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
-                { "MSB.SSE.HealthAppDeactivated", _ => { deactivated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
-            });
+            var secureClient = await ConnectSecureClient(secureClientEndpoint, activated, deactivated);
             using var healthApp = new TcpClient();
             await healthApp.ConnectAsync(IPAddress.Loopback, healthAppPort);
             await activated.Task.WaitAsync(Wait);
@@ -96,6 +88,15 @@ public class TrustedPeerBrokerTests
         {
             broker.Stop();
         }
+    }
+
+    private static Task<TrustedPeerRPCConnection> ConnectSecureClient(TrustedPeerEndpointNameTCP endpoint, TaskCompletionSource activated, TaskCompletionSource deactivated)
+    {
+        return new TrustedPeerRPCFactory().TrustedPeerRPCConnect(endpoint, new Handlers
+        {
+            { "MSB.SSE.HealthAppActivated", _ => { activated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
+            { "MSB.SSE.HealthAppDeactivated", _ => { deactivated.TrySetResult(); return Task.FromResult(new TrustedPeerMessage()); } },
+        });
     }
 
     private static TrustedPeerMessage Message(params (string Key, string Value)[] fields)
