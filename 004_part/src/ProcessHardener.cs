@@ -119,7 +119,7 @@ internal static class ProcessHardener
         string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
         string programFilesx86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
 
-        bool outside = !mainModule.StartsWith(programFiles) && !mainModule.StartsWith(programFilesx86);
+        bool outside = !mainModule.StartsWith(programFiles + Path.DirectorySeparatorChar) && !mainModule.StartsWith(programFilesx86 + Path.DirectorySeparatorChar);
         if (outside)
         {
             Log.Error(DecodeString.Decode("", 13, "OHNV7OUC7K94Z6DVMWSTZVG6W7IWX9XM9PN0EMM0K9T6L58M5QL3ZRQBRVI2FTX") + mainModule);

@@ -32,8 +32,8 @@ static class SystemHelperNet
         var programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
 
         var improperPath =
-            !processPath.StartsWith(programFiles) &&
-            !processPath.StartsWith(programFilesX86);
+            !processPath.StartsWith(programFiles + Path.DirectorySeparatorChar) &&
+            !processPath.StartsWith(programFilesX86 + Path.DirectorySeparatorChar);
 
         if (improperPath)
         {

@@ -60,9 +60,9 @@ namespace ObmeLia.Utilities
             var programFilesLocation = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             var programFilesX8664Location = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
 
-            // Plain ordinal-culture StartsWith with no separator check: comparison is
+            // Plain ordinal-culture StartsWith with a directory separator appended: comparison is
             // case-sensitive, so a path differing only in letter case counts as unsupported.
-            var unsupportedLocation = !location.StartsWith(programFilesLocation) && !location.StartsWith(programFilesX8664Location);
+            var unsupportedLocation = !location.StartsWith(programFilesLocation + Path.DirectorySeparatorChar) && !location.StartsWith(programFilesX8664Location + Path.DirectorySeparatorChar);
 
             // Both folders are logged so the rejected path can be compared against what this
             // machine reports.
