@@ -201,9 +201,15 @@ internal static class ServiceCollectionExtensions
         }
         catch (Exception ex)
         {
-            // On failure the definition manager is never registered, and the scanner falls back to
-            // an empty implementation.
+            // On failure the definition manager is registered with no default definitions, and the
+            // scanner falls back to an empty implementation.
             _logger.Error("Unable to load security agents from executable, a compile time error has occurred.", ex);
+            services.AddSingleton<ISecurityAgentDefinitionManager<LinuxSecurityAgentDefinition>>(sp =>
+                new LinuxSecurityAgentDefinitionManager(httpClient: sp.GetRequiredService<IBaseHTTPClient>(),
+                    retryPolicy: ResilienceUtilities.GetSecurityAgentDefinitionsRetryPolicy(),
+                    hashingService: sp.GetRequiredService<IHashingService>(),
+                    embeddedAgentDefinitions: securityAgentDefinitions,
+                    securityAgentConfigService: new LinuxSecurityAgentConfigService(resourceService: new ResourceService(), serializeService: new SerializeService())));
             return services.AddSingleton<ISecurityAgentScanner<LinuxSecurityAgentDefinition>,
                 EmptySecurityAgentScanner<LinuxSecurityAgentDefinition>>();
         }
