@@ -44,8 +44,8 @@ internal class AspRequestAdapter: IHttpListenerRequest
         ContentType = request.ContentType;
 
         // Despite the header name, Content-Encoding is treated as a character set; an unknown name
-        // makes GetEncoding throw.
-        ContentEncoding = string.IsNullOrWhiteSpace(request.Headers.ContentEncoding) ? Encoding.Default : Encoding.GetEncoding(request.Headers.ContentEncoding!);
+        // falls back to the default encoding.
+        ContentEncoding = CharsetOrDefault(request.Headers.ContentEncoding);
         // Starts empty; LoadBody must be called to fill InputStream with the request body.
         InputStream = new MemoryStream();
         Headers = new NameValueCollection();
@@ -64,12 +64,19 @@ internal class AspRequestAdapter: IHttpListenerRequest
         // whole body again.
         _request.Body.Position = 0;
 
-        using StreamReader reader = new(_request.Body);
+        using StreamReader reader = new(_request.Body, leaveOpen: true);
         string body = await reader.ReadToEndAsync();
 
         // The body is decoded with the default reader encoding, then re-encoded with
         // ContentEncoding, so bytes can change when the two differ.
         InputStream = new MemoryStream(ContentEncoding!.GetBytes(body));
         _request.Body.Position = 0;
+    }
+
+    private static Encoding CharsetOrDefault(string? name)
+    {
+        if (string.IsNullOrWhiteSpace(name)) return Encoding.Default;
+        try { return Encoding.GetEncoding(name); }
+        catch (ArgumentException) { return Encoding.Default; }
     }
 }
