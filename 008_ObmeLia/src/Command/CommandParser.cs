@@ -217,8 +217,8 @@ public static class CommandParser
         // patterns.
         var serviceUri = ParseUri(serviceUriString, "Service Uri", true);
 
-        Uri customAgentsUri = null;
-        string customAgentsSha256 = null;
+        Uri customAgentsUri = ParseUri(customAgentsUrl, "Custom Agents Url", false);
+        string customAgentsSha256 = queryParameters[CustomAgentsSha256];
 
         // Unpack parameters that are common to commands that we send to the Desktop Agent
         var communicationScheme = CommunicationScheme.FromString(scheme);

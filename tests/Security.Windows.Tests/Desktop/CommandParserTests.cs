@@ -34,6 +34,16 @@ public class CommandParserTests
         Assert.Throws<ArgumentException>(() => CommandParser.ParseUriString(new Uri("http://127.0.0.1:53106/calrilia/error")));
     }
 
+    [Fact]
+    public void AReportLinkCarriesItsCustomAgentsUrlAndHash()
+    {
+        var command = (HealthReportCommand)CommandParser.ParseUriString(new Uri("http://127.0.0.1:53106/report?txid=2f1c2d9e-8a4b-4d6e-9a3f-1b2c3d4e5f60&eh_service_url="
+            + ServiceUrl + "&custom_agents_url=https%3A%2F%2Fdl.svc-vendor.example%2Fagents.json&custom_agents_sha256=ab12"));
+
+        Assert.Equal(new Uri("https://dl.svc-vendor.example/agents.json"), command.CustomAgentsUrl);
+        Assert.Equal("ab12", command.CustomAgentsSha256);
+    }
+
     [Theory]
     [InlineData("http://127.0.0.1:53106/unknown")]
     [InlineData("ftp://status?eh_status_url=" + ServiceUrl)]
