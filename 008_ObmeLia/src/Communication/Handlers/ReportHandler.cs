@@ -57,14 +57,14 @@ namespace ObmeLia.Communication.Handlers
             dict.Add("http_origin", origin);
 
             var sensitiveKeys = new string[] { "akey", "ukey" };
-            // akey and ukey are stripped from the URL passed to the handler, but the log line
-            // below still writes the full request.Url.
+            // akey and ukey are stripped from the URL passed to the handler and from the log line
+            // below.
             Uri requestUri = request.Url.DropQueryParameters(sensitiveKeys);
             bool handled = await handler.HandleUri(requestUri, dict);
             if (handled)
             {
                 response.StatusCode = (int)StatusCode.NoContent;
-                logger.Info($"request uri handled, responding {response.StatusCode} [{request.Url}]");
+                logger.Info($"request uri handled, responding {response.StatusCode} [{requestUri}]");
             }
             else
             {
