@@ -65,9 +65,9 @@ namespace ObmeLia.Communication.RouteOptions
 
             IProcess process = connectionService.GetProcessFromListeningPort(sourcePort);
             string calleridUserSid = processInfoService.GetUserSidFromProcess(process);
-            // Unlike the request overload, empty SIDs are not rejected separately, so this
-            // compares the two values only.
-            if (calleridUserSid != sid)
+            // As in the request overload, an empty SID on either side is rejected, so two empty
+            // values never count as a match.
+            if (calleridUserSid != sid || string.IsNullOrEmpty(calleridUserSid) || string.IsNullOrEmpty(sid))
             {
                 throw new HttpListenerException(403, "Calling process is not owned by OS user that owns Valnovan Desktop process");
             }
