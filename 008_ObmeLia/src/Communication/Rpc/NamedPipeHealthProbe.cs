@@ -39,12 +39,16 @@ namespace ObmeLia.Communication.Rpc
                 // Any timeout, IO or cancellation failure here or in the send and receive calls
                 // becomes a false result rather than propagating.
                 connection = await _connectionFactory.ConnectToPipeAsync("com.melmerex.dha.pipe_health").ConfigureAwait(false);
-                var connectionWrapper = new RpcConnection(connection, _serializeService);
-                await connectionWrapper.Send(new PipeHealthRequest()).ConfigureAwait(false);
-                var response = await connectionWrapper.Receive<PipeHealthResponse>().ConfigureAwait(false);
-                // Both a null response and Healthy == false count as unhealthy; only an explicit
-                // true passes.
-                return response?.Healthy == true;
+                using (cancellationToken.Register(() => connection.Dispose()))
+                {
+                    var connectionWrapper = new RpcConnection(connection, _serializeService);
+                    await connectionWrapper.Send(new PipeHealthRequest()).ConfigureAwait(false);
+                    var response = await connectionWrapper.Receive<PipeHealthResponse>().ConfigureAwait(false);
+                    cancellationToken.ThrowIfCancellationRequested();
+                    // Both a null response and Healthy == false count as unhealthy; only an explicit
+                    // true passes.
+                    return response?.Healthy == true;
+                }
             }
             catch (Exception e) when (e is TimeoutException || e is System.IO.IOException || e is OperationCanceledException)
             {
