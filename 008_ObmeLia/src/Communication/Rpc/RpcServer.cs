@@ -31,7 +31,7 @@ namespace ObmeLia.Communication.Rpc
         /// </summary>
         public event Action OnTerminationComplete;
 
-        private readonly CancellationTokenSource _cancelTokenSource;
+        private CancellationTokenSource _cancelTokenSource;
         private readonly IRpcConnectionFactory _rpcConnectionFactory;
         /// <summary>
         /// This list holds one task per route from Start until Stop clears it.
@@ -58,6 +58,12 @@ namespace ObmeLia.Communication.Rpc
         public void Start()
         {
             _logger.Info("Starting RPC server...");
+
+            // A source cancelled by an earlier Stop cannot be reset, so a fresh one is used for this run.
+            if (_cancelTokenSource.IsCancellationRequested)
+            {
+                _cancelTokenSource = new CancellationTokenSource();
+            }
 
             // Start serving on each Route. This is non blocking and returns control immediately after executing.
             // This is designed to provide clear error messaging in the event a pipe can't be created because of malformed security descriptors.
