@@ -21,6 +21,8 @@ namespace ObmeLia.Communication.TrustedPeerRPC.Handlers
         private readonly ITrustedPeerRPCHandler _sseTriggerHandler;
         private readonly ITrustedPeerRPCHandler _ssePingHandler;
         private DateTime _earliestMessageBrokerConnectionRetry = DateTime.Now;
+        private readonly object _connectLock = new object();
+        private bool _connectPending;
 
         public Func<ITrustedPeerMessagingConnection, Task> OnConnectionLoss;
 
@@ -34,13 +36,23 @@ namespace ObmeLia.Communication.TrustedPeerRPC.Handlers
         public async Task Connect(ITrustedPeerEndpointName endpoint)
         {
             // A second Connect while a connection exists keeps the first endpoint.
-            if (_trustedPeerRpcConnection != null)
+            lock (_connectLock)
             {
-                Logger.Info($"TrustedPeerEndpoint already connected to listener with ID {_trustedPeerRpcConnection.connectionID}");
-                return;
-            }
+                if (_trustedPeerRpcConnection != null)
+                {
+                    Logger.Info($"TrustedPeerEndpoint already connected to listener with ID {_trustedPeerRpcConnection.connectionID}");
+                    return;
+                }
 
-            _endpoint = endpoint;
+                if (_connectPending)
+                {
+                    Logger.Info("TrustedPeerConnection attempt already in progress");
+                    return;
+                }
+
+                _connectPending = true;
+                _endpoint = endpoint;
+            }
             await ConnectToMessageBroker();
         }
 
@@ -60,7 +72,11 @@ namespace ObmeLia.Communication.TrustedPeerRPC.Handlers
         {
             _trustedPeerRpcConnection?.Cancel();
             // Cleared so Connect and the retry see no live connection while the new one is built.
-            _trustedPeerRpcConnection = null;
+            lock (_connectLock)
+            {
+                _trustedPeerRpcConnection = null;
+                _connectPending = true;
+            }
             // Reconnect runs detached so the loss handler returns without waiting out the retry
             // delay or the connect.
             Task.Run(async () => await ConnectToMessageBroker()).SafeFireAndForget<RPCConnection>();
@@ -95,6 +111,10 @@ namespace ObmeLia.Communication.TrustedPeerRPC.Handlers
                         { "DHA.SSE.Trigger", _sseTriggerHandler.Handle },
                         { "DHA.SSE.Ping", _ssePingHandler.Handle }
                     });
+                lock (_connectLock)
+                {
+                    _connectPending = false;
+                }
                 // Subscribed only after a successful connect, so only a live connection can
                 // trigger the reconnect path.
                 _trustedPeerRpcConnection.OnConnectionLoss += ConnectionLoss;
@@ -102,8 +122,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC.Handlers
             }
             catch (Exception e)
             {
-                // A null field lets a later Connect call start a fresh attempt instead of
-                // returning early.
+                // A null field marks that no connection is up while the retry below is pending.
                 _trustedPeerRpcConnection = null;
 
                 Logger.Error($"Error trying to set up TrustedPeerConnection: {e.Message}");
