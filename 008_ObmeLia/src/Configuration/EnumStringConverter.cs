@@ -13,6 +13,12 @@ public class EnumStringConverter<TEnum> : JsonConverter<TEnum?> where TEnum : st
 {
     public override TEnum? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
+        if (reader.TokenType is JsonTokenType.StartObject or JsonTokenType.StartArray)
+        {
+            reader.Skip();
+            return null;
+        }
+
         var value = reader.TokenType == JsonTokenType.String
             ? reader.GetString()
             : null;
