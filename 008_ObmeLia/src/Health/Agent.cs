@@ -171,7 +171,7 @@ namespace ObmeLia.Health
                 }
             }
 
-            return Definitions.Equals(other?.Definitions);
+            return other?.Definitions != null && Definitions.SequenceEqual(other.Definitions);
         }
     }
 }
