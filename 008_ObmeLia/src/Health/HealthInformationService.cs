@@ -394,10 +394,11 @@ namespace ObmeLia.Health
                 AutoPilotId = GetIntuneIdFromAutopilotLocation()
             };
 
-            // Enrollments is passed as the preferred source and Autopilot as the fallback, so an
-            // enrollments id always wins when both are present. Both raw ids still travel in
-            // foundIds.
-            intuneId = SelectIntuneId(foundIds.EnrollmentsId, "enrollments", foundIds.AutoPilotId, "autopilot");
+            // The enrollments-location preference decides which source is preferred and which is
+            // the fallback when both are present. Both raw ids still travel in foundIds.
+            intuneId = GetPreferEnrollmentsLocation()
+                ? SelectIntuneId(foundIds.EnrollmentsId, "enrollments", foundIds.AutoPilotId, "autopilot")
+                : SelectIntuneId(foundIds.AutoPilotId, "autopilot", foundIds.EnrollmentsId, "enrollments");
 
             return new IntuneIdWithAllFoundIds(intuneId, foundIds);
         }
