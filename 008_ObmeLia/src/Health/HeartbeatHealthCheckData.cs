@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 
 namespace ObmeLia.Health
 {
+    [DataContract]
     public class HeartbeatHealthCheckData
     {
         /// <summary>
