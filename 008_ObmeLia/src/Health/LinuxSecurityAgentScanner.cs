@@ -280,7 +280,7 @@ public class LinuxSecurityAgentScanner(
         var versionsRetrieverDefinition = securityAgentDefinition.VersionsRetriever;
         // Falls back to the default retriever when no type is given or no retriever is registered
         // for that type.
-        if (versionsRetrieverDefinition == null || !_versionsRetrievers.TryGetValue(versionsRetrieverDefinition.Type, out var specificVersionsRetriever))
+        if (versionsRetrieverDefinition?.Type == null || !_versionsRetrievers.TryGetValue(versionsRetrieverDefinition.Type, out var specificVersionsRetriever))
         {
             return _defaultVersionsRetriever;
         }

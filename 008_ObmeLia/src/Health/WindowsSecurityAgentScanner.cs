@@ -195,7 +195,7 @@ namespace ObmeLia.Health
         {
             var versionsRetriever = securityAgentDefinition.VersionsRetriever;
 
-            if (versionsRetriever == null)
+            if (versionsRetriever == null || versionsRetriever.Type == null)
             {
                 return _defaultVersionsRetriever;
             }
