@@ -57,8 +57,18 @@ namespace ObmeLia.Package
         private void OnElapsedTime(object sender, System.Timers.ElapsedEventArgs e)
         {
             logger.Info("Removing valnovan-device-health package...");
-            _packageManagerService.RemoveDhaPackage();
-            if (IsDhaPresent())
+            bool stillPresent;
+            try
+            {
+                _packageManagerService.RemoveDhaPackage();
+                stillPresent = IsDhaPresent();
+            }
+            catch (System.Exception ex)
+            {
+                logger.Info("Package removal attempt failed: " + ex.Message);
+                stillPresent = true;
+            }
+            if (stillPresent)
             {
                 logger.Info("Package still present; will try again later");
                 // Restarts the one-shot timer with an hourly interval for later attempts.
