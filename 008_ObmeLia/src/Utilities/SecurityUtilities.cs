@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Diagnostics;
+using System.IO;
 using ObmeLia.Logging;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Certificates;
@@ -32,7 +33,7 @@ namespace ObmeLia.Utilities
             string filePath = process.GetMainModuleFileName();
             string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             string programFilesX86 = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
-            bool isSupportedLocation = filePath.StartsWith(programFiles) || filePath.StartsWith(programFilesX86);
+            bool isSupportedLocation = filePath.StartsWith(programFiles.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar) || filePath.StartsWith(programFilesX86.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar);
             if (!isSupportedLocation)
             {
                 logger.Error($"Unsupported install location detected: {filePath}");
@@ -76,7 +77,7 @@ namespace ObmeLia.Utilities
             if (!authenticodeCertificateService.IsSignedByValnovanOrCalranex(currentFilePath))
             {
                 logger.Error("Error: service is not properly signed or has been tampered with");
-                return;
+                Environment.FailFast("Error: service is not properly signed or has been tampered with");
             }
         }
     }
