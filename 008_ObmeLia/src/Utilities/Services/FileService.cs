@@ -87,6 +87,7 @@ namespace ObmeLia.Utilities.Services
                 // A fresh DirectorySecurity with one rule is applied at creation, so the folder
                 // never exists with looser inherited permissions in between.
                 var security = new DirectorySecurity();
+                security.SetAccessRuleProtection(true, false);
                 security.AddAccessRule(accessRule);
                 // Because the rule is set through ContainerInherit and ObjectInherit, files and
                 // subfolders created inside also grant full control to Administrators.
@@ -110,9 +111,10 @@ namespace ObmeLia.Utilities.Services
             }
 
             var tempPath = Path.GetTempPath();
-            // The comparison is an ordinal-free, case-sensitive prefix check on the raw string, so
-            // a path must start exactly with the temp root text to be deleted.
-            if (path.IndexOf(tempPath) != 0)
+            var fullPath = Path.GetFullPath(path);
+            // The comparison is an ordinal-free, case-sensitive prefix check on the resolved path,
+            // so a path must start exactly with the temp root text to be deleted.
+            if (fullPath.IndexOf(tempPath) != 0)
             {
                 // Ensure that we are only deleting a folder in the Temp folder for the active user
                 return false;
@@ -120,7 +122,7 @@ namespace ObmeLia.Utilities.Services
 
             // Recursive delete removes all contents; it can still throw if a file is locked or
             // access is denied.
-            Directory.Delete(path, true);
+            Directory.Delete(fullPath, true);
             return true;
         }
 
