@@ -54,9 +54,9 @@ namespace ObmeLia.Utilities.Services
             _lastPasswordAge = currentPasswordAge;
             _logger.Debug("Using real-time password check"); 
             usedRealTimeCheck = true;
-            // Logging on with no password succeeding is stored as the result; this is the
+            // Logging on with no password failing is stored as the result; this is the
             // expensive path the cache avoids.
-            _lastPasswordCheckResult = _userService.LogonUserWithNoPassword();
+            _lastPasswordCheckResult = !_userService.LogonUserWithNoPassword();
             return _lastPasswordCheckResult;
         }
 

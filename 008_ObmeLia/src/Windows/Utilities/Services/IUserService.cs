@@ -22,8 +22,8 @@ namespace ObmeLia.Utilities.Services
         int GetAccountMinPasswordLength();
 
         /// <summary>
-        /// Tries to log the current user on with an empty password. True when the account refuses
-        /// it, that is, when it has a password set.
+        /// Tries to log the current user on with an empty password. True when the account takes
+        /// it, that is, when it has no password set.
         /// </summary>
         bool LogonUserWithNoPassword();
 

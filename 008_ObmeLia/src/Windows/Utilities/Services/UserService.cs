@@ -112,10 +112,10 @@ public class UserService : IUserService
                 Win32Constants.LOGON32_LOGON_INTERACTIVE, Win32Constants.LOGON32_PROVIDER_DEFAULT, out var token))
         {
             win32Wrapper.CloseHandle(token);
-            return false;
+            return true;
         }
 
-        return marshalWrapper.GetLastWin32Error() != ErrorAccountRestriction;
+        return marshalWrapper.GetLastWin32Error() == ErrorAccountRestriction;
     }
 
     public string GetProfilePathForUserSid(string userSid)
