@@ -173,8 +173,8 @@ namespace ObmeLia.Utilities.Services
         /// <returns></returns>
         public int RunCommandGetExitCode(string command, string arguments = "")
         {
-            // Standard output is redirected but never read. This also keeps the child's output out
-            // of the caller's console.
+            // Standard output is redirected and read to the end, then discarded. This also keeps the
+            // child's output out of the caller's console.
             using var process = new Process
             {
                 StartInfo =
@@ -190,6 +190,7 @@ namespace ObmeLia.Utilities.Services
             };
             process.Start();
 
+            process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             return process.ExitCode;
         }
