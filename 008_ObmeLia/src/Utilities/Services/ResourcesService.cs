@@ -69,7 +69,7 @@ namespace ObmeLia.Utilities.Services
         {
             // Splitting on the pack-URI markers and taking the last piece drops any assembly part,
             // e.g. "/Lib;component/Images/a.png" gives "Images.a.png".
-            return GetDotSeparatedPath(path).Split(_resourcePathPrefixes, StringSplitOptions.None).Last();
+            return GetDotSeparatedPath(path).Split(_resourcePathPrefixes, StringSplitOptions.None).Last().TrimStart('.');
         }
 
         private readonly string[] _resourcePathPrefixes = { ",,,", ";component" };
