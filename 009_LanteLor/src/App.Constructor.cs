@@ -173,7 +173,7 @@ namespace LanteLor
                 FileSignatureCatalogLocator,
                 HashingService);
 
-            //Valnovan-21649, to prevent this application from not getting the updated certs
+            // Idle connections are not kept, so this application always gets the updated certs
             System.Net.ServicePointManager.MaxServicePointIdleTime = 0;
 
             RateLimitEnforcement = new RateLimitEnforcement(new DateTimeProvider(), requestLimit: 4 * 60, windowSeconds: 1 * 60);
