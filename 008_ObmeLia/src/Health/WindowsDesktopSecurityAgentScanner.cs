@@ -34,14 +34,14 @@ namespace ObmeLia.Health {
                 .GroupBy((a) => a.SecurityCenterLabel)
                 .ToDictionary((g) => g.Key, (g) => g.Single());
 
-            var agents1 = (await QueryActiveAntiVirusProducts(securityCenterLabels)).Select((p) => p.Agent);
+            var securityCenterAgents = (await QueryActiveAntiVirusProducts(securityCenterLabels)).Select((p) => p.Agent);
 
             // Definitions with no Security Center label can only be found through the registry.
-            var agents2 = await GetActiveSecurityAgentsByRegistry(from a in agents where string.IsNullOrEmpty(a.SecurityCenterLabel) select a);
+            var registryAgents = await GetActiveSecurityAgentsByRegistry(from a in agents where string.IsNullOrEmpty(a.SecurityCenterLabel) select a);
 
             // Union drops duplicates by the Agent's equality, so an agent found both ways is
             // listed once.
-            return agents1.Union(agents2);
+            return securityCenterAgents.Union(registryAgents);
         }
 
         public async Task<IEnumerable<WindowsDesktopSecurityAgent>> QueryActiveAntiVirusProducts(Dictionary<string, WindowsSecurityAgentDefinition> securityAgentSecurityCenterLabels)
