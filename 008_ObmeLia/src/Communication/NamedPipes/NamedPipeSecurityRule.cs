@@ -25,7 +25,7 @@ namespace ObmeLia.Communication.NamedPipes
 
             // For safety, deny network logon (most familiar attack vector)
             var denyNetworkAccessRule = new PipeAccessRule(
-               (IdentityReference)new SecurityIdentifier(WellKnownSidType.NetworkSid, null),
+               new SecurityIdentifier(WellKnownSidType.NetworkSid, null),
                PipeAccessRights.FullControl,
                AccessControlType.Deny
             );
