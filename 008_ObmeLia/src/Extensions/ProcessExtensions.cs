@@ -46,8 +46,7 @@ namespace ObmeLia.Extensions
                 // Flag 0 asks for a Win32 path rather than a native device path.
                 if (QueryFullProcessImageName(processHandle, 0, builder, ref capacity))
                 {
-                    string text = builder.ToString();
-                    return text;
+                    return builder.ToString();
                 }
 
                 return null;

@@ -8,8 +8,7 @@ public class ProcessFactory : IProcessFactory
     public IProcess[] GetProcessesByName(string processName)
     {
         // Each process is wrapped so callers depend on IProcess, which tests can replace.
-        var processes = Process.GetProcessesByName(processName).Select(p => new ProcessAdapter(p)).ToArray();
-        return processes;
+        return Process.GetProcessesByName(processName).Select(p => new ProcessAdapter(p)).ToArray();
     }
 
     public IProcess[] GetProcesses()

@@ -203,8 +203,7 @@ namespace ObmeLia.Health
                 return null;
             }
 
-            bool? result = PasswordService.IsPasswordSet(out usedRealTimeCheck);
-            return result;
+            return PasswordService.IsPasswordSet(out usedRealTimeCheck);
         }
 
         /// <summary>
@@ -219,8 +218,7 @@ namespace ObmeLia.Health
         {
             try
             {
-                var status = await SystemService.GetBiometricsEnrollmentStatus();
-                return status;
+                return await SystemService.GetBiometricsEnrollmentStatus();
             }
             catch (Exception e)
             {
@@ -235,8 +233,7 @@ namespace ObmeLia.Health
         {
             try
             {
-                var result = await EncryptionStateService.GetEncryptionStatus();
-                return result;
+                return await EncryptionStateService.GetEncryptionStatus();
             }
             catch (Exception e)
             {
@@ -506,8 +503,7 @@ namespace ObmeLia.Health
         {
             try
             {
-                var report = await CalriLiaHealthReporter.GetHealthReport();
-                return report;
+                return await CalriLiaHealthReporter.GetHealthReport();
             }
             catch (Exception e)
             {
@@ -682,8 +678,7 @@ namespace ObmeLia.Health
             logger.Info("Found Entra identifiers, verifying join status");
             // The join status is queried fresh on every call, so a device that joined or left
             // Entra after startup is reported correctly.
-            var entraIdentifiers = SystemService.GetEntraJoinStatus();
-            return entraIdentifiers;
+            return SystemService.GetEntraJoinStatus();
         }
 
         // IHealthInformationService, as the report builder asks for it, over the members above.

@@ -136,12 +136,10 @@ namespace ObmeLia.Health
 
             // If there were two AV agents found (same product label for different versions: X86 and X64),
             // return the agent that has a non-empty version, or else the first one
-            var result = agents
+            return agents
                 .GroupBy(agent => agent.ProductLabel)
                 .Select(group => group.FirstOrDefault(agent => !string.IsNullOrEmpty(agent.Version)) ?? group.First())
                 .ToList();
-
-            return result;
         }
 
         /// <summary>

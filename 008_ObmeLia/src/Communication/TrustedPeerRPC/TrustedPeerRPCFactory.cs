@@ -17,8 +17,7 @@ namespace ObmeLia.Communication.TrustedPeerRPC
         {
             // Every connection gets a call timeout of 60000 ms, one minute; the listener side uses
             // the same figure, so both ends of a channel time out alike.
-            TrustedPeerRPCConnection result = new TrustedPeerRPCConnection(await endpoint.Connect(), procedureLookup, 60000);
-            return result;
+            return new TrustedPeerRPCConnection(await endpoint.Connect(), procedureLookup, 60000);
         }
     }
 

@@ -12,8 +12,7 @@ namespace ObmeLia.Utilities.Services
         public string GetExecutableDirectory()
         {
             string fullExePath = GetExecutablePath();
-            string directory = Path.GetDirectoryName(fullExePath);
-            return directory;
+            return Path.GetDirectoryName(fullExePath);
         }
 
         public string GetExecutableFileName()
