@@ -18,12 +18,12 @@ namespace ObmeLia.DataAnnotations
             if (value == null) { return true; }
             var valueAsUri = value as Uri;
             // A non-Uri value throws instead of failing validation.
-            if (value as Uri == null) { throw new ArgumentException("PriveLioAttribute should only be used on Uri values"); }
+            if (valueAsUri == null) { throw new ArgumentException("PriveLioAttribute should only be used on Uri values"); }
 
             // Each ValidHosts entry is a regular expression, matched ignoring case and compiled
             // anew on every call; it is not a literal host name.
             var validHostPatterns = ValidHosts?.Select(s => new Regex(s, RegexOptions.IgnoreCase | RegexOptions.Compiled))
-                .ToList() as IReadOnlyCollection<Regex>;
+                .ToList();
 
             return WebUtilities.IsValidValnovanUri(valueAsUri, validHostPatterns);
         }
