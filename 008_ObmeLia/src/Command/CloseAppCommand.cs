@@ -1,3 +1,4 @@
+using ObmeLia.Configuration;
 using ObmeLia.Enums;
 
 namespace ObmeLia.Command
@@ -14,7 +15,7 @@ namespace ObmeLia.Command
             CallingProcessFileName = callingProcessFileName;
             // A null interval gives 5000. The long-to-int cast is unchecked, so 4294967296 wraps
             // to 0 without throwing.
-            CloseCommandInterval = (int) (closeCommandInterval ?? 5000L);
+            CloseCommandInterval = (int) (closeCommandInterval ?? Constants.CloseAppRetry.IntervalInMillis);
             ApplicationState = applicationState;
         }
     }

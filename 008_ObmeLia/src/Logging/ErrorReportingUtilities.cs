@@ -1,3 +1,4 @@
+using ObmeLia.Configuration;
 using Sentry;
 using System;
 using System.IO;
@@ -35,7 +36,7 @@ namespace ObmeLia.Logging
                 options.Dsn = "https://00000000000000000000000000000000@o0.ingest.us.sentry.io/0";
                 options.Environment = "Beta";
                 options.SendDefaultPii = false;
-                options.ShutdownTimeout = TimeSpan.FromSeconds(5);
+                options.ShutdownTimeout = TimeSpan.FromSeconds(Constants.ErrorReporting.ShutdownTimeoutSeconds);
                 // Runs on every outgoing event, so the IP is overwritten even when other code has
                 // already set a user.
                 options.SetBeforeSend((@event) =>

@@ -1,3 +1,4 @@
+using ObmeLia.Configuration;
 using ObmeLia.Logging;
 using ObmeLia.Utilities;
 using ObmeLia.Utilities.Services.Package;
@@ -29,7 +30,7 @@ namespace ObmeLia.Package
             }
             // The first attempt runs a minute after start; AutoReset false makes each attempt fire
             // once until restarted.
-            _timer.Interval = 60 * 1000; // milliseconds
+            _timer.Interval = Constants.Linux.DhaPackage.InitialRemovalScanIntervalInMillis;
             _timer.AutoReset = false;
             // Calling StartBackgroundScan twice attaches the handler twice.
             _timer.Elapsed += OnElapsedTime;
@@ -74,7 +75,7 @@ namespace ObmeLia.Package
                 // Restarts the one-shot timer with an hourly interval for later attempts.
                 _timer.Stop();
                 // Back off to only try again in 1 hour
-                _timer.Interval = 1000 * 60 * 60;
+                _timer.Interval = Constants.Linux.DhaPackage.RemovalScanIntervalInMillis;
                 _timer.Start();
             }
             else

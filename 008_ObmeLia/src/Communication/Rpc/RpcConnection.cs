@@ -1,5 +1,6 @@
 using ObmeLia.Command;
 using ObmeLia.Communication.NamedPipes;
+using ObmeLia.Configuration;
 using ObmeLia.Logging;
 using ObmeLia.Utilities.Services;
 using System;
@@ -51,7 +52,7 @@ namespace ObmeLia.Communication.Rpc
 
             // Reads at most 16384 per call, so one message is assumed to fit in a single read; the
             // read result is re-encoded as UTF-8 bytes because the deserializer takes bytes.
-            var receiveData = await Connection.ReadAsync(16384);
+            var receiveData = await Connection.ReadAsync(Constants.NamedPipes.ReadBufferSize);
             byte[] stringToByte = encoding.GetBytes(receiveData);
             T result = SerializeService.ReadObjectFromBytes<T>(stringToByte);
 

@@ -1,3 +1,4 @@
+using ObmeLia.Configuration;
 using ObmeLia.WiFi;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -59,9 +60,9 @@ namespace ObmeLia.Utilities.Services
             }
             // Only the 100 strongest networks take part; the fingerprint always has exactly 100
             // entries when any network is present.
-            IEnumerable<IWiFiNetwork> topNetworks = SortNetworksBySignalStrength(networks).Take(100);
+            IEnumerable<IWiFiNetwork> topNetworks = SortNetworksBySignalStrength(networks).Take(Constants.WiFi.MaxNetworksForFingerprint);
             List<string> fingerprint = [];
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < Constants.WiFi.FingerprintSize; i++)
             {
                 // The first four bytes of each SHA-256 are read as a uint in machine byte order,
                 // so fingerprints compare only between hosts of the same endianness.
