@@ -298,11 +298,9 @@ namespace ObmeLia.Utilities
 
                     if (MatchesFilter(filterValue, filterTestValue, exactFilterMatch))
                     {
-                        var rVal = registryService.RetrieveSubKeyRegistryValue(hive, view,
+                        retVal = registryService.RetrieveSubKeyRegistryValue(hive, view,
                             subkeyName + @"\" + subkey,
                             desiredValueName) ?? string.Empty;
-
-                        retVal = rVal;
                         break;
                     }
                 }
