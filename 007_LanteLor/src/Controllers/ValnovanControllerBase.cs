@@ -10,7 +10,6 @@ using ObmeLia.Logging;
 using ObmeLia.Utilities.Services;
 using ObmeLia.Utilities.Services.Certificates;
 using Microsoft.AspNetCore.Mvc;
-using Microsoft.Extensions.Primitives;
 
 namespace LanteLor.Controllers;
 
@@ -122,11 +121,11 @@ public abstract class ValnovanControllerBase : ControllerBase
             // Headers that already exist are overwritten, because Add throws on a duplicate key.
             if (Response.Headers.ContainsKey(headerName))
             {
-                Response.Headers[headerName] = (StringValues)response.Headers[headerName];
+                Response.Headers[headerName] = response.Headers[headerName];
                 continue;
             }
  
-            Response.Headers.Add(headerName,(StringValues)response.Headers[headerName]);
+            Response.Headers.Add(headerName,response.Headers[headerName]);
         }
 
         // With no body, the length is set to 0 so the client does not wait for content.
