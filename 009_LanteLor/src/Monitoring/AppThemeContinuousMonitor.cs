@@ -89,7 +89,7 @@ namespace LanteLor.Monitoring
         private void UnregisterForThemeUpdates()
         {
             _managementEventWatcher?.Stop();
-            (_managementEventWatcher as IDisposable)?.Dispose();
+            _managementEventWatcher?.Dispose();
         }
 
         /// <summary>

@@ -34,20 +34,20 @@ namespace LanteLor.Monitoring
 
     protected override void ClearState()
     {
-      EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction((EncryptionStatus) null);
-      this.store.Dispatch((IAction) action);
+      EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction(null);
+      this.store.Dispatch(action);
     }
 
     protected override async Task OnPoll()
     {
       ContinuousHealthState continuousHealthState = this.store.GetState().ContinuousHealthState;
-      EncryptionStatus encryptionStatus = continuousHealthState != null ? continuousHealthState.EncryptionStatus : (EncryptionStatus) null;
+      EncryptionStatus encryptionStatus = continuousHealthState != null ? continuousHealthState.EncryptionStatus : null;
       WindowsEncryptionStatus encryptionStatus1 = (WindowsEncryptionStatus) await this.encryptionStateService.GetEncryptionStatus();
       if (!((EncryptionStatus) encryptionStatus1).Equals(encryptionStatus))
       {
         EncryptionContinuousMonitor.log.Info(string.Format(Client.b("0yayLnoH8ehHTI9Gu9OXpfR8Y7KejD6d", 17), (object) encryptionStatus1.EncryptionState));
         EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction(encryptionStatus1);
-        this.dispatcherInvoke.Invoke((Func<IAction>) (() => this.store.Dispatch((IAction) action)));
+        this.dispatcherInvoke.Invoke(() => this.store.Dispatch(action));
       }
     }
   }

@@ -14,12 +14,12 @@ namespace LanteLor.State
 
         public WindowState? GetCurrentState()
         {
-            return (window as Window)?.WindowState;
+            return window?.WindowState;
         }
         
         public void ToggleWindow()
         {
-            switch ((window as Window)?.WindowState)
+            switch (window?.WindowState)
             {
                 case null:
                     return;
@@ -54,7 +54,7 @@ namespace LanteLor.State
 
         public void MinimizeWindow(bool minimizeToTaskbar = false)
         {
-            if (minimizeToTaskbar || ((window as Window)?.WindowState ?? WindowState.Normal) !=
+            if (minimizeToTaskbar || (window?.WindowState ?? WindowState.Normal) !=
                 WindowState.Minimized)
             {
                 window.WindowState = WindowState.Minimized;

@@ -67,7 +67,7 @@ namespace LanteLor.Pages.DesktopAuthenticator
 
             // Clean up inactivity timer if specified
             _inactivityTimer?.Stop();
-            (_inactivityTimer as IDisposable)?.Dispose();
+            _inactivityTimer?.Dispose();
         }
 
         private async void InactivityTimer_Elapsed(object source, System.Timers.ElapsedEventArgs e)
