@@ -109,18 +109,18 @@ internal class SecurityAgentService : ServiceBase
             securityAgentDefinitionDownloader,
             string.Format(SecurityAgentsResourceName, Scheme.Valnovan),
             new WindowsSecurityAgentConfigService(resourcesService, serializeService),
-            (downloader, configService, definitions) => (new WindowsSecurityAgentDefinitionManager(downloader, configService, definitions)) as IAgentDefinitionManager<WindowsSecurityAgentDefinition>);
+            (downloader, configService, definitions) => new WindowsSecurityAgentDefinitionManager(downloader, configService, definitions));
         var windowsManagementAgentDefinitionManager = GetAgentDefinitionManager( // GetWindowsMgmtAgentDefManager
             securityAgentDefinitionDownloader,
             string.Format(SecurityAgentsResourceName, Scheme.WindowsManagement),
             new WindowsManagementAgentConfigService(resourcesService, serializeService),
-            (downloader, configService, definitions) => (new WindowsSecurityAgentDefinitionManager(downloader, configService, definitions)) as IAgentDefinitionManager<WindowsSecurityAgentDefinition>);
+            (downloader, configService, definitions) => new WindowsSecurityAgentDefinitionManager(downloader, configService, definitions));
         var aiAgentService = new AiAgentService(new AiAgentDetectionStrategyFactory(new PackageService(), processService, fileService, filesystemService, userService), new ProcessFactory());
         var aiAgentDefenitionManager = GetAgentDefinitionManager(
            securityAgentDefinitionDownloader,
            string.Format(SecurityAgentsResourceName, "AiAgents"),
            new AiAgentConfigService(resourcesService),
-           (downloader, configService, definitions) => (new AiAgentDefinitionManager(downloader, configService as IAgentConfigService<AiAgentDefinition>, definitions)) as IAgentDefinitionManager<AiAgentDefinition>);
+           (downloader, configService, definitions) => new AiAgentDefinitionManager(downloader, configService, definitions));
         var managementEventWatcherFactory = new ManagementEventWatcherFactory();
         var nLogLogLevelManager = new NLogLogLevelManager();
         var continuousMonitors = new List<IContinuousMonitor>
