@@ -34,7 +34,7 @@ internal class SecurityAgentService : ServiceBase
     private const string SecurityAgentsResourceName = "CryptoService.Resources.{0}.agents.json";
     private static readonly ILog Logger = LogManager.GetLogger<SecurityAgentService>();
     private CancellationTokenSource cancellationTokenSource;
-    private RpcServiceHost applicationUpdateAndHealthTask;
+    private RpcServiceHost rpcServiceHost;
     private ContinuousMonitorManager continuousMonitorManager;
     private PipeHealthWatchdogMonitor pipeHealthWatchdogMonitor;
 
@@ -95,11 +95,11 @@ internal class SecurityAgentService : ServiceBase
         var storagePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Meldetor");
         var stateStore = new PersistentStateStore(new KeyStorageService(storagePath, originalFilesystemService), LogManager.GetLogger<PersistentStateStore>());
         var tpmService = new TpmService(configurationService, localDataService, stateStore);
-        var certificateValidator = new SoftwareEncryptionService();
-        var registrationService = new RegistrationService(tpmConnector, tpmService, stateStore, new ECDsaConnector(), hashingService, certificateValidator);
+        var softwareEncryptionService = new SoftwareEncryptionService();
+        var registrationService = new RegistrationService(tpmConnector, tpmService, stateStore, new ECDsaConnector(), hashingService, softwareEncryptionService);
         var sessionLogoutStorageService = new SessionLogoutStorageService(configurationService);
-        var certificateConfigService = new RemoteKeyProvider(tpmConnector, tpmService, stateStore, certificateValidator);
-        var mtlsCertificateConfigService = new LocalKeyProvider(tpmConnector, tpmService, stateStore, certificateValidator);
+        var desktopAuthenticatorSigningService = new RemoteKeyProvider(tpmConnector, tpmService, stateStore, softwareEncryptionService);
+        var desktopAuthenticatorEncryptionService = new LocalKeyProvider(tpmConnector, tpmService, stateStore, softwareEncryptionService);
         var serviceController = new ServiceControllerAdapter();
         var securityAgentScanner = GetSecurityAgentScanner(serviceController, registryService, processService, systemService, wmiService);
         var fileService = new FileService();
@@ -116,7 +116,7 @@ internal class SecurityAgentService : ServiceBase
             new WindowsManagementAgentConfigService(resourcesService, serializeService),
             (downloader, configService, definitions) => new WindowsSecurityAgentDefinitionManager(downloader, configService, definitions));
         var aiAgentService = new AiAgentService(new AiAgentDetectionStrategyFactory(new PackageService(), processService, fileService, filesystemService, userService), new ProcessFactory());
-        var aiAgentDefenitionManager = GetAgentDefinitionManager(
+        var aiAgentDefinitionManager = GetAgentDefinitionManager(
            securityAgentDefinitionDownloader,
            string.Format(SecurityAgentsResourceName, "AiAgents"),
            new AiAgentConfigService(resourcesService),
@@ -144,13 +144,13 @@ internal class SecurityAgentService : ServiceBase
 
         var continuousMonitorHealthService = new EncryptionStatusService(store, encryptionStateService);
 
-        applicationUpdateAndHealthTask = new RpcServiceHost(
+        rpcServiceHost = new RpcServiceHost(
             rpcConnectionFactory,
             cancellationTokenSource,
             registrationService,
             sessionLogoutStorageService,
-            certificateConfigService,
-            mtlsCertificateConfigService,
+            desktopAuthenticatorSigningService,
+            desktopAuthenticatorEncryptionService,
             systemService,
             serviceController,
             wmiService,
@@ -159,11 +159,11 @@ internal class SecurityAgentService : ServiceBase
             windowsSecurityAgentDefinitionManager,
             windowsManagementAgentDefinitionManager,
             aiAgentService,
-            aiAgentDefenitionManager,
+            aiAgentDefinitionManager,
             continuousMonitorHealthService,
             configurationService);
         RegisterService(registrationService, stateStore, originalFilesystemService, storagePath);
-        applicationUpdateAndHealthTask.Start();
+        rpcServiceHost.Start();
 
         // Named pipe health watchdog. Detects a dead/non-responsive service host pipe
         // and exits the process so the service manager restarts it.
@@ -178,7 +178,7 @@ internal class SecurityAgentService : ServiceBase
     {
         Logger.Info("Stopping MeldeTor Device Health service.");
         pipeHealthWatchdogMonitor?.Dispose();
-        applicationUpdateAndHealthTask.Stop();
+        rpcServiceHost.Stop();
         continuousMonitorManager?.Dispose();
         Logger.Info("MeldeTor Device Health service stopped.");
     }
