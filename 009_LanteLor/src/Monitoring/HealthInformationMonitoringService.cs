@@ -107,11 +107,11 @@ public class HealthInformationMonitoringService : HealthInformationService, IHea
 
     public override bool IsFirewallEnabled()
     {
-        var val = GetFromContinuousState(x => x.IsFirewallEnabled);
+        var isFirewallEnabled = GetFromContinuousState(x => x.IsFirewallEnabled);
 
-        if (val != null)
+        if (isFirewallEnabled != null)
         {
-            return val.GetValueOrDefault();
+            return isFirewallEnabled.GetValueOrDefault();
         }
 
         return base.IsFirewallEnabled();
@@ -139,11 +139,11 @@ public class HealthInformationMonitoringService : HealthInformationService, IHea
 
     public override bool IsVirtualMachine()
     {
-        var val = GetFromPersistentState(x => x.IsVirtualMachine);
+        var isVirtualMachine = GetFromPersistentState(x => x.IsVirtualMachine);
 
-        if (val != null)
+        if (isVirtualMachine != null)
         {
-            return val.GetValueOrDefault();
+            return isVirtualMachine.GetValueOrDefault();
         }
 
         return base.IsVirtualMachine();
@@ -156,11 +156,11 @@ public class HealthInformationMonitoringService : HealthInformationService, IHea
 
     public override bool GetSupportsHardwareSecurity()
     {
-        var val = GetFromPersistentState(x => x.SupportsHardwareSecurity);
+        var supportsHardwareSecurity = GetFromPersistentState(x => x.SupportsHardwareSecurity);
 
-        if (val != null)
+        if (supportsHardwareSecurity != null)
         {
-            return val.GetValueOrDefault();
+            return supportsHardwareSecurity.GetValueOrDefault();
         }
 
         return base.GetSupportsHardwareSecurity();
@@ -168,11 +168,11 @@ public class HealthInformationMonitoringService : HealthInformationService, IHea
 
     public override bool IsWindowsServer()
     {
-        var val = GetFromPersistentState(x => x.IsWindowsServer);
+        var isWindowsServer = GetFromPersistentState(x => x.IsWindowsServer);
 
-        if (val != null)
+        if (isWindowsServer != null)
         {
-            return val.GetValueOrDefault();
+            return isWindowsServer.GetValueOrDefault();
         }
 
         return base.IsWindowsServer();
@@ -180,9 +180,9 @@ public class HealthInformationMonitoringService : HealthInformationService, IHea
 
     public override bool? IsPasswordSet(out bool usedRealTimeCheck, string browserProcessOwner = null)
     {
-        var val3 = GetFromContinuousState(x => x.EntraIdentifiers);
+        var entraIdentifiers = GetFromContinuousState(x => x.EntraIdentifiers);
 
-        if (val3?.TenantId != null)
+        if (entraIdentifiers?.TenantId != null)
         {
             Log.Debug("using_continuous_health_state_password_state");
             usedRealTimeCheck = false;
@@ -191,46 +191,46 @@ public class HealthInformationMonitoringService : HealthInformationService, IHea
 
         usedRealTimeCheck = false;
 
-        var val = GetFromContinuousState(x => x.IsPasswordStateInitialized);
+        var isPasswordStateInitialized = GetFromContinuousState(x => x.IsPasswordStateInitialized);
 
-        if (!val)
+        if (!isPasswordStateInitialized)
         {
             return base.IsPasswordSet(out usedRealTimeCheck, browserProcessOwner);
         }
 
-        var val2 = GetFromContinuousState(x => x.IsPasswordSet);
+        var isPasswordSet = GetFromContinuousState(x => x.IsPasswordSet);
 
-        if (val2 != null)
+        if (isPasswordSet != null)
         {
             Log.Debug("using_continuous_health_state_password_state");
         }
 
-        return val2;
+        return isPasswordSet;
     }
 
     public override Task<string> GetBluetoothStatus()
     {
-        var val = GetFromContinuousState(x => x.BluetoothStatus);
+        var bluetoothStatus = GetFromContinuousState(x => x.BluetoothStatus);
 
         return Task.FromResult(
-            val.GetValueOrDefault().ToApiString()
+            bluetoothStatus.GetValueOrDefault().ToApiString()
         );
     }
 
     public override EntraIdentifiers GetEntraIdentifiers()
     {
-        var val = GetFromContinuousState(x => x.IsEntraStatusInitialized);
+        var isEntraStatusInitialized = GetFromContinuousState(x => x.IsEntraStatusInitialized);
 
-        if (val)
+        if (isEntraStatusInitialized)
         {
-            var val2 = GetFromContinuousState(x => x.EntraIdentifiers);
+            var entraIdentifiers = GetFromContinuousState(x => x.EntraIdentifiers);
 
-            if (val2 != null)
+            if (entraIdentifiers != null)
             {
                 Log.Debug("using_continuous_health_state_entra_identifiers");
             }
 
-            return val2;
+            return entraIdentifiers;
         }
 
         return base.GetEntraIdentifiers();
