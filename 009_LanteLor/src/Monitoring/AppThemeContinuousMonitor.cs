@@ -53,7 +53,7 @@ namespace LanteLor.Monitoring
 
             try
             {
-                UpdateCurrentThemeAndPoke();
+                UpdateCurrentTheme();
                 RegisterForThemeUpdates();
                 Log.Info("AppThemeContinousMonitor started");
             }
@@ -96,11 +96,11 @@ namespace LanteLor.Monitoring
         /// Updates the current theme based on if AppsUseLightTheme is set in the Windows registry for the current user.
         /// Note that this information isn't per-app, but for all apps run by the currently active user.
         /// </summary>
-        private void UpdateCurrentThemeAndPoke()
+        private void UpdateCurrentTheme()
         {
-            var isDarkTheme = _registryService.RetrieveSubKeyRegistryValue(RegistryHive.CurrentUser, RegistryView.Registry64, AppsUseLightThemeRegSubKeyPath, AppsUseLightThemeRegValueName);
+            var appsUseLightTheme = _registryService.RetrieveSubKeyRegistryValue(RegistryHive.CurrentUser, RegistryView.Registry64, AppsUseLightThemeRegSubKeyPath, AppsUseLightThemeRegValueName);
 
-            switch (isDarkTheme)
+            switch (appsUseLightTheme)
             {
                 case null:
                 case "1":
@@ -120,7 +120,7 @@ namespace LanteLor.Monitoring
         /// </summary>
         private void ThemeChangeEventHandler(object sender, EventArrivedEventArgs e)
         {
-            UpdateCurrentThemeAndPoke();
+            UpdateCurrentTheme();
         }
     }
 }

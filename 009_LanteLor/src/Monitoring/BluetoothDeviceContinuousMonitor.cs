@@ -70,11 +70,11 @@ namespace LanteLor.Monitoring
 
         private void AttachStateChangeWatcher()
         {
-            _stateChangeEventWatcher = GetIntentExtraChangeWatcher();
+            _stateChangeEventWatcher = GetStateChangeWatcher();
             _stateChangeEventWatcher.Start();
         }
 
-        private IManagementEventWatcher GetIntentExtraChangeWatcher()
+        private IManagementEventWatcher GetStateChangeWatcher()
         {
             var source =
                 "SELECT * FROM __InstanceModificationEvent WITHIN 5 WHERE TargetInstance ISA 'Win32_PnPEntity' AND TargetInstance.PNPClass = 'Bluetooth'";

@@ -42,11 +42,11 @@ namespace LanteLor.Monitoring
     {
       ContinuousHealthState continuousHealthState = this.store.GetState().ContinuousHealthState;
       EncryptionStatus encryptionStatus = continuousHealthState != null ? continuousHealthState.EncryptionStatus : null;
-      WindowsEncryptionStatus encryptionStatus1 = (WindowsEncryptionStatus) await this.encryptionStateService.GetEncryptionStatus();
-      if (!((EncryptionStatus) encryptionStatus1).Equals(encryptionStatus))
+      WindowsEncryptionStatus polledEncryptionStatus = (WindowsEncryptionStatus) await this.encryptionStateService.GetEncryptionStatus();
+      if (!((EncryptionStatus) polledEncryptionStatus).Equals(encryptionStatus))
       {
-        EncryptionContinuousMonitor.log.Info(string.Format(Client.b("0yayLnoH8ehHTI9Gu9OXpfR8Y7KejD6d", 17), (object) encryptionStatus1.EncryptionState));
-        EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction(encryptionStatus1);
+        EncryptionContinuousMonitor.log.Info(string.Format(Client.b("0yayLnoH8ehHTI9Gu9OXpfR8Y7KejD6d", 17), (object) polledEncryptionStatus.EncryptionState));
+        EncryptionStatusStateChangeAction action = new EncryptionStatusStateChangeAction(polledEncryptionStatus);
         this.dispatcherInvoke.Invoke(() => this.store.Dispatch(action));
       }
     }

@@ -54,7 +54,7 @@ namespace LanteLor.Monitoring
         {
             Log.Info("Stopping to monitor the firewall");
             StopFirewallStatusWatcher();
-            AlwaysFalse();
+            ClearFirewallState();
             Log.Info("Stop monitoring the firewall");
         }
 
@@ -68,7 +68,7 @@ namespace LanteLor.Monitoring
             catch (Exception ex)
             {
                 Log.ErrorAndReport("Failed to wmi listener to check for up to date healthcheck results.", ex);
-                AlwaysFalse();
+                ClearFirewallState();
             }
         }
 
@@ -114,7 +114,7 @@ namespace LanteLor.Monitoring
             _store.Dispatch(action);
         }
 
-        private void AlwaysFalse()
+        private void ClearFirewallState()
         {
             var action = new FirewallStateChangeAction(null);
 
