@@ -39,12 +39,12 @@ namespace LanteLor.State
 
             try
             {
-                var _thisWindowPointer = new WindowInteropHelper(window).Handle;
-                if (_thisWindowPointer != IntPtr.Zero)
+                var thisWindowPointer = new WindowInteropHelper(window).Handle;
+                if (thisWindowPointer != IntPtr.Zero)
                 {
-                    var getForegroundWindow = _win32Wrapper.GetForegroundWindow();
+                    var foregroundWindow = _win32Wrapper.GetForegroundWindow();
                     var foregroundThread =
-                        _win32Wrapper.GetWindowThreadProcessId(getForegroundWindow, out uint foregroundProcess);
+                        _win32Wrapper.GetWindowThreadProcessId(foregroundWindow, out uint foregroundProcess);
                     var thisApplicationThread = _win32Wrapper.GetCurrentThreadId();
                     var isThreadInputAttached = false;
 
@@ -52,7 +52,7 @@ namespace LanteLor.State
                     {
                         isThreadInputAttached = _win32Wrapper.AttachThreadInput(thisApplicationThread,
                             foregroundThread, bAttach: true);
-                        _win32Wrapper.SetForegroundWindow(_thisWindowPointer);
+                        _win32Wrapper.SetForegroundWindow(thisWindowPointer);
                         window.Topmost = true;
                         window.Topmost = false;
 
@@ -63,7 +63,7 @@ namespace LanteLor.State
                     }
                     else
                     {
-                        _win32Wrapper.SetForegroundWindow(_thisWindowPointer);
+                        _win32Wrapper.SetForegroundWindow(thisWindowPointer);
                         window.Topmost = true;
                         window.Topmost = false;
                     }
