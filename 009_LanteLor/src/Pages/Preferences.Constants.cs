@@ -8,7 +8,7 @@ namespace LanteLor.Pages
         /// </summary>
         private static class Constants
         {
-            public const string ApiUri = "https://dl.svc-vendor.example/";
+            public const string UpdateDownloadUri = "https://dl.svc-vendor.example/";
             public const string ReleaseNotesUri = ObmeLia.Configuration.Constants.ReleaseNotesUrl;
             public const string ValnovanPrivacyPolicyUri = ObmeLia.Configuration.Constants.PrivacyPolicyUrl;
             public const string ValnovanDataPolicyUri = ObmeLia.Configuration.Constants.DataPolicyUrl;

@@ -185,7 +185,7 @@ namespace LanteLor.Pages
             private set { _displayAppUpdateDownloadUri = value; }
         }
 
-        public Uri UpdateDownloadUri { get { return new Uri(Constants.ApiUri); } }
+        public Uri UpdateDownloadUri { get { return new Uri(Constants.UpdateDownloadUri); } }
 
         public Uri ReleaseNotesUri { get { return new Uri(Constants.ReleaseNotesUri); } }
 
