@@ -100,17 +100,17 @@ internal static class ProcessHardener
         
     }
 
-    public static void LogStartupWarning()
+    public static void RefuseInteractiveRun()
     {
 
         FailAndTerminate(DecodeString.Decode("", 8, "ZJ87KKGVAIIDKAU4ORP3EZCZM949RHZHRR67PUKCM31MDGXA69KMWTT3J2I7Z6"));
     }
 
-    private static void FailAndTerminate(string s)
+    private static void FailAndTerminate(string message)
     {
 
-        Log.Error(s);
-        Environment.FailFast(s);
+        Log.Error(message);
+        Environment.FailFast(message);
     }
 
     public static bool IsRunningFromProgramFiles(ObmeLia.Extensions.IProcess process)

@@ -41,7 +41,7 @@ class Program
 
     static void Interactive(string[] args)
     {
-        ProcessHardener.LogStartupWarning();
+        ProcessHardener.RefuseInteractiveRun();
         var service = new SecurityAgentService();
         service.RunAsConsole(args);
     }
