@@ -39,7 +39,7 @@ namespace LanteLor.Controllers
         /// POST is served by the secure report handler.
         /// </summary>
         [HttpPost]
-        public async Task Report()
+        public async Task SecureReport()
         {
             await PerformPost(_secureReportHandler);
         }
@@ -49,7 +49,7 @@ namespace LanteLor.Controllers
         /// enforcement.
         /// </summary>
         [HttpGet]
-        public async Task SecureReport()
+        public async Task Report()
         {
             await PerformGet(_reportHandler);
         }
