@@ -14,34 +14,34 @@ public class AutoUpdater : UpdaterBase
     private static readonly ILog s_log = LogManager.GetLogger<AutoUpdater>();
     private readonly UpdateService _clientInformation;
     private readonly IFileService _fileService;
-    private readonly SignatureChecker _rsaCryptographicHelper;
+    private readonly SignatureChecker _signatureChecker;
     private readonly ISystemService _sys;
     private readonly IRegistryService _reg;
     private readonly IProcessService _process;
     private readonly IThread _thread;
-    private readonly AppcastProvider _patchApplicatorUtilityService;
-    private readonly UpdatePolicy _patchApplicatorValidationService;
+    private readonly AppcastProvider _appcastProvider;
+    private readonly UpdatePolicy _updatePolicy;
 
     public AutoUpdater(
         UpdateService clientInformation,
         IFileService fileService,
         ISystemService sys,
         IRegistryService reg,
-        SignatureChecker rsaCryptographicHelper,
+        SignatureChecker signatureChecker,
         IProcessService process,
-        AppcastProvider patchApplicatorUtilityService,
-        UpdatePolicy patchApplicatorValidationService,
+        AppcastProvider appcastProvider,
+        UpdatePolicy updatePolicy,
         IThread thread)
     {
         this._clientInformation = clientInformation;
         _fileService = fileService;
-        this._rsaCryptographicHelper = rsaCryptographicHelper;
+        this._signatureChecker = signatureChecker;
         _clientInformation = clientInformation;
         this._sys = sys;
         this._reg = reg;
         this._process = process;
-        this._patchApplicatorUtilityService = patchApplicatorUtilityService;
-        this._patchApplicatorValidationService = patchApplicatorValidationService;
+        this._appcastProvider = appcastProvider;
+        this._updatePolicy = updatePolicy;
         this._thread = thread;
     }
 
@@ -86,7 +86,7 @@ public class AutoUpdater : UpdaterBase
         {
             try
             {
-                _patchApplicatorValidationService.Reload();
+                _updatePolicy.Reload();
                 var appData = await _clientInformation.GetApplicationDataFromAppcast(appCastUrl);
                 if (appData == null)
                 {
@@ -128,7 +128,7 @@ public class AutoUpdater : UpdaterBase
                         if (_process.IsRunning("HealthAgent"))
                         {
                             s_log.Info("Agent is still running, stopping it.");
-                            await _patchApplicatorUtilityService.StopAgentAsync();
+                            await _appcastProvider.StopAgentAsync();
                         }
 
                         ApplyPatch(installerPath);
@@ -203,12 +203,12 @@ public class AutoUpdater : UpdaterBase
 
     private bool TryStopAgentWatchdog()
     {
-        if (!_patchApplicatorValidationService.ShouldStopWatchdog())
+        if (!_updatePolicy.ShouldStopWatchdog())
         {
             return true;
         }
 
-        return _patchApplicatorValidationService.TryStopWatchdog();
+        return _updatePolicy.TryStopWatchdog();
     }
 
     #region Patch Validation
@@ -219,12 +219,12 @@ public class AutoUpdater : UpdaterBase
             byte[] installFileRawBytes;
             using (Stream installFileStream = _fileService.OpenRead(pathOfInstallerFile))
             {
-                installFileRawBytes = _rsaCryptographicHelper.HashFileSHA512(installFileStream);
+                installFileRawBytes = _signatureChecker.HashFileSHA512(installFileStream);
             }
                 
-            var verifyHashBytes = _rsaCryptographicHelper.DecryptBase64StringTo64ByteSize(fileSignature);
-            var signatureCheck = _rsaCryptographicHelper.VerifyHash(installFileRawBytes, verifyHashBytes);
-            var fileCheck = _patchApplicatorValidationService.IsFileInValidLocation(pathOfInstallerFile);
+            var verifyHashBytes = _signatureChecker.DecryptBase64StringTo64ByteSize(fileSignature);
+            var signatureCheck = _signatureChecker.VerifyHash(installFileRawBytes, verifyHashBytes);
+            var fileCheck = _updatePolicy.IsFileInValidLocation(pathOfInstallerFile);
 
             return (signatureCheck && fileCheck);
         }
