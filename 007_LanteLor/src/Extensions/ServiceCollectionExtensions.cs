@@ -179,37 +179,31 @@ internal static class ServiceCollectionExtensions
         // Declared outside the try so the manager factory captures the loaded list. The list is
         // created once and shared by every resolution.
         List<LinuxSecurityAgentDefinition> securityAgentDefinitions = [];
+        // The reader is created here rather than resolved from the container, because
+        // definitions are needed while services are still being registered. The same instance
+        // is then handed to the manager.
+        LinuxSecurityAgentConfigService agentConfigReader = new(resourceService:new ResourceService(), serializeService: new SerializeService());
+        services.AddSingleton<ISecurityAgentDefinitionManager<LinuxSecurityAgentDefinition>>(sp =>
+            {
+                return new LinuxSecurityAgentDefinitionManager(httpClient: sp.GetRequiredService<IBaseHTTPClient>(),
+                    retryPolicy: ResilienceUtilities.GetSecurityAgentDefinitionsRetryPolicy(),
+                    hashingService: sp.GetRequiredService<IHashingService>(),
+                    embeddedAgentDefinitions: securityAgentDefinitions,
+                    securityAgentConfigService: agentConfigReader);
+            }
+        );
         try
         {
-            // The reader is created here rather than resolved from the container, because
-            // definitions are needed while services are still being registered. The same instance
-            // is then handed to the manager.
-            LinuxSecurityAgentConfigService agentConfigReader = new(resourceService:new ResourceService(), serializeService: new SerializeService());
             var securityAgentsUri = new Uri("/LanteLor/Resources/security.agents.json");
             // ToList forces the resource to be read and parsed here, so any failure is caught by
             // the handler below rather than on first use.
             securityAgentDefinitions = agentConfigReader.LoadFromResource(securityAgentsUri).ToList();
-            services.AddSingleton<ISecurityAgentDefinitionManager<LinuxSecurityAgentDefinition>>(sp =>
-                {
-                    return new LinuxSecurityAgentDefinitionManager(httpClient: sp.GetRequiredService<IBaseHTTPClient>(),
-                        retryPolicy: ResilienceUtilities.GetSecurityAgentDefinitionsRetryPolicy(),
-                        hashingService: sp.GetRequiredService<IHashingService>(),
-                        embeddedAgentDefinitions: securityAgentDefinitions,
-                        securityAgentConfigService: agentConfigReader);
-                }
-            );
         }
         catch (Exception ex)
         {
-            // On failure the definition manager is registered with no default definitions, and the
-            // scanner falls back to an empty implementation.
+            // On failure the definition manager, registered above, has no default definitions, and
+            // the scanner falls back to an empty implementation.
             _logger.Error("Unable to load security agents from executable, a compile time error has occurred.", ex);
-            services.AddSingleton<ISecurityAgentDefinitionManager<LinuxSecurityAgentDefinition>>(sp =>
-                new LinuxSecurityAgentDefinitionManager(httpClient: sp.GetRequiredService<IBaseHTTPClient>(),
-                    retryPolicy: ResilienceUtilities.GetSecurityAgentDefinitionsRetryPolicy(),
-                    hashingService: sp.GetRequiredService<IHashingService>(),
-                    embeddedAgentDefinitions: securityAgentDefinitions,
-                    securityAgentConfigService: new LinuxSecurityAgentConfigService(resourceService: new ResourceService(), serializeService: new SerializeService())));
             return services.AddSingleton<ISecurityAgentScanner<LinuxSecurityAgentDefinition>,
                 EmptySecurityAgentScanner<LinuxSecurityAgentDefinition>>();
         }
