@@ -126,6 +126,17 @@ public class RegistrationService : IRegistrationService
     /// </summary>
     public byte[] Sign(string akey, string ukey, string stringToSign) => Sign(akey, ukey, Encoding.UTF8.GetBytes(stringToSign));
 
+    public bool VerifySignature(string akey, string ukey, byte[] signedData, byte[] signature)
+    {
+        var publicKey = Marshaller.FromTpmRepresentation<TpmPublic>(KeyStorageService.RetrieveKey(GetUserSigningPublicKeyFileName(akey, ukey)));
+        using (var key = ECDsa.Create())
+        {
+            key.ImportFromPem(TpmService.ExportTpmEcdsaPublicKeyAsPem(publicKey, false));
+            // TpmService.SignData signs the SHA-256 of the data's SHA-256.
+            return key.VerifyHash(SHA256.HashData(SHA256.HashData(signedData)), signature, DSASignatureFormat.Rfc3279DerSequence);
+        }
+    }
+
     public byte[] SignAsComputer(string akey, byte[] dataToSign)
     {
         var privateKeyFileName = GetAKeyComputerSigningPrivateKeyFileName(akey);

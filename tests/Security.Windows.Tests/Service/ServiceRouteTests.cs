@@ -159,6 +159,23 @@ public class ServiceRouteTests : IClassFixture<ServiceHost>
         Assert.Equal("Bad format for base64 parameter", response.ErrorMessage);
     }
 
+    [Fact]
+    public async Task ValidateSignatureAcceptsOnlyTheUserKeysSignature()
+    {
+        const string ukey = "DUUKEY00000000000002";
+        var payload = Encoding.UTF8.GetBytes("signed");
+        await client.Register(AKey, ukey, CompKey, false);
+        var signed = await client.SignPayload(AKey, ukey, payload);
+
+        async Task<bool> IsValid(string signature, byte[] signedPayload) =>
+            (await Call<ValidateSignatureRequest, ValidateSignatureResponse>("validate_signature", new ValidateSignatureRequest
+            { ApplicationKey = AKey, UserKey = ukey, SignatureBase64 = signature, SignedPayloadBase64 = Convert.ToBase64String(signedPayload) })).IsValid;
+
+        Assert.True(await IsValid(signed.UserSignatureBase64, payload));
+        Assert.False(await IsValid(signed.UserSignatureBase64, Encoding.UTF8.GetBytes("forged")));
+        Assert.False(await IsValid(signed.ComputerSignatureBase64, payload));
+    }
+
     /// <summary>
     /// The replies of the authenticator key routes, whose types are internal to the library.
     /// </summary>

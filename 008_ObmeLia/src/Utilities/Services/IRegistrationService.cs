@@ -60,6 +60,12 @@ namespace ObmeLia.Utilities.Services
         byte[] Sign(string akey, string ukey, string stringToSign);
 
         /// <summary>
+        /// Checks a signature that Sign made with the user's key of the akey and ukey pair.
+        /// </summary>
+        /// <returns>Whether the signature is that key's signature of the data.</returns>
+        bool VerifySignature(string akey, string ukey, byte[] signedData, byte[] signature);
+
+        /// <summary>
         /// Signs with the computer key rather than a user key. akey selects which computer key is
         /// used.
         /// </summary>

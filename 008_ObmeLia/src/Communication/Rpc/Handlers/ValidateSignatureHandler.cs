@@ -34,12 +34,12 @@ namespace ObmeLia.Communication.Rpc.Handlers
                     throw new ArgumentException("Missing parameters from request");
                 }
 
-                Convert.FromBase64String(signatureBase64);
-                Convert.FromBase64String(signedPayloadBase64);
+                byte[] signature = Convert.FromBase64String(signatureBase64);
+                byte[] signedPayload = Convert.FromBase64String(signedPayloadBase64);
 
                 ValidateSignatureResponse response = new ValidateSignatureResponse
                 {
-                    IsValid = true
+                    IsValid = RegistrationService.VerifySignature(applicationKey, userKey, signedPayload, signature)
                 };
 
                 await connection.Send(response);
