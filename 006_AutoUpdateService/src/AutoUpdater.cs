@@ -131,8 +131,7 @@ public class AutoUpdater : UpdaterBase
                             await _appcastProvider.StopAgentAsync();
                         }
 
-                        ApplyPatch(installerPath);
-                        result = true;
+                        result = ApplyPatch(installerPath);
                     }
                 }
             }
@@ -167,14 +166,19 @@ public class AutoUpdater : UpdaterBase
         return result;
     }
 
-    private void ApplyPatch(string pathOfInstallerFile)
+    private bool ApplyPatch(string pathOfInstallerFile)
     {
         s_log.Info($@"Attempting to install {pathOfInstallerFile}");
         string commandExe = Environment.SystemDirectory + @"\cmd.exe";
         string arguments = $@" /C ""{pathOfInstallerFile}""";
         int commandReturn = _process.RunCommandGetExitCode(commandExe, arguments);
+        if (commandReturn == 0)
+        {
+            return true;
+        }
 
         s_log.ErrorAndReport(string.Format("Update application failed with exit code {0}", commandReturn), null);
+        return false;
     }
 
     private bool AttemptAgentWatchdogStop()

@@ -26,7 +26,8 @@ public class AutoUpdaterTests
     [InlineData("2.0.0", "10.0.19041.0", false, false)]
     [InlineData("0.9.0", "10.0.19041.0", true, false)]
     [InlineData("2.0.0", "10.0.26100.0", true, false)]
-    public async Task AppliesOnlyANewerSignedVersionThatFitsThisWindows(string version, string minimumSystemVersion, bool validSignature, bool applied)
+    [InlineData("2.0.0", "10.0.19041.0", true, false, 1603)]
+    public async Task AppliesOnlyANewerSignedVersionThatFitsThisWindows(string version, string minimumSystemVersion, bool validSignature, bool applied, int installerExitCode = 0)
     {
         using var signingKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
         using var otherKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
@@ -38,6 +39,7 @@ public class AutoUpdaterTests
         var registry = Substitute.For<IRegistryService>();
         var process = Substitute.For<IProcessService>();
         process.IsRunning("HealthAgent").Returns(true);
+        process.RunCommandGetExitCode(Arg.Any<string>(), Arg.Any<string>()).Returns(installerExitCode);
         var files = Substitute.For<IFileService>();
         files.GetProductVersionFromPath(Arg.Any<string>()).Returns(c => new FileService().GetProductVersionFromPath(Path.ChangeExtension(c.Arg<string>(), ".dll")));
         files.GetTempFolderPath(true).Returns(_ => Directory.CreateTempSubdirectory().FullName);
@@ -51,8 +53,9 @@ public class AutoUpdaterTests
             process, new AppcastProvider(process), new UpdatePolicy(registry, system), new ThreadAdapter());
 
         Assert.Equal(applied, await updater.UpdateAsync(FeedUrl));
-        process.Received(applied ? 1 : 0).TerminateProcess("HealthAgent");
-        process.Received(applied ? 1 : 0).RunCommandGetExitCode(Arg.Any<string>(), Arg.Is<string>(a => a.Contains("Setup.exe")));
+        var installerRan = applied || installerExitCode != 0;
+        process.Received(installerRan ? 1 : 0).TerminateProcess("HealthAgent");
+        process.Received(installerRan ? 1 : 0).RunCommandGetExitCode(Arg.Any<string>(), Arg.Is<string>(a => a.Contains("Setup.exe")));
     }
 
     private class AppcastServer(string appcast) : HttpMessageHandler
