@@ -79,7 +79,7 @@ namespace LanteLor.Models
 
         public string RetrieveStatusText(string remediationEntity, HealthStatus status)
         {
-            var entityInstructions = HealthStatusTextDict[remediationEntity];
+            HealthStatusTextDict.TryGetValue(remediationEntity, out var entityInstructions);
             
             if (entityInstructions == null)
             {

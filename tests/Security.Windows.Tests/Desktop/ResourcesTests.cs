@@ -25,5 +25,7 @@ public class ResourcesTests
 
         Assert.Equal("Windows Hello is not set up", item.ItemText);
         Assert.Equal("Set up Windows Hello", remediation.Title);
+        // An entity the text resource lacks gets empty text.
+        Assert.Equal("", new HealthCheckItemModel(RemediationEntity.Unknown, status, HealthStatus.Critical).ItemText);
     }
 }
