@@ -40,15 +40,18 @@ namespace LanteLor.Components
         }
 
         /// <summary>
-        /// Handles when a key is pressed on the hyperlink, attempts to open link
+        /// Handles when Space is pressed on the hyperlink (Enter already raises Click), attempts to open link
         /// </summary>
         /// <param name="sender">sender of the event</param>
         /// <param name="e">event arguments causing the trigger</param>
         private void Hyperlink_KeyDown(object sender, KeyEventArgs e)
         {
-            this.OpenHyperlinkUri();
+            if (e.Key == Key.Space)
+            {
+                this.OpenHyperlinkUri();
 
-            e.Handled = true;
+                e.Handled = true;
+            }
         }
 
         /// <summary>
