@@ -83,10 +83,10 @@ namespace LanteLor.Monitoring
 
         private IManagementEventWatcher CreateFirewallEventWatcher()
         {
-            var condition = string.Join(" OR ", _watchers.Select(s => "TargetInstance.InstanceID=\"" + s.Replace("\\", "\\\\") + "\""));
-            var query = $"SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE'" +
-                        $" AND KeyPath='SYSTEM\\\\CurrentControlSet\\\\Services\\\\SharedAccess\\\\Epoch2'" +
-                        $" AND ValueName='Epoch2' AND ({condition})";
+            // Each watcher is a key path and its value name, e.g. "...\Epoch2\Epoch2".
+            var condition = string.Join(" OR ", _watchers.Select(s => "(KeyPath='" + s.Substring(0, s.LastIndexOf('\\')).Replace("\\", "\\\\") +
+                                                                      "' AND ValueName='" + s.Substring(s.LastIndexOf('\\') + 1) + "')"));
+            var query = $"SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND ({condition})";
             return _managementEventWatcherFactory.GetWatcher(new WqlEventQuery(query),
                 OnFirewallEvent);
         }
