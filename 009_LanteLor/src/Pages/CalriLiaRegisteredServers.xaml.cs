@@ -107,11 +107,10 @@ namespace LanteLor.Pages
         {
             var updatedRegisteredServers = RegisteredScopesToItems(appState.CalriLiaStatus.Status.RegisteredScopes);
 
-            if (updatedRegisteredServers.Except(registeredServers).Any())
+            if (updatedRegisteredServers.Except(registeredServers).Any() || registeredServers.Except(updatedRegisteredServers).Any())
             {
-                var toAdd = new ObservableCollection<RegisteredServerItem>(updatedRegisteredServers.Except(registeredServers).ToList());
                 registeredServers.Clear();
-                foreach (var server in toAdd)
+                foreach (var server in updatedRegisteredServers)
                 {
                     registeredServers.Add(server);
                 }
