@@ -17,7 +17,7 @@ namespace LanteLor.State
     {
         private static readonly ILog _logger = LogManager.GetLogger<MainWindowStateUpdater>();
         
-        private double _mainNavigationGridRowHeight;
+        private double _mainNavigationGridRowHeight = double.NaN;
 
         private readonly IWin32Wrapper _win32Wrapper;
         
