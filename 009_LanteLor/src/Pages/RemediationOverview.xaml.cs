@@ -59,8 +59,6 @@ namespace LanteLor.Pages
 
             RemediationEntity = entity;
             var appState = store.GetState();
-            ImageKey = RemediationEntities.ResourceKeyForEntity(RemediationEntity);
-            Instructions = appState.RemediationResources.FindByEntity(RemediationEntity);
 
             var isEncryptionSupported = true;
 
@@ -104,6 +102,8 @@ namespace LanteLor.Pages
 
                 RemediationEntity = RemediationEntity.EncryptionUnsupported;
             }
+            ImageKey = RemediationEntities.ResourceKeyForEntity(RemediationEntity);
+            Instructions = appState.RemediationResources.FindByEntity(RemediationEntity);
             InitializeComponent();
         }
 
